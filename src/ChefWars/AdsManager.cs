@@ -151,7 +151,7 @@ public class AdsManager : MonoBehaviour {
             SceneManager.UnloadScene("NotificationScene");
             toCallOnRewarded();
           },
-            clickedSfx: medalSfxClip, colorTextRed1: true);
+            audioClipToPlay: medalSfxClip);
 
         }, null,
         overrideTimer: overrideTimer);
@@ -164,7 +164,7 @@ public class AdsManager : MonoBehaviour {
 
   private void RequestThenShowVideo(UnityAction toCallOnRewarded = null, UnityAction toCallOnFailed = null, bool overrideTimer = false, bool forceEvenIfDisabled = false)
   {
-    Game.instance.loadingOverlay.Show(fullScreen: false);
+    Game.instance.loadingOverlay.Show(showWithBackground: false);
     _toCallOnVideoLoaded = () =>
     {
       Game.instance.loadingOverlay.Hide();
@@ -195,7 +195,7 @@ public class AdsManager : MonoBehaviour {
 
   public void RequestThenShowInterstitial(UnityAction toCallOnSuccess, UnityAction toCallOnFailed)
   {
-    Game.instance.loadingOverlay.Show(fullScreen: false);
+    Game.instance.loadingOverlay.Show(showWithBackground: false);
     _toCallOnInterstitialLoaded = () =>
     {
       Game.instance.loadingOverlay.Hide();

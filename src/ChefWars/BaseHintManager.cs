@@ -164,9 +164,9 @@ public class BaseHintManager : MonoBehaviour {
             ingredient3.sprite = sprites[2];
 
             List<CharacterPosition> characterPositions = gameObject.GetComponent<BaseScene>().characterPositions;
-            for (int i = 999; i > 0; i--)
+            for (int i = 999; i > 0 && characterPositions.Count > 0; i--)
             {
-              int randIndex = (int)(Random.value * characterPositions.Count - 1);
+              int randIndex = Random.Range(0, characterPositions.Count);
               CharacterPosition charPos = gameObject.GetComponent<BaseScene>().characterPositions[randIndex];
               if (charPos.assignedChef != null)
               {
@@ -296,7 +296,7 @@ class InventionHint
     List<int> chosenNumbers = new List<int>();
     for (int i = 999; i > 0; i--)
     {
-      int randIngredientNum = (int)(Random.value * 4);
+      int randIngredientNum = Random.Range(1, 6);
       if (chosenNumbers.Contains(randIngredientNum)) continue;
       if (recipe.GetIngredientIdByNumber(randIngredientNum) == null) continue;
       chosenNumbers.Add(randIngredientNum);

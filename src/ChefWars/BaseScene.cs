@@ -536,7 +536,7 @@ public class BaseScene : SceneComponent
 
     private void HandleNoticeLogic(ref int lastLevel, int minLevel, int frequency, string headerStr, string messageStr, string confirmStr, UnityAction toCallOnConfirmed, string cancelStr, UnityAction toCallOnCancelled, string spriteId)
     {
-        string[] locStrCheck = new string[] { headerStr, messageStr, confirmStr, cancelStr };
+        string[] locStrCheck = cancelStr != null ? new string[] { headerStr, messageStr, confirmStr, cancelStr } : new string[] { headerStr, messageStr, confirmStr };
 
         Player player = Game.GetComponent<Player>();
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
-using BitStrap;
 using Wellador;
 using Debug = Wellador.Debug;
 

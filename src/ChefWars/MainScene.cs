@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Wellador;
-using BestHTTP.SocketIO;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
@@ -74,7 +73,7 @@ namespace ChefWars
 
                         DebugOverlay.Log("MainScene: Loaded fame level records.", true, 2);
 
-                        if(SaveManager.HasExistingSave<Player>(SaveList.PLAYER.ToString()))
+                        if(SaveManager.HasExistingSave<PlayerSave>(SaveList.PLAYER.ToString()))
                         {
                             hasExistingSave = true;
                         }

@@ -632,9 +632,8 @@ namespace ChefWars
                 return;
             }
 
-            // This check only requires a positive balance. The exact cost is subtracted in
-            // OnContinuedHintPurchase.
-            if (player.currentGemCount <= 0)
+            // The balance must cover the cost, which OnContinuedHintPurchase subtracts.
+            if (player.currentGemCount < Game.instance.globalConfig.gemCostHint)
             {
                 localizationLabels = new string[] { "UI_NOTIF_NOT_ENOUGH_GEMS_HEADER", "UI_NOTIF_NOT_ENOUGH_GEMS_MESSAGE", "UI_OK", "UI_CANCEL" };
                 // Confirming this prompt goes to the item store.
@@ -665,11 +664,8 @@ namespace ChefWars
         /// </summary>
         private void OnContinuedHintPurchase(Player player, QuizQuestion currentQuiz, uint gemCost)
         {
-            // Gems are subtracted only when the balance is above zero at confirm time.
-            if (player.currentGemCount > 0)
-            {
-                player.currentGemCount -= gemCost;
-            }
+            // OnHintButtonClicked checked that the balance covers the cost.
+            player.currentGemCount -= gemCost;
 
             var sfxManager = Game.GetComponent<SfxManager>();
             var audioSource = Game.GetComponent<AudioSource>();
@@ -787,7 +783,7 @@ namespace ChefWars
             // Otherwise the trivia answer is used.
             if(currentQuiz.hintsPurchased >= 3)
             {
-                if (currentQuiz.ingrAnswer != string.Empty || currentQuiz.dishAnswer != string.Empty)
+                if (!string.IsNullOrEmpty(currentQuiz.ingrAnswer) || !string.IsNullOrEmpty(currentQuiz.dishAnswer))
                 {
                     if(currentQuiz.ingrAnswer != null && currentQuiz.ingrAnswer != string.Empty)
                     {

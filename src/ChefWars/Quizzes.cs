@@ -115,7 +115,7 @@ namespace ChefWars {
 			foreach (QuizQuestion quizQuestion in tQuizQuestions) {
 				// Only one list is filled, chosen by quiz type; TRIVIA and any other type fall
 				// through to the trivia image.
-				if(currentQuizType == QuizType.INGR) {
+				if(currentQuizType == QuizType.INGREDIENT) {
 					//For ingredient names, it's simply the ingredients
 					tIngredientNames.Add(quizQuestion.ingr);		
 				}
@@ -129,21 +129,21 @@ namespace ChefWars {
 			}
 
 			//If this quiz was a ingredient quiz, get all the ingredients.
-			if(currentQuizType == QuizType.INGR) {
-				var tQuizIngredientsPromise = assetManager.FetchAssets<Sprite>(new string[]{"ingredients_bundle"}, tIngredientNames.ToArray(), declarative: true, random: true);
+			if(currentQuizType == QuizType.INGREDIENT) {
+				var tQuizIngredientsPromise = assetManager.FetchAssets<Sprite>(new string[]{"ingredients_bundle"}, tIngredientNames.ToArray(), true, true);
 				tSetPromises.Add(tQuizIngredientsPromise);
 			}
 			//If the answer was a dish quiz, it will need the photos because we need those images as the answer.
 			else if(currentQuizType == QuizType.DISH) {
-				var tQuizPhotosPromise =assetManager.FetchAssets<Sprite>("dishes_bundle", tPhotoNames.ToArray(), declarative: true, random: true);
+				var tQuizPhotosPromise =assetManager.FetchAssets<Sprite>("dishes_bundle", tPhotoNames.ToArray(), true, true);
 				// The ingredient list is always empty for a dish quiz, so this fetch asks for no
 				// names.
-				var tQuizIngredientsPromise = assetManager.FetchAssets<Sprite>(new string[]{"ingredients_bundle"}, tIngredientNames.ToArray(), declarative: true, random: true);
+				var tQuizIngredientsPromise = assetManager.FetchAssets<Sprite>(new string[]{"ingredients_bundle"}, tIngredientNames.ToArray(), true, true);
 				tSetPromises.Add(tQuizPhotosPromise);
 				tSetPromises.Add(tQuizIngredientsPromise);
 			}
 			else {
-				var tQuizPhotosPromise =assetManager.FetchAssets<Sprite>("quiz_trivia_bundle", tPhotoNames.ToArray(), declarative: true, random: true);
+				var tQuizPhotosPromise =assetManager.FetchAssets<Sprite>("quiz_trivia_bundle", tPhotoNames.ToArray(), true, true);
 				tSetPromises.Add(tQuizPhotosPromise);
 			}
 			
@@ -210,7 +210,7 @@ namespace ChefWars {
 		/// </summary>
 		private Promise LoadQuizzesFromRecords(string[] quizQuestionIds, AssetBundleManager assetManager) {
 			Promise returnPromise = new Promise();
-			_jsonRecord.LoadRecordsFromFile(quizQuestionIds, "quiz_scene_bundle", "quiz_questions", assetManager, templateByBundle: true).Then(() => {
+			_jsonRecord.LoadRecordsFromFile(quizQuestionIds, "quiz_scene_bundle", "quiz_questions", assetManager, cacheAssets: true).Then(() => {
 				QuizQuestion[] tLoadedQuizQuestions = FetchQuizQuestionsByIds(quizQuestionIds, assetManager);
 				
 				// Questions that already came from the save are skipped, so the progress copied
@@ -258,7 +258,7 @@ namespace ChefWars {
 					savedIds.Add(quizQuestionSave.id);
 				}
 
-				_jsonRecord.LoadRecordsFromFile(savedIds.ToArray(), "quiz_scene_bundle", "quiz_questions", assetManager, templateByBundle: true).Then(() => {
+				_jsonRecord.LoadRecordsFromFile(savedIds.ToArray(), "quiz_scene_bundle", "quiz_questions", assetManager, cacheAssets: true).Then(() => {
 					QuizQuestion[] tFetchedQuizQuestions = FetchQuizQuestionsByIds(savedIds.ToArray(), assetManager);
 
 					//Copy them over the QuizQuestions records

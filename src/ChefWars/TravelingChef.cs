@@ -85,7 +85,7 @@ namespace ChefWars
             this.timeToEndTravel= timeStartedTravel.AddMinutes(travelTime);
         }
 
-        public PlayerPostcard GetPlayerPostcard(JsonRecord<Postcard> postcardRecords)
+        public PlayerPostcard GetPlayerPostcard(Wellador.JsonRecord<Postcard> postcardRecords)
         {
             Postcard postcard = null;
             postcardRecords.GetRecordById(this.postcardId).MatchSome (

@@ -60,7 +60,7 @@ namespace Wellador
 		/// <summary>
 		/// Single-bundle shortcut over the array overload.
 		/// </summary>
-		public IPromise<T> FetchAsset<T>(string assetBundleName, string assetName, bool cacheAssets, bool errorOnNotFound = true) where T : UnityEngine.Object
+		public IPromise<T> FetchAsset<T>(string assetBundleName, string assetName, bool cacheAssets = true, bool errorOnNotFound = true) where T : UnityEngine.Object
 		{
 			var assetBundleNames = new string[]{assetBundleName};
 			return FetchAsset<T>(assetBundleNames, assetName, cacheAssets, errorOnNotFound);
@@ -184,7 +184,7 @@ namespace Wellador
 		}
 
 
-		public IPromise<T[]> FetchAssets<T>(string assetBundleName, string[] assetNames, bool cacheAssets, bool errorOnNotFound = true) where T : UnityEngine.Object
+		public IPromise<T[]> FetchAssets<T>(string assetBundleName, string[] assetNames, bool cacheAssets = true, bool errorOnNotFound = true) where T : UnityEngine.Object
 		{
 			var assetBundleNames = new string[]{assetBundleName};
 			return FetchAssets<T>(assetBundleNames, assetNames, cacheAssets, errorOnNotFound);
@@ -194,7 +194,7 @@ namespace Wellador
 		/// Assets not found in any bundle are logged and left out, so the result can be shorter
 		/// than assetNames and indices don't line up.
 		/// </summary>
-		public IPromise<T[]> FetchAssets<T>(string[] assetBundleNames, string[] assetNames, bool cacheAssets, bool errorOnNotFound = true) where T : UnityEngine.Object
+		public IPromise<T[]> FetchAssets<T>(string[] assetBundleNames, string[] assetNames, bool cacheAssets = true, bool errorOnNotFound = true) where T : UnityEngine.Object
 		{
 			DebugOverlay.Log("AssetBundleManager: Fetching assets with multiple bundleNames.", true, 2);
 			

@@ -1,0 +1,266 @@
+// Stand-in for Unity IAP's set-up and store (UnityEngine.Purchasing.UnityPurchasing,
+// ConfigurationBuilder, StandardPurchasingModule, IStoreListener, IStoreController): no store is
+// reached. Initializing succeeds at the next frame with the products the game registered; every
+// purchase fails at the next frame as unpaid (PaymentDeclined), unless a test has set
+// StandInStoreController.StandInNextPurchaseSucceeds.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Purchasing
+{
+    public enum InitializationFailureReason
+    {
+        PurchasingUnavailable,
+        NoProductsAvailable,
+        AppNotKnown
+    }
+
+    public enum PurchaseFailureReason
+    {
+        PurchasingUnavailable,
+        ExistingPurchasePending,
+        ProductUnavailable,
+        SignatureInvalid,
+        UserCancelled,
+        PaymentDeclined,
+        DuplicateTransaction,
+        Unknown
+    }
+
+    public enum PurchaseProcessingResult
+    {
+        Complete,
+        Pending
+    }
+
+    public class PurchaseEventArgs
+    {
+        internal PurchaseEventArgs(Product purchasedProduct)
+        {
+            this.purchasedProduct = purchasedProduct;
+        }
+
+        public Product purchasedProduct { get; private set; }
+    }
+
+    public interface IStoreListener
+    {
+        void OnInitializeFailed(InitializationFailureReason error);
+        PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
+        void OnPurchaseFailed(Product i, PurchaseFailureReason p);
+        void OnInitialized(IStoreController controller, IExtensionProvider extensions);
+    }
+
+    public interface IStoreController
+    {
+        ProductCollection products { get; }
+        void InitiatePurchase(Product product);
+        void InitiatePurchase(string productId);
+        void ConfirmPendingPurchase(Product product);
+    }
+
+    /// <summary>
+    /// Gives the store-specific extensions; the stand-in store has none.
+    /// </summary>
+    public interface IExtensionProvider
+    {
+    }
+
+    public interface IPurchasingModule
+    {
+    }
+
+    public class StandardPurchasingModule : IPurchasingModule
+    {
+        private static StandardPurchasingModule _instance;
+
+        private StandardPurchasingModule()
+        {
+        }
+
+        public static StandardPurchasingModule Instance()
+        {
+            if (_instance == null)
+            {
+                _instance = new StandardPurchasingModule();
+            }
+            return _instance;
+        }
+    }
+
+    public class ConfigurationBuilder
+    {
+        private readonly HashSet<ProductDefinition> _products = new HashSet<ProductDefinition>();
+
+        private ConfigurationBuilder()
+        {
+        }
+
+        public HashSet<ProductDefinition> products
+        {
+            get { return _products; }
+        }
+
+        public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest)
+        {
+            return new ConfigurationBuilder();
+        }
+
+        /// <summary>
+        /// Registers a product; a second one with the same id is ignored.
+        /// </summary>
+        public ConfigurationBuilder AddProduct(string id, ProductType type)
+        {
+            foreach (ProductDefinition definition in _products)
+            {
+                if (definition.id == id)
+                {
+                    return this;
+                }
+            }
+            _products.Add(new ProductDefinition(id, type));
+            return this;
+        }
+    }
+
+    public static class UnityPurchasing
+    {
+        /// <summary>
+        /// At the next frame calls listener.OnInitialized with the registered products, or
+        /// OnInitializeFailed(NoProductsAvailable) when none was registered.
+        /// </summary>
+        public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
+        {
+            List<Product> products = new List<Product>();
+            foreach (ProductDefinition definition in builder.products)
+            {
+                products.Add(new Product(definition, new ProductMetadata("$0.01", "Fake title for " + definition.id,
+                    "Fake description for " + definition.id, "USD", 0.01m)));
+            }
+
+            StandInFrames.RunNextFrame(delegate ()
+            {
+                if (products.Count == 0)
+                {
+                    Debug.Log("UnityPurchasing: no products to initialize");
+                    listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
+                    return;
+                }
+
+                Debug.Log("UnityPurchasing: initialized with " + products.Count + " products");
+                listener.OnInitialized(new StandInStoreController(listener, products), new StandInExtensionProvider());
+            });
+        }
+    }
+
+    /// <summary>
+    /// The store the game talks to after initializing. Nobody pays here: every purchase fails.
+    /// </summary>
+    public class StandInStoreController : IStoreController
+    {
+        /// <summary>
+        /// Set only by a test's own code: the next purchase succeeds (ProcessPurchase is called)
+        /// and the switch turns itself off. Default false; the game and the start never set it.
+        /// </summary>
+        public static bool StandInNextPurchaseSucceeds = false;
+
+        private static int _nextTransactionNumber = 1;
+
+        private readonly IStoreListener _listener;
+        private readonly ProductCollection _products;
+        private bool _isPurchasing;
+
+        internal StandInStoreController(IStoreListener listener, List<Product> products)
+        {
+            _listener = listener;
+            _products = new ProductCollection(products);
+        }
+
+        public ProductCollection products
+        {
+            get { return _products; }
+        }
+
+        public void InitiatePurchase(string productId)
+        {
+            Product product = _products.WithID(productId);
+            if (product == null)
+            {
+                Debug.LogWarning("UnityPurchasing: unknown product " + productId);
+                StandInFrames.RunNextFrame(delegate ()
+                {
+                    _listener.OnPurchaseFailed(null, PurchaseFailureReason.ProductUnavailable);
+                });
+                return;
+            }
+            InitiatePurchase(product);
+        }
+
+        /// <summary>
+        /// Answers at the next frame: OnPurchaseFailed(PaymentDeclined), or ProcessPurchase if a
+        /// test set StandInNextPurchaseSucceeds. A purchase started while another is open fails
+        /// with ExistingPurchasePending.
+        /// </summary>
+        public void InitiatePurchase(Product product)
+        {
+            if (product == null)
+            {
+                Debug.LogWarning("UnityPurchasing: trying to purchase a null product");
+                return;
+            }
+
+            if (_isPurchasing)
+            {
+                StandInFrames.RunNextFrame(delegate ()
+                {
+                    _listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending);
+                });
+                return;
+            }
+
+            bool succeeds = StandInNextPurchaseSucceeds;
+            StandInNextPurchaseSucceeds = false;
+            _isPurchasing = true;
+
+            StandInFrames.RunNextFrame(delegate ()
+            {
+                _isPurchasing = false;
+                if (!succeeds)
+                {
+                    Debug.Log("UnityPurchasing: purchase of " + product.definition.id + " failed: PaymentDeclined");
+                    _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+                    return;
+                }
+
+                product.transactionID = "standin-" + _nextTransactionNumber++;
+                product.receipt = "{\"Store\":\"fake\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"\"}";
+                Debug.Log("UnityPurchasing: purchase of " + product.definition.id + " succeeded");
+                _listener.ProcessPurchase(new PurchaseEventArgs(product));
+            });
+        }
+
+        public void ConfirmPendingPurchase(Product product)
+        {
+        }
+    }
+
+    internal class StandInExtensionProvider : IExtensionProvider
+    {
+    }
+
+    /// <summary>
+    /// Runs the store's answers at the next frame of the engine stand-in, as a store answers after
+    /// the call returns.
+    /// </summary>
+    internal static class StandInFrames
+    {
+        internal static void RunNextFrame(Action action)
+        {
+            AsyncOperation operation = new AsyncOperation();
+            operation.completed += delegate (AsyncOperation done)
+            {
+                action();
+            };
+        }
+    }
+}
