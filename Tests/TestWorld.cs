@@ -21,7 +21,7 @@ namespace Tests
 
 		static List<KeyValuePair<FieldInfo, object>> _initialStatics;
 
-		public static void Reset()
+		public static void Reset(bool keepSaves = false)
 		{
 			StandIn.Reset(1);
 			if(_initialStatics == null)
@@ -46,6 +46,10 @@ namespace Tests
 					value = Activator.CreateInstance(value.GetType());
 				}
 				initial.Key.SetValue(null, value);
+			}
+			if(keepSaves)
+			{
+				return;
 			}
 			saveFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(saveFolder);
