@@ -154,23 +154,36 @@ public static class Program
 		}
 	}
 
-	static Component LiveComponent(Type type)
+	/// <summary>"Type" or "Type#n": the first, or the n-th (from 1), live component of that class.</summary>
+	static Component LiveComponent(string typeName)
 	{
-		Component component = LiveComponents(type).FirstOrDefault();
+		string[] parts = typeName.Split('#');
+		int index = parts.Length > 1 ? int.Parse(parts[1]) - 1 : 0;
+		Component component = LiveComponents(FindType(parts[0])).Skip(index).FirstOrDefault();
 		if(component == null)
 		{
-			throw new ArgumentException("no live " + type.Name);
+			throw new ArgumentException("no live " + typeName);
 		}
 		return component;
 	}
 
+	static Type ComponentType(string typeName)
+	{
+		return FindType(typeName.Split('#')[0]);
+	}
+
+	/// <summary>"Type.field" (Type may be "Type#n"), or just "Type#n": the Button on that component's object.</summary>
 	static object FieldValue(string typeDotField)
 	{
 		int dot = typeDotField.LastIndexOf('.');
-		Type type = FindType(typeDotField.Substring(0, dot));
+		if(dot < 0)
+		{
+			return LiveComponent(typeDotField).GetComponent<Button>();
+		}
+		string typeName = typeDotField.Substring(0, dot);
 		string fieldName = typeDotField.Substring(dot + 1);
 		FieldInfo field = null;
-		for(Type t = type; t != null && field == null; t = t.BaseType)
+		for(Type t = ComponentType(typeName); t != null && field == null; t = t.BaseType)
 		{
 			field = t.GetField(fieldName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
 		}
@@ -178,14 +191,15 @@ public static class Program
 		{
 			throw new ArgumentException("no field " + typeDotField);
 		}
-		return field.GetValue(field.IsStatic ? null : LiveComponent(type));
+		return field.GetValue(field.IsStatic ? null : LiveComponent(typeName));
 	}
 
 	static void Call(string rest)
 	{
 		string[] parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		int dot = parts[0].LastIndexOf('.');
-		Type type = FindType(parts[0].Substring(0, dot));
+		string typeName = parts[0].Substring(0, dot);
+		Type type = ComponentType(typeName);
 		string methodName = parts[0].Substring(dot + 1);
 		string[] args = parts.Skip(1).ToArray();
 		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance)
@@ -204,7 +218,7 @@ public static class Program
 		{
 			values[i] = i < args.Length ? Convert(args[i], parameters[i].ParameterType) : parameters[i].DefaultValue;
 		}
-		object result = method.Invoke(method.IsStatic ? null : LiveComponent(type), values);
+		object result = method.Invoke(method.IsStatic ? null : LiveComponent(typeName), values);
 		if(method.ReturnType != typeof(void))
 		{
 			Console.WriteLine("= " + (result ?? "null"));
@@ -236,7 +250,7 @@ public static class Program
 			return;
 		}
 		UnityEngine.SceneManagement.Scene scene = typeName.Length > 0
-			? LiveComponent(FindType(typeName)).gameObject.scene
+			? LiveComponent(typeName).gameObject.scene
 			: EngineScenes.GetSceneAt(EngineScenes.sceneCount - 1);
 		Console.WriteLine("[" + scene.name + "]");
 		foreach(GameObject root in scene.GetRootGameObjects())

@@ -27,7 +27,7 @@ namespace Tests
 			if(_initialStatics == null)
 			{
 				_initialStatics = new List<KeyValuePair<FieldInfo, object>>();
-				foreach(Type type in typeof(ChefWars.Game).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+				foreach(Type type in typeof(ChefWars.Game).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).Where(t => !t.IsGenericTypeDefinition))
 				{
 					RuntimeHelpers.RunClassConstructor(type.TypeHandle);
 					foreach(FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)

@@ -43,8 +43,8 @@ namespace ChefWars
         private Dictionary<string, Sprite> _postcardSpriteDict;
 
         /// <summary>
-        /// Type and index of the postcard used by SwitchShownPostcard. UpdatePostcardsSection
-        /// overwrites both with the last postcard it lays out for the chef.
+        /// Type and index of the open postcard, used by SwitchShownPostcard. A thumbnail sets both
+        /// when it opens its postcard; the index counts among all received postcards of that type.
         /// </summary>
         private PostcardType _shownPostcardType;
         private int _shownPostcardIndex;
@@ -52,7 +52,7 @@ namespace ChefWars
         public override void ReceiveSceneParameters(SceneParameters sceneParameters)
         {
             // Optional chef id to open on. Null keeps index 0.
-            _chefToShow = GetSceneParameter<string>("chefToShow", sceneParameters);
+            _chefToShow = GetSceneParameter<string>("chefToShow", sceneParameters, true);
         }
 
         private string _chefToShow = null;
@@ -109,7 +109,7 @@ namespace ChefWars
             // The pose sprites are fetched with cache off. The postcard fetch starts only after
             // the poses resolve, so both dictionaries exist before any section is built.
             assetManager
-            .FetchAssets<Sprite>("chef_poses_bundle", poseIds, cache: false)
+            .FetchAssets<Sprite>("chef_poses_bundle", poseIds, cacheAssets: false)
             .Then((Sprite[] sprites) => 
             {
                 _posesSprites = MiscUtils.CreateSpriteDictionary(sprites);
@@ -417,6 +417,9 @@ namespace ChefWars
                     SfxManager sfxManager = Game.GetComponent<SfxManager>();
                     audio.PlayOneShot(sfxManager.GetPreloadedSfx(SfxList.BUTTON_CHOOSE));
 
+                    _shownPostcardType = postcardType;
+                    _shownPostcardIndex = player.receivedPostcards.FindAll(received => received.isAspiration == postcard.isAspiration).IndexOf(postcard);
+
                     SceneSwitcher.ShowPostcardScene(postcard, postcardSprite, borderSprite, chefId, 0, false);
                 });
 
@@ -424,14 +427,10 @@ namespace ChefWars
                 // for normal ones, because gold slots already sit in their container.
                 if(isSpecial)
                 {
-                    _shownPostcardType = PostcardType.GOLD;
-                    _shownPostcardIndex = goldIndex;
                     goldIndex++;    
                 }
                 else 
                 {
-                    _shownPostcardType = PostcardType.NORMAL;
-                    _shownPostcardIndex = normalIndex;                
                     thumbnail.transform.SetParent(postcardsContainer);
                     thumbnail.transform.localScale = new Vector3(1, 1, 1);
                     normalIndex++;

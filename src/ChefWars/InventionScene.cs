@@ -94,7 +94,10 @@ namespace ChefWars
             }
 
             InventoryIcon inventoryIcon = GetInventoryIconById(name);
-            inventoryIcon.Deselect();
+            if (inventoryIcon != null)
+            {
+                inventoryIcon.Deselect();
+            }
 
             int i = 0;
             foreach (SelectedIngredient selectedIngredient in _selectedIngredients)
@@ -130,6 +133,7 @@ namespace ChefWars
             // one.
             _selectedIngredients = new List<SelectedIngredient>();
             UpdateShownSelectedIngredients();
+            UpdateIngredientsList(_availableIngredients);
             UpdatePossibleCount(InventionManager.GetPossibleRecipes(_recipesArray, ConvertSelectedIngredientsToIds(_selectedIngredients), maxPossibleCountLimit).Length);
             GetRecipesToInvent();
         }
@@ -296,7 +300,7 @@ namespace ChefWars
 
                                 localizationManager.GetLocalizedText(localizationTypeId, assetManager).Then(text =>
                                 {
-                                    if (!ingredientTypes.Contains(localizationTypeId))
+                                    if (!ingredientTypes.Contains(text))
                                     {
                                         ingredientTypes.Add(text);
 
@@ -376,7 +380,7 @@ namespace ChefWars
             }
             );
 
-            RewardsScene rewardsScene = RewardsScene.CreateAndShow(onSceneClosed);
+            RewardsScene.CreateAndShow(onSceneClosed);
         }
 
         private Ingredient GetIngredientByName(string name)
@@ -409,7 +413,7 @@ namespace ChefWars
             string[] bundle = { "ingredients_bundle" };
 
             List<InventoryIconData> inventoryIconDataList = new List<InventoryIconData>();
-            Recipe[] possibleRecipes = InventionManager.GetPossibleRecipes(_recipesArray, ConvertSelectedIngredientsToIds(_selectedIngredients), maxPossibleCountLimit);
+            Recipe[] possibleRecipes = InventionManager.GetPossibleRecipes(_recipesArray, ConvertSelectedIngredientsToIds(_selectedIngredients), int.MaxValue);
             List<string> possibleIngredients = new List<string>();
             foreach (Recipe possibleRecipe in possibleRecipes)
             {
@@ -435,7 +439,7 @@ namespace ChefWars
                             {
                                 string trimmedType = ingredientType.Trim();
                                 string localizationTypeId = "INGREDIENT_TYPE_" + trimmedType.ToUpper();
-                                string tagText = ingredientTypeMap[localizationTypeId];
+                                string tagText = ingredientTypeMap.ContainsKey(localizationTypeId) ? ingredientTypeMap[localizationTypeId] : null;
 
                                 if (tagText != null)
                                 {
@@ -603,7 +607,7 @@ namespace ChefWars
                 AssetBundleManager assetManager = Game.GetComponent<AssetBundleManager>();
                 QuestManager questManager = Game.GetComponent<QuestManager>();
                 string[] bundle = { "recipes_bundle" };
-                foreach (Recipe recipeToInvent in _recipesToInvent)
+                foreach (Recipe recipeToInvent in _recipesToInvent.ToArray())
                 {
                     List<Recipe> inventedRecipes = _recipesToInvent;
                     assetManager.FetchAsset<Sprite>(bundle, recipeToInvent.id, true).Then(asset =>
@@ -627,7 +631,7 @@ namespace ChefWars
                         LocalizationManager localizationManager = Game.GetComponent<LocalizationManager>();
                         localizationManager.GetLocalizedTexts(texts, assetManager).Then(localized =>
                         {
-                            NotificationScene.CreateAndShow("<color=#008912FF>" + localized[0], notifString, localized[1], OnInventionSuccessEnded, null, null, asset, audioClip, shouldVibrate: true, darken: true);
+                            NotificationScene.CreateAndShow("<color=#008912FF>" + localized[0], notifString, localized[1], OnInventionSuccessEnded, null, null, asset, audioClip);
                         });
 
                         Player newPlayer = Game.GetComponent<Player>();

@@ -453,8 +453,8 @@ namespace ChefWars
 		}
 
 		/// <summary>
-		/// Handles the item's action button. Equipped items do nothing. Owned themes and skins are
-		/// equipped. Everything else goes to a confirmation and then a purchase.
+		/// Handles the item's action button. Equipped items and owned furniture do nothing. Owned
+		/// themes and skins are equipped. Everything else goes to a confirmation and then a purchase.
 		/// </summary>
 		private void OnBuyButtonClicked(StoreItemButton storeItemButton)
 		{
@@ -480,8 +480,6 @@ namespace ChefWars
 			// ad.
 			if (storeItem.category == "gems")
 			{
-				gemCountString = GetLocalizedCostString(storeItem);
-
 				// Watch Ad
 				if (storeItem.id == "watch_ad")
 				{
@@ -555,6 +553,7 @@ namespace ChefWars
 				}
 				else
 				{
+					gemCountString = GetLocalizedCostString(storeItem);
 					continueWithPurchase = true;
 				}
 			}
@@ -590,7 +589,7 @@ namespace ChefWars
 			}
 			else if (storeItem.category == "furniture")
 			{
-				continueWithPurchase = true;
+				continueWithPurchase = !isItemPurchased;
 			}
 
 			if (continueWithPurchase)
@@ -607,7 +606,7 @@ namespace ChefWars
 
 					NotificationScene.LocalizeThenCreateAndShow(
 						locKeys, locVars,
-						onOkStart: () =>
+						tToCallOnButton1Clicked: () =>
 						{
 							// The purchase runs before the notice scene is unloaded.
 							ContinueWithPurchase(storeItem);
@@ -621,7 +620,7 @@ namespace ChefWars
 
 					NotificationScene.LocalizeThenCreateAndShow(
 						locKeys, null,
-						onOkStart: () =>
+						tToCallOnButton1Clicked: () =>
 						{
 							SceneManager.UnloadScene("NotificationScene");
 							// When gems run short, the player is sent to the gem tab.
@@ -723,6 +722,7 @@ namespace ChefWars
 			else if (storeItem.category == "skins")
 			{
 				SkinManager.PurchaseSkin(splitItemString[0], splitItemString[1]);
+				SkinManager.EquipSkinForChef(splitItemString[0], splitItemString[1]);
 
 				questManager.HandleStoreQuest(storeItem);
 

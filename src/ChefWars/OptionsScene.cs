@@ -202,6 +202,7 @@ namespace ChefWars
                 player.gameOptions.isSoundOn = true;
             }
 
+            player.gameOptions.Initialize();
             Player.Save(player);
             UpdateButton();
         }

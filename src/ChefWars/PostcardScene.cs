@@ -172,7 +172,7 @@ namespace ChefWars
 												delegate (Trinket trinket) {
 													assetManager.FetchAsset<Sprite> (BundleType.TRINKETS_BUNDLE, trinket.image, false).Then (delegate (Sprite tSprite) {
 														NotificationScene.CreateAndShow (
-															"You unlocked a trinkekt!",
+															"You unlocked a trinket!",
 															trinket.description, "OK", null, null, null,
 															tSprite, null, false, true, false
 														);

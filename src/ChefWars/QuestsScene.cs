@@ -104,14 +104,14 @@ namespace ChefWars
 					container = foundTransform.GetComponent<QuestContainer> ();
 					if (quest == null) {
 						container.gameObject.SetActive (false);
-						return;
+						continue;
 					} else {
 						container.gameObject.SetActive (true);
 					}
 				} else {
 					// Instantiate a quest prefab
 					if (quest == null) {
-						return;
+						continue;
 					}
 					container = Instantiate (this.questContainerPrefab);
 					container.name = containerName;
@@ -170,10 +170,8 @@ namespace ChefWars
 			}
 
 			if (player.initialQuestSetup) {
-				// Only the day of the month is compared, so a new quest is added only when today's
-				// day number is higher than the last login's.
-				if (lastLoggedDateTime.Day == Game.GetCurrentDate ().Day
-				    || Game.GetCurrentDate ().Day < lastLoggedDateTime.Day) {
+				// A new quest is added only when today's date is later than the last login's.
+				if (Game.GetCurrentDate ().Date <= lastLoggedDateTime.Date) {
 					return response;
 				}
 			}
@@ -188,6 +186,7 @@ namespace ChefWars
 			Quest[] quests = this.GetQuestsWithFameRange ();
 			for (int i = 0; i < count; i++) {
 				Quest quest = this.GetRandomQuest (quests);
+				if (quest == null) break;
 				response.Add (quest.id);
 				player.ongoingQuests.Add (new OngoingQuest (quest));
 			}
@@ -200,8 +199,8 @@ namespace ChefWars
 			Quest quest = null;
 			QuestManager questManager = Game.GetComponent<QuestManager> ();
 			// Gives up after 999 tries and returns null if every quest drawn is already ongoing.
-			for (int i = 999; i > 0; i--) {
-				Quest randomQuest = quests [(int)(UnityEngine.Random.value * (quests.Length - 2))];
+			for (int i = 999; i > 0 && quests.Length > 0; i--) {
+				Quest randomQuest = quests [UnityEngine.Random.Range (0, quests.Length)];
 				if (!questManager.IsAlreadyOngoing (randomQuest.id)) {
 					quest = randomQuest;
 					break;
@@ -242,7 +241,12 @@ namespace ChefWars
 			if (ongoingQuest.progress >= quest.questQuantity) {
 				bool hasLeveledUp = false;
 				uint curFameLvel = player.currentFameLevel;
+				// The level is recomputed only while onLeveledUp has a listener, so the scene
+				// listens while it adds the reward.
+				Player.ChangedHandler onLeveledUp = delegate { };
+				player.onLeveledUp += onLeveledUp;
 				player.currentFameCount += (uint)quest.rewardFameQuantity;
+				player.onLeveledUp -= onLeveledUp;
 				// The fame level is compared before and after adding fame, which shows whether the
 				// reward caused a level-up.
 				if (curFameLvel != player.currentFameLevel) {

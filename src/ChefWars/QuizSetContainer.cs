@@ -18,7 +18,6 @@ namespace ChefWars
         public TMP_Text categoryLabel;
         public TMP_Text countLabel;
         public Image quizIconImage;
-        public GameObject gemCostContainer;
         public TMP_Text gemCostLabel;
 
         private QuizSet _quizSet;
@@ -29,7 +28,7 @@ namespace ChefWars
         /// </summary>
         public void Setup(QuizSet quizSet, Player player, AssetBundleManager assetManager, bool showCountInProgress)
         {
-            string[] requiredFields = { "quizNameLabel", "categoryLabel", "countLabel", "quizIconImage", "gemCostContainer", "gemCostLabel" };
+            string[] requiredFields = { "quizNameLabel", "categoryLabel", "countLabel", "quizIconImage", "gemCostLabel" };
             MiscUtils.AssertIfNullFields(this, requiredFields);
 
             _quizSet = quizSet;
@@ -52,7 +51,7 @@ namespace ChefWars
 
             // The price shows only until the set is bought.
             gemCostLabel.SetText("<sprite=0> " + quizSet.gemUnlock.ToString());
-            gemCostContainer.SetActive(!IsPurchased(player));
+            gemCostLabel.gameObject.SetActive(!IsPurchased(player));
 
             // The icon comes from one of the bundles the quiz list loads, picked by quizIconType.
             string iconBundle = null;

@@ -141,7 +141,7 @@ namespace ChefWars
                     BundleType.CHEF_ICONS_BUNDLE,
                     BundleType.CHEF_POSES_BUNDLE
                 };
-            var param = new SceneParameters(new { tToCallOnChosenChef, tSelectedChef });
+            var param = new SceneParameters(new { toCallOnChosenChef = tToCallOnChosenChef, selectedChef = tSelectedChef });
             SceneManager.LoadScene("ChefPackingScene", param, CreateBundleLoadingParameter(bundlesToLoad), LoadSceneType.PUSH);
         }
 
@@ -214,7 +214,7 @@ namespace ChefWars
         public static void SwitchToRecipesScene(bool tIsFromTravelModule, UnityAction<PackedItem[]> tToCallOnSceneClosed=null, PackedItem[] tSelectedRecipes=null)
         {
             var bundlesToLoad = new string[]{BundleType.RECIPES_BUNDLE};
-            var param = new SceneParameters(new { tIsFromTravelModule, tToCallOnSceneClosed, tSelectedRecipes });
+            var param = new SceneParameters(new { isFromTravelModule = tIsFromTravelModule, toCallOnSceneClosed = tToCallOnSceneClosed, selectedRecipes = tSelectedRecipes });
             Game.instance.loadingOverlay.Show(true);
             SceneManager.LoadScene("RecipesScene", param, CreateBundleLoadingParameter(bundlesToLoad), LoadSceneType.PUSH);
         }

@@ -214,8 +214,9 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// A blank object named after the field: a child of the owner, or, for a prefab field, an object
-		/// outside every scene (not updated, not found) that Instantiate copies into the scene.
+		/// A blank object named after the field, held in a panel of its own under the owner (a scene nests
+		/// its elements, and the game hides an element's parent to hide the element), or, for a prefab
+		/// field, an object outside every scene (not updated, not found) that Instantiate copies into the scene.
 		/// </summary>
 		static GameObject Placeholder(string name, GameObject owner)
 		{
@@ -223,7 +224,7 @@ namespace UnityEngine
 			{
 				return new GameObject(name, null, true);
 			}
-			return World.NewChild(name, owner);
+			return World.NewChild(name, World.NewChild(name + "Panel", owner));
 		}
 
 		/// <summary>A blank asset of the type (a concrete one for an abstract stand-in class) with that name.</summary>

@@ -1,8 +1,10 @@
-// Stand-in for UnityEngine.UI.Image: keeps the sprite and settings set on it, draws nothing.
+// Stand-in for UnityEngine.UI.Image: keeps the sprite and settings set on it, draws nothing. Its sprite
+// is serialized, so an image of the unwritten scene shows a blank one, as the scene set.
 namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic
     {
+        [SerializeField]
         private Sprite _sprite;
         private bool _preserveAspect;
         private float _fillAmount = 1f;

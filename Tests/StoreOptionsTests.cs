@@ -1,0 +1,227 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ChefWars;
+using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Wellador;
+
+namespace Tests
+{
+	public class StoreOptionsTests
+	{
+		Player _player;
+
+		/// <summary>Boots as the start does, closes the first-run notice and waits for the ads and the store.</summary>
+		[SetUp]
+		public void SetUp()
+		{
+			TestWorld.Reset();
+			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
+			_player = Game.GetComponent<Player>();
+			// A returning player: every tutorial done but the store's.
+			_player.finishedTutorials.AddRange(typeof(TutorialId).GetProperties().Select(p => (string)p.GetValue(null)).Where(id => id != TutorialId.STORE_FIRST_TIME));
+			SceneManager.UnloadScene("NotificationScene");
+			TestWorld.RunUntil(() => Game.GetComponent<AdsManager>().HasLoadedVideo()
+				&& Game.GetComponent<IAPManager>().GetProduct(VirtualGood.GEMS_SMALL) != null);
+		}
+
+		static T Find<T>() where T : Component
+		{
+			return StandIn.AllObjects().Where(o => o != null).SelectMany(o => o.GetComponents<T>()).LastOrDefault();
+		}
+
+		/// <summary>Presses button 1 (OK / Yes) of the notice on top; its root may be hidden by the icon-less layout.</summary>
+		static string PressNotice()
+		{
+			TestWorld.RunUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
+			StandIn.Frame();
+			NotificationScene notice = Find<NotificationScene>();
+			string title = notice.titleLabel.text;
+			notice.button1.onClick.Invoke();
+			StandIn.Frame();
+			StandIn.Frame();
+			return title;
+		}
+
+		static void OpenStore(string tab)
+		{
+			SceneSwitcher.SwitchToItemStoreScene();
+			TestWorld.RunUntil(() => Find<StoreItemButton>() != null && Find<StoreItemButton>().storeItem != null);
+			StandIn.Frame();
+			while(SceneManager.GetTopmostScene() == "TutorialScene")
+			{
+				Find<TutorialScene>().OnNextButtonClicked();
+				StandIn.Frame();
+			}
+			Find<ItemStoreScene>().OnCategoryButtonClicked(tab);
+			StandIn.Frame();
+		}
+
+		static void PressItem(string id)
+		{
+			StandIn.AllObjects().Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<StoreItemButton>())
+				.First(b => b.storeItem != null && b.storeItem.id == id).buyButton.onClick.Invoke();
+			StandIn.Frame();
+		}
+
+		static PlayerSave Saved()
+		{
+			return SaveManager.LoadFromFile<PlayerSave>("player").data;
+		}
+
+		[Test]
+		public void TheFirstVisitGrantsTheTutorialGemsAndBuyingFurnitureTakesThemOnceAndSaves()
+		{
+			OpenStore("furniture");
+			Assert.That(_player.currentGemCount, Is.EqualTo(Game.instance.globalConfig.tutorialGems));
+
+			PressItem("collectible_default_lamp");
+			Assert.That(PressNotice(), Is.EqualTo("Are You Sure?"));
+			Assert.That(_player.currentGemCount, Is.EqualTo(0));
+			Assert.That(Saved().purchasedFurnitures.Select(f => f.id), Does.Contain("collectible_default_lamp"));
+
+			_player.currentGemCount = 100;
+			PressItem("collectible_default_lamp");
+			TestWorld.RunUntil(() => true, 1f);
+			Assert.That(SceneManager.GetTopmostScene(), Is.EqualTo("ItemStoreScene"), "owned furniture asks nothing");
+			Assert.That(_player.currentGemCount, Is.EqualTo(100));
+			Assert.That(_player.purchasedFurnitures.Count(f => f.id == "collectible_default_lamp"), Is.EqualTo(1));
+		}
+
+		[Test]
+		public void AGemPackIsRefusedUnpaidAndGrantsNothing()
+		{
+			OpenStore("gems");
+			uint gems = _player.currentGemCount;
+			PressItem("gems_small");
+			PressNotice();
+			Assert.That(PressNotice(), Is.EqualTo("ERROR!"));
+			Assert.That(_player.currentGemCount, Is.EqualTo(gems));
+			Assert.That(_player.gameOptions.areAdsDisabled, Is.False);
+		}
+
+		[Test]
+		public void APaidGemPackGrantsItsGemsAndTurnsAdsOff()
+		{
+			OpenStore("gems");
+			uint gems = _player.currentGemCount;
+			StandInStoreController.StandInNextPurchaseSucceeds = true;
+			PressItem("gems_small");
+			PressNotice();
+			TestWorld.RunUntil(() => _player.currentGemCount == gems + 100, 2f);
+			Assert.That(Saved().gameOptions.areAdsDisabled, Is.True);
+
+			AdsManager adsManager = Game.GetComponent<AdsManager>();
+			Assert.That(adsManager.CanShowVideoAd(true), Is.False);
+			Assert.That(adsManager.CanShowInterstitial(true), Is.False);
+		}
+
+		[Test]
+		public void AnAdWatchedInTheStoreGrantsTheAdRewardGems()
+		{
+			OpenStore("gems");
+			uint gems = _player.currentGemCount;
+			PressItem("watch_ad");
+			Assert.That(PressNotice(), Is.EqualTo("Thank You!"));
+			Assert.That(_player.currentGemCount, Is.EqualTo(gems + (uint)Game.instance.globalConfig.adRewardGems));
+			Assert.That(Saved().currentGemCount, Is.EqualTo(_player.currentGemCount));
+		}
+
+		[Test]
+		public void AVideoAdPromptPaysAndTheNextWaitsTheAdGap()
+		{
+			AdsManager adsManager = Game.GetComponent<AdsManager>();
+			adsManager.PromptVideoAd(false);
+			Assert.That(PressNotice(), Is.EqualTo("Free Gems"));
+			Assert.That(PressNotice(), Is.EqualTo("Thank You!"));
+			Assert.That(_player.currentGemCount, Is.EqualTo((uint)Game.instance.globalConfig.adRewardGems));
+
+			TestWorld.RunUntil(() => adsManager.HasLoadedVideo(), 10f);
+			adsManager.PromptVideoAd(false);
+			StandIn.Frame();
+			Assert.That(SceneManager.GetTopmostScene(), Is.EqualTo("MainScene"));
+			StandIn.RunSeconds(Game.instance.globalConfig.adGapMinutes * 60 - 10);
+			Assert.That(adsManager.CanShowVideoAd(), Is.False);
+			StandIn.RunSeconds(11);
+			Assert.That(adsManager.CanShowVideoAd(), Is.True);
+		}
+
+		[Test]
+		public void TooFewGemsAreRefusedAndLeadToTheGemsTab()
+		{
+			OpenStore("rooms");
+			PressItem("collectible_kindergarten_bg");
+			Assert.That(PressNotice(), Is.EqualTo("Not Enough Gems"));
+			Assert.That(_player.currentGemCount, Is.EqualTo(Game.instance.globalConfig.tutorialGems));
+			Assert.That(_player.HasPurchasedTheme("collectible_kindergarten_bg"), Is.False);
+			Assert.That(Find<ItemStoreScene>().noteLabel.text, Does.Contain("ads"));
+		}
+
+		[Test]
+		public void EquippingAnOwnedThemeOrSkinCostsNothingAndRebuildsTheBase()
+		{
+			_player.purchasedThemes.Add(new BaseTheme("collectible_forest_bg"));
+			SkinManager.PurchaseSkin("antoine", "summer");
+			OpenStore("rooms");
+			PressItem("collectible_forest_bg");
+			Find<ItemStoreScene>().OnCategoryButtonClicked("skins");
+			PressItem("antoine_summer");
+			Assert.That(_player.currentActiveTheme, Is.EqualTo("forest"));
+			Assert.That(SkinManager.GetEquippedSkinForChef("antoine"), Is.EqualTo("summer"));
+			Assert.That(_player.currentGemCount, Is.EqualTo(Game.instance.globalConfig.tutorialGems));
+
+			Find<ItemStoreScene>().OnCloseButtonClicked();
+			TestWorld.RunUntil(() => Find<ItemStoreScene>() == null && SceneManager.GetCurrentSceneName() == "BaseScene");
+			Assert.That(Saved().currentActiveTheme, Is.EqualTo("forest"));
+		}
+
+		static OptionsScene OpenOptions()
+		{
+			SceneSwitcher.SwitchToOptionsScene();
+			TestWorld.RunUntil(() => SceneManager.GetTopmostScene() == "OptionsScene");
+			StandIn.Frame();
+			return Find<OptionsScene>();
+		}
+
+		[Test]
+		public void ChoosingTheSecondLanguageChangesTheLabelIsSavedAndRetranslatesTheRecords()
+		{
+			OptionsScene options = OpenOptions();
+			Assert.That(options.languageDropdown.mainLabel.text, Is.EqualTo("English"));
+			options.languageDropdown.items[1].GetComponent<Button>().onClick.Invoke();
+			Assert.That(options.languageDropdown.mainLabel.text, Is.EqualTo("简体中文"));
+			Assert.That(Saved().gameOptions.selectedLanguage, Is.EqualTo("zhCN"));
+
+			options.OnCloseButtonClicked();
+			TestWorld.RunUntil(() => SceneManager.GetCurrentSceneName() == "BaseScene");
+			string name = null;
+			Game.instance.storeRecords.GetRecordById("watch_ad").MatchSome(r => name = r.name);
+			Assert.That(name, Is.EqualTo("免费宝石"));
+		}
+
+		[Test]
+		public void TheSoundButtonTurnsSoundOffAndOn()
+		{
+			OptionsScene options = OpenOptions();
+			options.OnSoundButtonClicked();
+			Assert.That(Game.GetComponent<AudioSource>().volume, Is.EqualTo(0f));
+			Assert.That(Saved().gameOptions.isSoundOn, Is.False);
+			options.OnSoundButtonClicked();
+			Assert.That(Game.GetComponent<AudioSource>().volume, Is.EqualTo(1f));
+		}
+
+		[Test]
+		public void ClearingSavesRemovesTheSaveFiles()
+		{
+			Player.Save(_player, true);
+			OptionsScene options = OpenOptions();
+			options.OnClearSavesButtonClicked();
+			Assert.That(PressNotice(), Is.EqualTo("Clear Saves"));
+			Assert.That(File.Exists(Path.Combine(TestWorld.saveFolder, "player.mck")), Is.False);
+			Assert.That(File.Exists(Path.Combine(TestWorld.saveFolder, "cloud", "player")), Is.False);
+		}
+	}
+}
