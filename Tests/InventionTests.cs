@@ -63,7 +63,7 @@ namespace Tests
 			Player player = Boot(StartIngredients);
 			bool closed = false;
 			InventionScene scene = OpenInvention(() => closed = true);
-			Assert.That(scene.possibleCountLabel.text, Is.EqualTo("4"));
+			Assert.That(scene.possibleCountLabel.text, Is.EqualTo(Game.instance.recipeJsonRecords.GetRecordsCount().ToString()), "every recipe");
 
 			Press("Tomato");
 			Press("Basil");
@@ -118,7 +118,7 @@ namespace Tests
 			Assert.That(Live<InventionSelectedIcon>().Count, Is.EqualTo(3));
 			scene.ClearAllSelected();
 			Assert.That(Live<InventionSelectedIcon>(), Is.Empty);
-			Assert.That(scene.possibleCountLabel.text, Is.EqualTo("4"));
+			Assert.That(scene.possibleCountLabel.text, Is.EqualTo(Game.instance.recipeJsonRecords.GetRecordsCount().ToString()), "every recipe");
 			Assert.That(Shown<InventoryIcon>(icon => icon.inventoryIconData.isSelected || icon.inventoryIconData.isDisabled), Is.Empty);
 		}
 
@@ -204,7 +204,7 @@ namespace Tests
 			SceneSwitcher.SwitchToRecipesScene(false);
 			TestWorld.RunUntil(() => Live<RecipesScene>().Count > 0 && Live<RecipesScene>()[0].nameLabel.text == "Bruschetta");
 			RecipesScene scene = Live<RecipesScene>()[0];
-			Assert.That(scene.sceneTitle.text, Does.StartWith("Recipes").And.Contain("(2/4)"));
+			Assert.That(scene.sceneTitle.text, Does.StartWith("Recipes").And.Contain("(2/" + Game.instance.recipeJsonRecords.GetRecordsCount() + ")"));
 
 			Press("egg_fried_rice");
 			Assert.That(scene.nameLabel.text, Is.EqualTo("Egg Fried Rice"));
@@ -224,7 +224,7 @@ namespace Tests
 			SceneSwitcher.SwitchToIngredientsScene(null);
 			TestWorld.RunUntil(() => Live<IngredientsScene>().Count > 0 && Live<InventoryIcon>().Count == 2);
 			IngredientsScene scene = Live<IngredientsScene>()[0];
-			Assert.That(scene.sceneTitle.text, Does.StartWith("Ingredients").And.Contain("(2/8)"));
+			Assert.That(scene.sceneTitle.text, Does.StartWith("Ingredients").And.Contain("(2/" + Game.instance.ingredientJsonRecords.GetRecordsCount() + ")"));
 
 			Press("shrimp");
 			Assert.That(scene.nameLabel.text, Is.EqualTo("Shrimp"));
