@@ -783,7 +783,7 @@ namespace ChefWars
             // Otherwise the trivia answer is used.
             if(currentQuiz.hintsPurchased >= 3)
             {
-                if (!string.IsNullOrEmpty(currentQuiz.ingrAnswer) || !string.IsNullOrEmpty(currentQuiz.dishAnswer))
+                if (currentQuiz.ingrAnswer != string.Empty || currentQuiz.dishAnswer != string.Empty)
                 {
                     if(currentQuiz.ingrAnswer != null && currentQuiz.ingrAnswer != string.Empty)
                     {
