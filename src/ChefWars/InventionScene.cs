@@ -413,7 +413,7 @@ namespace ChefWars
             string[] bundle = { "ingredients_bundle" };
 
             List<InventoryIconData> inventoryIconDataList = new List<InventoryIconData>();
-            Recipe[] possibleRecipes = InventionManager.GetPossibleRecipes(_recipesArray, ConvertSelectedIngredientsToIds(_selectedIngredients), int.MaxValue);
+            Recipe[] possibleRecipes = InventionManager.GetPossibleRecipes(_recipesArray, ConvertSelectedIngredientsToIds(_selectedIngredients), maxPossibleCountLimit);
             List<string> possibleIngredients = new List<string>();
             foreach (Recipe possibleRecipe in possibleRecipes)
             {
