@@ -74,7 +74,8 @@ public static class Program
 				StandIn.Frame();
 				break;
 			case "click":
-				((Button)FieldValue(rest)).onClick.Invoke();
+				object pressed = FieldValue(rest);
+				(pressed as Button ?? ((Component)pressed).GetComponent<Button>()).onClick.Invoke();
 				StandIn.Frame();
 				break;
 			case "type":
@@ -172,13 +173,13 @@ public static class Program
 		return FindType(typeName.Split('#')[0]);
 	}
 
-	/// <summary>"Type.field" (Type may be "Type#n"), or just "Type#n": the Button on that component's object.</summary>
+	/// <summary>"Type.field" (Type may be "Type#n"), or just "Type#n": the component itself.</summary>
 	static object FieldValue(string typeDotField)
 	{
 		int dot = typeDotField.LastIndexOf('.');
 		if(dot < 0)
 		{
-			return LiveComponent(typeDotField).GetComponent<Button>();
+			return LiveComponent(typeDotField);
 		}
 		string typeName = typeDotField.Substring(0, dot);
 		string fieldName = typeDotField.Substring(dot + 1);
