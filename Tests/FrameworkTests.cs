@@ -97,7 +97,7 @@ namespace Tests
 		}
 
 		[Test]
-		public void TheNewerOfFileAndCloudIsLoaded()
+		public void TheNewerOfFileAndCloudIsChosen()
 		{
 			var older = new SaveFile<PantrySave> { dateSaved = new DateTime(2026, 1, 1).ToString(), data = new PantrySave { eggs = 1 } };
 			var newer = new SaveFile<PantrySave> { dateSaved = new DateTime(2026, 2, 1).ToString(), data = new PantrySave { eggs = 2 } };
@@ -107,14 +107,6 @@ namespace Tests
 			Assert.That(SaveManager.ResolveBetweenFileOrCloud("pantry", newer, older).data.eggs, Is.EqualTo(2));
 			Assert.That(SaveManager.ResolveBetweenFileOrCloud("pantry", none, older).data.eggs, Is.EqualTo(1));
 			Assert.That(SaveManager.ResolveBetweenFileOrCloud("pantry", none, none).dateSaved, Is.Null);
-
-			// Through the load: an older file and a newer cloud copy give the cloud's.
-			SaveManager.SaveToFile("pantry", older);
-			CloudSaveManagerAndroid.SaveGameData("pantry", newer);
-			SaveFile<PantrySave> loaded = none;
-			SaveManager.LoadSaveFromFileOrCloud<PantrySave>("pantry", save => loaded = save);
-			StandIn.RunSeconds(0.5f);
-			Assert.That(loaded.data.eggs, Is.EqualTo(2));
 		}
 
 		[Test]

@@ -23,7 +23,6 @@ namespace Tests
 
 		public static void Reset(bool keepSaves = false)
 		{
-			StandIn.Reset(1);
 			if(_initialStatics == null)
 			{
 				_initialStatics = new List<KeyValuePair<FieldInfo, object>>();
@@ -47,6 +46,7 @@ namespace Tests
 				}
 				initial.Key.SetValue(null, value);
 			}
+			StandIn.Reset(1);
 			if(keepSaves)
 			{
 				return;
