@@ -18,14 +18,7 @@ namespace Tests
 		{
 			TestWorld.Reset();
 			TestWorld.BootUntil(() => Game.instance != null && Game.instance.loadingOverlay != null);
-			var assetManager = Game.GetComponent<AssetBundleManager>();
-			bool ready = false;
-			assetManager.LoadAssetBundle("ingredients_bundle")
-				.Then(bundle => assetManager.LoadAssetBundle("recipes_bundle"))
-				.Then(bundle => Game.instance.LoadIngredientRecord())
-				.Then(() => Game.instance.LoadRecipeRecord())
-				.Then(() => ready = true);
-			TestWorld.RunUntil(() => ready);
+			TestWorld.LoadIngredientsAndRecipes();
 			SceneManager.UnloadScene("NotificationScene");
 			var player = Game.GetComponent<Player>();
 			player.unlockedIngredients = new List<string>(ingredients);

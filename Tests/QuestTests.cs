@@ -111,14 +111,7 @@ namespace Tests
 			Hold(player, "invent_any_2");
 			player.ongoingQuests.Add(new OngoingQuest(new Quest { id = "invent_italian_1", questType = "invent_geo", questConditional = "italian", questQuantity = 1 }));
 			player.ongoingQuests.Add(new OngoingQuest(new Quest { id = "invent_main_1", questType = "invent_type", questConditional = "main", questQuantity = 1 }));
-			var assetManager = Game.GetComponent<AssetBundleManager>();
-			bool ready = false;
-			assetManager.LoadAssetBundle("ingredients_bundle")
-				.Then(bundle => assetManager.LoadAssetBundle("recipes_bundle"))
-				.Then(bundle => Game.instance.LoadIngredientRecord())
-				.Then(() => Game.instance.LoadRecipeRecord())
-				.Then(() => ready = true);
-			TestWorld.RunUntil(() => ready);
+			TestWorld.LoadIngredientsAndRecipes();
 			player.unlockedIngredients = new System.Collections.Generic.List<string> { "tomato", "basil", "garlic" };
 			player.finishedTutorials.Add(TutorialId.INVENT_FIRST_TIME);
 

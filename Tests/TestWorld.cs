@@ -63,6 +63,19 @@ namespace Tests
 			RunUntil(condition, maxSeconds);
 		}
 
+		/// <summary>Loads what the base scene would for invention: the ingredient and recipe bundles and records.</summary>
+		public static void LoadIngredientsAndRecipes()
+		{
+			var assetManager = ChefWars.Game.GetComponent<Wellador.AssetBundleManager>();
+			bool ready = false;
+			assetManager.LoadAssetBundle("ingredients_bundle")
+				.Then(bundle => assetManager.LoadAssetBundle("recipes_bundle"))
+				.Then(bundle => ChefWars.Game.instance.LoadIngredientRecord())
+				.Then(() => ChefWars.Game.instance.LoadRecipeRecord())
+				.Then(() => ready = true);
+			RunUntil(() => ready);
+		}
+
 		public static void RunUntil(Func<bool> condition, float maxSeconds = 20f)
 		{
 			for(float t = 0; t < maxSeconds && !condition(); t += 1f / 30f)
