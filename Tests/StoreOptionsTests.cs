@@ -214,14 +214,19 @@ namespace Tests
 		}
 
 		[Test]
-		public void ClearingSavesRemovesTheSaveFiles()
+		public void ClearingSavesStartsOverAsANewPlayerThatTheNextSaveKeeps()
 		{
-			Player.Save(_player, true);
+			_player.IncreaseGems(7);
+			_player.unlockedRecipes.Add("bruschetta");
 			OptionsScene options = OpenOptions();
 			options.OnClearSavesButtonClicked();
 			Assert.That(PressNotice(), Is.EqualTo("Clear Saves"));
-			Assert.That(File.Exists(Path.Combine(TestWorld.saveFolder, "player.mck")), Is.False);
-			Assert.That(File.Exists(Path.Combine(TestWorld.saveFolder, "cloud", "player")), Is.False);
+			TestWorld.RunUntil(() => SceneManager.GetTopmostScene() == "TutorialScene");
+			Player.Save(Game.GetComponent<Player>());
+			Assert.That(Saved().currentGemCount, Is.EqualTo(0));
+			Assert.That(Saved().unlockedRecipes, Is.Empty);
+			Assert.That(Saved().finishedTutorials, Is.Empty);
+			Assert.That(Saved().unlockedChefs, Is.EqualTo(new[] { "antoine" }));
 		}
 	}
 }

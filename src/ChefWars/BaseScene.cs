@@ -414,8 +414,6 @@ public class BaseScene : SceneComponent
                         bgmManager.PlayNextBgm();
                     }
                 
-                    chefCountLabel.text = player.unlockedChefs.Count.ToString() + " / " + Game.instance.chefRecords.GetRecordsCount();
-                    ingredientCountLabel.text = player.unlockedIngredients.Count.ToString() + " / " + Game.instance.ingredientJsonRecords.GetRecordsCount();
                     UpdateCountLabels();
 
                     // Both are set in earlier steps of the chain. This guards a scene that is set
@@ -621,6 +619,8 @@ public class BaseScene : SceneComponent
     {
         var player = Game.GetComponent<Player>();
 
+        chefCountLabel.text = player.unlockedChefs.Count.ToString() + " / " + Game.instance.chefRecords.GetRecordsCount();
+        ingredientCountLabel.text = player.unlockedIngredients.Count.ToString() + " / " + Game.instance.ingredientJsonRecords.GetRecordsCount();
         recipeCountLabel.text = player.unlockedRecipes.Count.ToString() + " / " + Game.instance.recipeJsonRecords.GetRecordsCount();
 
         float progressPercentage = ProgressScene.ComputeProgressPercentage();

@@ -92,7 +92,8 @@ namespace ChefWars
         }
 
         /// <summary>
-        /// Deletes the local save files. The cloud copies are cleared by the caller.
+        /// Deletes the local save files, then starts the running game over as a new player. The
+        /// cloud copies are cleared by the caller.
         /// </summary>
         public void ClearSaves()
         {
@@ -103,6 +104,16 @@ namespace ChefWars
 
             // The confirmation popup's OK ends here; its callback replaced the popup's own close.
             SceneManager.UnloadScene("NotificationScene");
+
+            // The live Player is loaded from an empty save, so none of the old progress can be
+            // saved back, and is then set up as on a first run before the base is built again.
+            Player player = GetComponent<Player>();
+            SaveManager.GetFieldsToCopy<PlayerSave>().Match(
+                fields => SaveManager.CopyFields(new PlayerSave(), player, fields),
+                () => DebugOverlay.LogError("Game: Could not get the fields of PlayerSave."));
+            player.HandleNullFields();
+            player.Initialize(storeRecords);
+            SceneSwitcher.SwitchToBaseScene(null, true);
         }
 
         #region Records

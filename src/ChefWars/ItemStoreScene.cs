@@ -722,7 +722,6 @@ namespace ChefWars
 			else if (storeItem.category == "skins")
 			{
 				SkinManager.PurchaseSkin(splitItemString[0], splitItemString[1]);
-				SkinManager.EquipSkinForChef(splitItemString[0], splitItemString[1]);
 
 				questManager.HandleStoreQuest(storeItem);
 

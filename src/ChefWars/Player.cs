@@ -642,10 +642,6 @@ namespace ChefWars
 		}
         void HandleLevelingUp(uint previousFamePoints, uint currentFamePoints)
         {
-            // With no onLeveledUp subscriber the level is never recomputed, so fame can grow
-            // without _currentFameLevel following it.
-            if (onLeveledUp == null) return;
-
             JsonRecord<FameLevel> flRecords = Game.instance.fameLevelRecords;
             FameLevel prevFL = FameLevel.GetFameLevelWithAmount(flRecords, previousFamePoints);
             FameLevel currFL = FameLevel.GetFameLevelWithAmount(flRecords, currentFamePoints);
@@ -659,7 +655,8 @@ namespace ChefWars
             // Writes the backing field directly, so the minimum-of-1 clamp in the currentFameLevel
             // setter is bypassed; the value here comes from a parsed record id.
             _currentFameLevel = (uint)currFameLevel;
-            onLeveledUp(_currentFameLevel);
+            if (onLeveledUp != null)
+                onLeveledUp(_currentFameLevel);
 
             GameAnalyticsSDK.GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GAProgressionStatus.Complete, "FameLevel", _currentFameLevel.ToString());
         }

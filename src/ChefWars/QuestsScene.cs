@@ -241,12 +241,7 @@ namespace ChefWars
 			if (ongoingQuest.progress >= quest.questQuantity) {
 				bool hasLeveledUp = false;
 				uint curFameLvel = player.currentFameLevel;
-				// The level is recomputed only while onLeveledUp has a listener, so the scene
-				// listens while it adds the reward.
-				Player.ChangedHandler onLeveledUp = delegate { };
-				player.onLeveledUp += onLeveledUp;
 				player.currentFameCount += (uint)quest.rewardFameQuantity;
-				player.onLeveledUp -= onLeveledUp;
 				// The fame level is compared before and after adding fame, which shows whether the
 				// reward caused a level-up.
 				if (curFameLvel != player.currentFameLevel) {

@@ -664,8 +664,11 @@ namespace ChefWars
         /// </summary>
         private void OnContinuedHintPurchase(Player player, QuizQuestion currentQuiz, uint gemCost)
         {
-            // OnHintButtonClicked checked that the balance covers the cost.
-            player.currentGemCount -= gemCost;
+            // Gems are subtracted only when the balance is above zero at confirm time.
+            if (player.currentGemCount > 0)
+            {
+                player.currentGemCount -= gemCost;
+            }
 
             var sfxManager = Game.GetComponent<SfxManager>();
             var audioSource = Game.GetComponent<AudioSource>();

@@ -267,6 +267,7 @@ namespace ChefWars
                 "fame3",
                 "fame5",
                 "fame9",
+                "fame10"
             };
             TutorialManager tutorialManager = Game.GetComponent<TutorialManager>();
             // A video ad is offered only once all of these fame tutorials are finished.
