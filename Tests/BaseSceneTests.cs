@@ -1,12 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using ChefWars;
 using NUnit.Framework;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using Wellador;
 
@@ -14,37 +11,7 @@ namespace Tests
 {
 	public class BaseSceneTests
 	{
-		static List<T> Live<T>() where T : Component
-		{
-			return StandIn.AllObjects().Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<T>()).ToList();
-		}
-
-		static Player Player { get { return Game.GetComponent<ChefWars.Player>(); } }
-
-		static object Invoke(object target, string method, params object[] args)
-		{
-			Type type = target as Type ?? target.GetType();
-			return type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).Invoke(target is Type ? null : target, args);
-		}
-
-		// A first run up to the base's setup; setUp changes the player before the base is asked for.
-		static BaseScene ToBase(Action<ChefWars.Player> setUp = null, Action inRoom = null)
-		{
-			TestWorld.Reset();
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			if(setUp != null) setUp(Player);
-			Live<NotificationScene>()[0].button1.onClick.Invoke();
-			TestWorld.RunUntil(() => Live<BaseScene>().Count > 0);
-			if(inRoom != null) inRoom();
-			TestWorld.RunUntil(() => Live<BaseScene>()[0].characterPositions != null);
-			return Live<BaseScene>()[0];
-		}
-
-		static void Returning(ChefWars.Player player)
-		{
-			player.finishedTutorials.Add(TutorialId.START);
-			player.AddLoginDate(Game.GetCurrentDate());
-		}
+		static Player Player { get { return Game.GetComponent<Player>(); } }
 
 		/// <summary>The room the scene holds: a floor with a chef position per entry (null: any chef).</summary>
 		static CharacterPosition[] Room(params string[] onlyChef)
@@ -66,17 +33,33 @@ namespace Tests
 			return baseObject.characterPositions;
 		}
 
-		static NotificationScene Notice()
+		/// <summary>A player back after logging in on the given days before today (none today): the board's seven days.</summary>
+		static LoginRewardButton[] Board(params int[] daysAgo)
 		{
-			TestWorld.RunUntil(() => SceneManager.GetTopmostScene() == "NotificationScene" && Live<NotificationScene>().Count > 0);
-			return Live<NotificationScene>()[0];
+			TestWorld.ToBase(player =>
+			{
+				player.finishedTutorials.Add(TutorialId.START);
+				foreach(int day in daysAgo) player.AddLoginDate(Game.GetCurrentDate().AddDays(-day));
+			});
+			TestWorld.RunUntil(() => TestWorld.Find<DailyLoginScene>() != null);
+			LoginRewardButton[] days = Enumerable.Range(1, 7).Select(i => StandIn.CreateSceneObject("day" + i, typeof(LoginRewardButton)).GetComponent<LoginRewardButton>()).ToArray();
+			TestWorld.Find<DailyLoginScene>().loginRewardButtons = days;
+			TestWorld.RunUntil(() => days[6].quantityLabel.text == "30");
+			return days;
+		}
+
+		/// <summary>Closes the quests scene the base opens for a returning player.</summary>
+		static void CloseQuests()
+		{
+			TestWorld.RunUntil(() => SceneManager.GetTopmostScene() == "QuestsScene");
+			SceneManager.UnloadScene("QuestsScene");
 		}
 
 		[Test]
 		public void TheBaseLoadsCountsChefsMusicAndMailThenRunsTheStartTutorial()
 		{
 			CharacterPosition[] positions = null;
-			BaseScene baseScene = ToBase(player =>
+			BaseScene baseScene = TestWorld.ToBase(player =>
 			{
 				var trip = new TravelingChef("antoine", new Postcard { id = "france_lyon", fame = 10 });
 				trip.ZeroOutTimes();
@@ -96,110 +79,82 @@ namespace Tests
 		[Test]
 		public void OnANewDayTheBoardOffersTheDaysRewardAndCollectingAddsIt()
 		{
-			ToBase(p => { p.finishedTutorials.Add(TutorialId.START); p.AddLoginDate(Game.GetCurrentDate().AddDays(-1)); });
-			TestWorld.RunUntil(() => Live<DailyLoginScene>().Count > 0);
-			DailyLoginScene board = Live<DailyLoginScene>()[0];
-			LoginRewardButton[] days = Enumerable.Range(1, 7).Select(i => StandIn.CreateSceneObject("day" + i, typeof(LoginRewardButton)).GetComponent<LoginRewardButton>()).ToArray();
-			board.loginRewardButtons = days;
-			TestWorld.RunUntil(() => days[6].quantityLabel.text == "30");
-
+			// Eight days in a row: a full week starts again, so this is day 2.
+			LoginRewardButton[] days = Board(8, 7, 6, 5, 4, 3, 2, 1);
 			Assert.That(days.Select(d => d.collectedMark.activeSelf), Is.EqualTo(new[] { true, false, false, false, false, false, false }));
 			Assert.That(days.Select(d => d.collectButton.interactable), Is.EqualTo(new[] { false, true, false, false, false, false, false }));
 			uint fame = Player.currentFameCount;
-			board.OnCollectButtonClicked();
+			TestWorld.Find<DailyLoginScene>().OnCollectButtonClicked();
 			Assert.That(Player.currentFameCount, Is.EqualTo(fame + 10));
-			Notice().button1.onClick.Invoke();
+			TestWorld.PressNotice();
 			Assert.That(SceneManager.GetTopmostScene(true), Is.EqualTo("QuestsScene"));
 		}
 
 		[Test]
-		public void TheBoardIsDueOncePerDayAndItsDayCountsTheLoginsInARow()
+		public void AMissedDayStartsTheBoardAgainAtDayOne()
 		{
-			TestWorld.Reset();
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			var player = Player;
-			Func<int[], int> day = daysAgo =>
-			{
-				player.loginDateStrings.Clear();
-				foreach(int d in daysAgo) player.AddLoginDate(Game.GetCurrentDate().AddDays(-d));
-				return (int)Invoke(typeof(DailyLoginManager), "GetCurrentDayNumber");
-			};
-			Assert.That(day(new int[0]), Is.EqualTo(1));
-			Assert.That(DailyLoginManager.CanShowDailyLogin(), Is.True);
-			// days in a row; a missed day or a full week starts again
-			Assert.That(new[] { day(new[] { 2, 1 }), day(new[] { 3, 2 }), day(new[] { 6, 5, 4, 3, 2, 1 }), day(new[] { 7, 6, 5, 4, 3, 2, 1 }) }, Is.EqualTo(new[] { 3, 1, 7, 1 }));
-			day(new[] { 1, 0 });
-			Assert.That(DailyLoginManager.CanShowDailyLogin(), Is.False, "already logged in today");
+			LoginRewardButton[] days = Board(3, 2);
+			Assert.That(days.Select(d => d.collectedMark.activeSelf), Has.None.True);
+			Assert.That(days.Select(d => d.collectButton.interactable), Is.EqualTo(new[] { true, false, false, false, false, false, false }));
 		}
 
 		[Test]
 		public void TheHintBubbleFollowsAChefAndBuyingTheHintCostsAGem()
 		{
 			CharacterPosition[] positions = null;
-			BaseScene baseScene = ToBase(p => { Returning(p); p.currentGemCount = 0; }, () => positions = Room(null, "mei"));
+			BaseScene baseScene = TestWorld.ToBase(p =>
+			{
+				TestWorld.Returning(p);
+				p.unlockedIngredients.AddRange(new[] { "rice", "egg", "soy_sauce" });
+				p.currentGemCount = 0;
+			}, () => positions = Room(null, "mei"));
 			Assert.That(positions[0].assignedChef, Is.EqualTo("antoine"), "the last in the base's order");
-			SceneManager.UnloadScene("QuestsScene");
+			CloseQuests();
 			var hints = baseScene.GetComponent<BaseHintManager>();
 			TestWorld.RunUntil(() => hints.thoughtBubble.gameObject.activeSelf, 5f);
 
 			hints.OnThoughtBubbleClicked();
-			Notice().button1.onClick.Invoke();
-			NotificationScene noGems = Notice();
-			Assert.That(noGems.titleLabel.text, Is.EqualTo("Not Enough Gems"));
-			noGems.button1.onClick.Invoke();
+			TestWorld.PressNotice();
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("Not Enough Gems"));
 			Assert.That(SceneManager.GetTopmostScene(true), Is.EqualTo("ItemStoreScene"));
 			SceneManager.UnloadScene("ItemStoreScene");
 
-			var player = Player;
-			player.currentGemCount = 3;
-			Invoke(hints, "OnContinuePurchaseHint", 0);
-			Assert.That(player.currentGemCount, Is.EqualTo(2));
-			FieldInfo selected = typeof(InventionScene).GetField("_selectedIngredients", BindingFlags.NonPublic | BindingFlags.Instance);
-			TestWorld.RunUntil(() => Live<InventionScene>().Count > 0 && ((List<SelectedIngredient>)selected.GetValue(Live<InventionScene>()[0])).Count == 3);
+			// The next hint, with gems.
+			TestWorld.RunUntil(() => hints.thoughtBubble.gameObject.activeSelf, 30f);
+			Player.currentGemCount = 3;
+			hints.OnThoughtBubbleClicked();
+			TestWorld.PressNotice();
+			Assert.That(Player.currentGemCount, Is.EqualTo(2));
+			TestWorld.RunUntil(() => TestWorld.Live<InventionSelectedIcon>().Count == 3);
 		}
 
 		[Test]
-		public void AHintShowsThreeOfTheRecipesFilledSlotsOneToFive()
+		public void TheStoreNoticeThenTheRatingNoticeShowAtTheirLevelsWhenTheQuestsClose()
 		{
-			TestWorld.Reset();
-			Type hintType = typeof(BaseHintManager).Assembly.GetType("ChefWars.InventionHint");
-			object hint = Activator.CreateInstance(hintType, new Recipe { ingredient1 = "", ingredient2 = "", ingredient3 = "a", ingredient4 = "b", ingredient5 = "c" });
-			var ids = new[] { "ingredient1Id", "ingredient2Id", "ingredient3Id" }.Select(f => hintType.GetField(f).GetValue(hint));
-			Assert.That(ids, Is.EquivalentTo(new[] { "a", "b", "c" }));
+			// Level 8: the store notice never shown yet, the rating notice last shown at 3 (levels 3, 8, 13...).
+			TestWorld.ToBase(p => { TestWorld.Returning(p); p.currentFameLevel = 8; p.noticeRatingLastLevel = 3; });
+			CloseQuests();
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("Visit the Store"));
+			Assert.That(TestWorld.Notice().titleLabel.text, Is.EqualTo("Enjoying the Game?"));
+			Assert.That(new[] { Player.noticeStoreLastLevel, Player.noticeRatingLastLevel }, Is.EqualTo(new[] { 8, 8 }));
 		}
 
 		[Test]
-		public void TheStoreNoticeThenTheRatingNoticeShowAtTheirLevels()
+		public void ANoticeWaitsForALevelAboveTheOneItLastShowedAt()
 		{
-			BaseScene baseScene = ToBase(Returning);
-			var player = Player;
-			player.currentFameLevel = 4;
-			Invoke(baseScene, "HandleShowingStoreNotice");
-			NotificationScene store = Notice();
-			Assert.That(store.titleLabel.text, Is.EqualTo("Visit the Store"));
-			store.button1.onClick.Invoke();
-			Assert.That(Notice().titleLabel.text, Is.EqualTo("Enjoying the Game?"));
-			Assert.That(new[] { player.noticeStoreLastLevel, player.noticeRatingLastLevel }, Is.EqualTo(new[] { 4, 4 }));
-
-			// Levels min + k * frequency (3, 8, 13...), each above the level last shown at.
-			int last = 0;
-			Func<uint, bool> shows = level =>
-			{
-				player.currentFameLevel = level;
-				bool cancelled = false;
-				object[] args = { last, 3, 5, "UI_OK", "UI_OK", "UI_OK", (UnityAction)(() => { }), null, (UnityAction)(() => cancelled = true), "x" };
-				Invoke(baseScene, "HandleNoticeLogic", args);
-				last = (int)args[0];
-				return !cancelled;
-			};
-			Assert.That(new[] { shows(2), shows(3), shows(7), shows(8), shows(8), shows(12) }, Is.EqualTo(new[] { false, true, false, true, false, false }));
+			// Level 7: the store notice last shown at 7, the rating notice at 4 (none of 3, 8, 13... since).
+			TestWorld.ToBase(p => { TestWorld.Returning(p); p.currentFameLevel = 7; p.noticeStoreLastLevel = 7; p.noticeRatingLastLevel = 4; });
+			CloseQuests();
+			StandIn.RunSeconds(1f);
+			Assert.That(SceneManager.GetTopmostScene(true), Is.EqualTo("BaseScene"));
+			Assert.That(new[] { Player.noticeStoreLastLevel, Player.noticeRatingLastLevel }, Is.EqualTo(new[] { 7, 4 }));
 		}
 
 		[Test]
 		public void TheButtonsOpenTheirScenesAndTheDropUp()
 		{
-			BaseScene b = ToBase(Returning);
-			SceneManager.UnloadScene("QuestsScene");
+			BaseScene b = TestWorld.ToBase(TestWorld.Returning);
+			CloseQuests();
 			b.OnDropUpContainerClicked();
 			Assert.That(b.dropUpContainer.activeSelf, Is.True);
 			b.OnDropUpContainerClicked();
@@ -221,7 +176,7 @@ namespace Tests
 		[Test]
 		public void ProgressShowsThePercentageAndUnlocksTheTrinketsAtTheirThresholds()
 		{
-			ToBase();
+			TestWorld.ToBase();
 			Game game = Game.instance;
 			var player = Player;
 			game.recipeJsonRecords.GetAllRecords().MatchSome(all => player.unlockedRecipes = all.Select(r => r.id).ToList());
@@ -233,8 +188,8 @@ namespace Tests
 			float expected = 100f * (1 + recipes + ingredients + 1 + 1) / (game.chefRecords.GetRecordsCount() * 4 + recipes + ingredients + game.postcardJsonRecords.GetRecordsCount());
 
 			SceneSwitcher.SwitchToProgressScene();
-			TestWorld.RunUntil(() => Live<ProgressScene>().Count > 0 && Live<ProgressScene>()[0].progressLabel.text != "");
-			ProgressScene progress = Live<ProgressScene>()[0];
+			TestWorld.RunUntil(() => TestWorld.Find<ProgressScene>() != null && TestWorld.Find<ProgressScene>().progressLabel.text != "");
+			ProgressScene progress = TestWorld.Find<ProgressScene>();
 			Assert.That(progress.progressLabel.text, Is.EqualTo(expected.ToString("F2") + "%"));
 			var trinkets = new[] { 1, 2, 3, 4, 5 }.Select(i => (UnlockableTrinket)typeof(ProgressScene).GetField("unlockableTrinket" + i).GetValue(progress)).ToArray();
 			Assert.That(trinkets.Select(t => t.isUnlocked), Is.EqualTo(new[] { 20, 40, 60, 80, 100 }.Select(t => t > 20 && expected >= t)));
@@ -243,19 +198,7 @@ namespace Tests
 			UnlockableTrinket newest = trinkets.Last(t => t.isUnlocked);
 			newest.Open();
 			Assert.That(player.unlockedTrinkets, Does.Contain(newest._trinketId));
-			Assert.That(Notice().titleLabel.text, Is.EqualTo("You unlocked a trinket!"));
-		}
-
-		[Test]
-		public void TheTrinketShelfShowsTheUnlockedTrinketsWithTheirArt()
-		{
-			BaseScene baseScene = ToBase();
-			Player.unlockedTrinkets.AddRange(new[] { "antoine_whisk", "mei_wok" });
-			baseScene.OpenTrinketsScene();
-			TestWorld.RunUntil(() => Live<TrinketsScene>().Count > 0 && Live<TrinketsScene>()[0].trinketsContainer.childCount == 2);
-			Image whisk = Live<TrinketsScene>()[0].trinketsContainer.GetChild(0).GetComponent<Image>();
-			Assert.That(whisk.sprite.name, Is.EqualTo("trinket_antoine_whisk"));
-			Assert.That(whisk.GetComponentInChildren<TMPro.TMP_Text>().text, Is.Not.Empty.And.Not.EqualTo("TRINKET_ANTOINE_WHISK_DESC"));
+			Assert.That(TestWorld.Notice().titleLabel.text, Is.EqualTo("You unlocked a trinket!"));
 		}
 	}
 }

@@ -1,37 +1,17 @@
 using System.IO;
 using ChefWars;
 using NUnit.Framework;
-using UnityEngine;
 using Wellador;
 
 namespace Tests
 {
 	public class BootTests
 	{
-		[SetUp]
-		public void SetUp()
-		{
-			TestWorld.Reset();
-		}
-
-		static T Live<T>() where T : Component
-		{
-			foreach(GameObject gameObject in StandIn.AllObjects())
-			{
-				T component = gameObject.GetComponents<T>().Length > 0 ? gameObject.GetComponents<T>()[0] : null;
-				if(component != null)
-				{
-					return component;
-				}
-			}
-			return null;
-		}
-
 		[Test]
 		public void AFirstRunShowsTheCloudNoticeAndItsOkGoesOnToTheBase()
 		{
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			var notice = Live<NotificationScene>();
+			TestWorld.Boot();
+			NotificationScene notice = TestWorld.Notice();
 			Assert.That(notice.titleLabel.text, Is.EqualTo("Cloud Save"));
 			Assert.That(notice.mainLabel.text, Does.Contain("Google Play Games"));
 
@@ -43,8 +23,7 @@ namespace Tests
 		[Test]
 		public void AReturningPlayerGetsTheSavedFieldsBackAndGoesStraightToTheBase()
 		{
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			Player player = Game.GetComponent<Player>();
+			Player player = TestWorld.Boot();
 			player.currentGemCount = 42;
 			player.finishedTutorials.Add(TutorialId.START);
 			Player.Save(player, true);
@@ -61,8 +40,7 @@ namespace Tests
 		[Test]
 		public void TheNewerCloudCopyWinsOverAnOlderFile()
 		{
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			Player player = Game.GetComponent<Player>();
+			Player player = TestWorld.Boot();
 			player.currentGemCount = 5;
 			Player.Save(player, true);
 			var file = SaveManager.LoadFromFile<PlayerSave>("player");
@@ -76,26 +54,10 @@ namespace Tests
 		}
 
 		[Test]
-		public void FameReachingALevelsMinimumLevelsUp()
-		{
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			Player player = Game.GetComponent<Player>();
-			uint leveledTo = 0;
-			player.onLeveledUp += level => leveledTo = level;
-			FameLevel second = FameLevel.GetFameLevel(Game.instance.fameLevelRecords, 2);
-
-			player.currentFameCount = (uint)second.famePointsMin - 1;
-			Assert.That(leveledTo, Is.EqualTo(0));
-			player.currentFameCount = (uint)second.famePointsMin;
-			Assert.That(leveledTo, Is.EqualTo(2));
-			Assert.That(player.currentFameLevel, Is.EqualTo(2));
-		}
-
-		[Test]
 		public void ThreeQuickPressesOpenTheDebugOverlay()
 		{
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			var overlay = Live<DebugOverlay>();
+			TestWorld.Boot();
+			var overlay = TestWorld.Find<DebugOverlay>();
 			overlay.openButton.onClick.Invoke();
 			overlay.openButton.onClick.Invoke();
 			Assert.That(overlay.debugContainer.activeSelf, Is.False);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using ChefWars;
 using NUnit.Framework;
@@ -18,13 +17,12 @@ namespace Tests
 		/// </summary>
 		static Player Boot()
 		{
-			TestWorld.Reset();
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
+			Player player = TestWorld.Boot();
 			SceneManager.UnloadScene("NotificationScene");
 			bool loaded = false;
 			Game.GetComponent<AssetBundleManager>().LoadAssetBundle("base_scene_bundle").Then(bundle => loaded = true);
 			TestWorld.RunUntil(() => loaded);
-			return Game.GetComponent<Player>();
+			return player;
 		}
 
 		/// <summary>The player holds these quests (set up before, logged in today), with no progress.</summary>
@@ -52,15 +50,9 @@ namespace Tests
 			StandIn.RunSeconds(0.2f);
 		}
 
-		/// <summary>The components of that class, active or not (GetComponent would add one where missing).</summary>
-		static T[] All<T>(bool active = false) where T : Component
-		{
-			return StandIn.AllObjects().Where(o => !active || o.activeInHierarchy).SelectMany(o => o.GetComponents<T>()).ToArray();
-		}
-
 		static QuestContainer[] Shown()
 		{
-			return All<QuestContainer>(true).OrderBy(c => c.name).ToArray();
+			return TestWorld.Live<QuestContainer>().OrderBy(c => c.name).ToArray();
 		}
 
 		static QuestContainer Slot(string title)
@@ -73,19 +65,6 @@ namespace Tests
 			return player.ongoingQuests.Select(q => q.id).ToArray();
 		}
 
-		/// <summary>The notice on top, once loaded (found active or not: its icon holder may hide it).</summary>
-		static NotificationScene Notice()
-		{
-			TestWorld.RunUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			StandIn.Frame();
-			return All<NotificationScene>().Last();
-		}
-
-		static bool Saved(string text)
-		{
-			return Directory.GetFiles(TestWorld.saveFolder, "*", SearchOption.AllDirectories).Any(f => File.ReadAllText(f).Contains(text));
-		}
-
 		[Test]
 		public void AFirstVisitGrantsThreeQuestsWithinTheFameLevelAndShowsThem()
 		{
@@ -96,7 +75,7 @@ namespace Tests
 			Assert.That(Held(player), Has.Length.EqualTo(3).And.Unique.And.SubsetOf(FameLevel1));
 			Assert.That(player.initialQuestSetup, Is.True);
 			Assert.That(player.loginDateStrings, Has.Count.EqualTo(1));
-			Assert.That(Saved(player.ongoingQuests[2].id), Is.True, "saved");
+			Assert.That(TestWorld.Saved(player.ongoingQuests[2].id), Is.True, "saved");
 			Assert.That(shown.Select(c => c.progressLabel.text), Has.All.StartsWith("0 / "));
 			Assert.That(shown.Select(c => c.titleLabel.text), Has.None.StartsWith("QUEST_"), "titles localized");
 
@@ -111,18 +90,18 @@ namespace Tests
 			Hold(player, "invent_any_2");
 			player.ongoingQuests.Add(new OngoingQuest(new Quest { id = "invent_italian_1", questType = "invent_geo", questConditional = "italian", questQuantity = 1 }));
 			player.ongoingQuests.Add(new OngoingQuest(new Quest { id = "invent_main_1", questType = "invent_type", questConditional = "main", questQuantity = 1 }));
-			TestWorld.LoadIngredientsAndRecipes();
+			TestWorld.LoadRecords();
 			player.unlockedIngredients = new System.Collections.Generic.List<string> { "tomato", "basil", "garlic" };
 			player.finishedTutorials.Add(TutorialId.INVENT_FIRST_TIME);
 
 			SceneSwitcher.SwitchToInventionScene(Game.instance.recipeJsonRecords, null, null);
-			TestWorld.RunUntil(() => All<InventoryIcon>(true).Length == 3);
-			foreach(InventoryIcon icon in All<InventoryIcon>(true))
+			TestWorld.RunUntil(() => TestWorld.Live<InventoryIcon>().Count == 3);
+			foreach(InventoryIcon icon in TestWorld.Live<InventoryIcon>())
 			{
 				icon.OnClicked();
 				StandIn.Frame();
 			}
-			All<InventionScene>()[0].OnInventButtonClicked();
+			TestWorld.Find<InventionScene>().OnInventButtonClicked();
 			StandIn.Frame();
 
 			// Bruschetta is an Italian appetizer.
@@ -168,19 +147,19 @@ namespace Tests
 			Assert.That(finished.finishedMark.activeSelf, Is.True);
 
 			finished.button.onClick.Invoke();
-			NotificationScene notice = Notice();
+			NotificationScene notice = TestWorld.Notice();
 			Assert.That(notice.mainLabel.text, Does.Contain("100 fame and 10 gems"));
 			Assert.That(new[] { player.currentFameCount, player.currentGemCount }, Is.EqualTo(new[] { fame + 100, gems + 10 }));
 			Assert.That(player.currentFameLevel, Is.EqualTo(2));
 			Assert.That(Held(player), Is.EqualTo(new[] { "invent_any_2" }));
-			Assert.That(Saved("store_furniture_1"), Is.False, "saved without it");
+			Assert.That(TestWorld.Saved("store_furniture_1"), Is.False, "saved without it");
 
 			notice.button1.onClick.Invoke();
 			TestWorld.RunUntil(() => SceneManager.GetTopmostScene() == "RewardsScene");
-			All<RewardsScene>()[0].OnCloseButtonClicked();
+			TestWorld.Find<RewardsScene>().OnCloseButtonClicked();
 			StandIn.RunSeconds(0.5f);
 			Assert.That(Shown().Select(c => c.titleLabel.text), Is.EqualTo(new[] { "Invent 2 recipes" }));
-			Assert.That(Notice().titleLabel.text, Is.EqualTo("Free Gems"), "the video ad is offered");
+			Assert.That(TestWorld.Notice().titleLabel.text, Is.EqualTo("Free Gems"), "the video ad is offered");
 		}
 
 		[Test]
@@ -190,18 +169,18 @@ namespace Tests
 			Hold(player, "invent_any_2", "store_furniture_1");
 			Open();
 			Slot("Invent 2 recipes").button.onClick.Invoke();
-			NotificationScene notice = Notice();
+			NotificationScene notice = TestWorld.Notice();
 			Assert.That(notice.titleLabel.text, Is.EqualTo("Abandon Quest"));
 			Assert.That(Held(player), Has.Length.EqualTo(2), "only asked");
 
 			notice.button1.onClick.Invoke();
 			StandIn.RunSeconds(0.2f);
 			Assert.That(Held(player), Is.EqualTo(new[] { "store_furniture_1" }));
-			Assert.That(Saved("invent_any_2"), Is.False, "saved without it");
+			Assert.That(TestWorld.Saved("invent_any_2"), Is.False, "saved without it");
 			Assert.That(Shown().Select(c => c.titleLabel.text), Is.EqualTo(new[] { "Buy a piece of furniture" }));
 			// The slot that showed the abandoned quest now answers for the other one only.
 			Shown()[0].button.onClick.Invoke();
-			Assert.That(Notice().titleLabel.text, Is.EqualTo("Abandon Quest"));
+			Assert.That(TestWorld.Notice().titleLabel.text, Is.EqualTo("Abandon Quest"));
 		}
 
 		[Test]
@@ -211,7 +190,7 @@ namespace Tests
 			player.currentFameLevel = 3;
 			Open();
 			Assert.That(Held(player).Intersect(new[] { "invent_any_2" }), Is.Empty, "max 2");
-			QuestsScene scene = All<QuestsScene>()[0];
+			QuestsScene scene = TestWorld.Find<QuestsScene>();
 			Assert.That(scene.GetQuestsWithFameRange().Select(q => q.id), Has.Member("store_skin_1").And.Member("quiz_set_1").And.No.Member("invent_any_2"));
 			player.currentFameLevel = 1;
 			Assert.That(scene.GetQuestsWithFameRange().Select(q => q.id), Is.EquivalentTo(FameLevel1));

@@ -13,20 +13,9 @@ namespace Tests
 	{
 		Player player;
 
-		[SetUp]
-		public void SetUp()
-		{
-			TestWorld.Reset();
-		}
-
-		static T Live<T>() where T : Component
-		{
-			return StandIn.AllObjects().SelectMany(o => o.GetComponents<T>()).FirstOrDefault();
-		}
-
 		static QuizSetContainer Container(int n)
 		{
-			Transform t = Live<QuizListScene>().scrollContentContainer.Find("QuizSetContainer " + n);
+			Transform t = TestWorld.Find<QuizListScene>().scrollContentContainer.Find("QuizSetContainer " + n);
 			return t == null || !t.gameObject.activeSelf ? null : t.GetComponent<QuizSetContainer>();
 		}
 
@@ -38,33 +27,15 @@ namespace Tests
 		/// <summary>Boots to the base as the start does, then opens the quiz list.</summary>
 		void ToQuizList()
 		{
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			Live<NotificationScene>().button1.onClick.Invoke();
-			TestWorld.RunUntil(() => SceneManager.GetCurrentSceneName() == "BaseScene", 5f);
-			StandIn.RunSeconds(1);
-			if(Game.instance.ingredientJsonRecords == null)
-			{
-				// Until the base scene is in the build, what it loads is loaded here.
-				Game.instance.LoadIngredientRecord();
-				Game.instance.LoadRecipeRecord();
-			}
+			TestWorld.ToBase();
 			SceneSwitcher.SwitchToQuizListScene();
-			TestWorld.RunUntil(() => Live<QuizListScene>() != null && Container(1) != null, 5f);
+			TestWorld.RunUntil(() => TestWorld.Find<QuizListScene>() != null && Container(1) != null, 5f);
 			player = Game.GetComponent<Player>();
 		}
 
-		static NotificationScene Notice(string title)
+		static void Press(string title)
 		{
-			TestWorld.RunUntil(() => Live<NotificationScene>() != null && Live<NotificationScene>().titleLabel.text != "", 3f);
-			NotificationScene notice = Live<NotificationScene>();
-			Assert.That(notice.titleLabel.text, Is.EqualTo(title));
-			return notice;
-		}
-
-		static void Press(NotificationScene notice)
-		{
-			notice.button1.onClick.Invoke();
-			StandIn.Frame();
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo(title));
 		}
 
 		static QuizScene Open(int container)
@@ -75,8 +46,8 @@ namespace Tests
 
 		static QuizScene Opened()
 		{
-			TestWorld.RunUntil(() => Live<QuizScene>() != null, 5f);
-			QuizScene quiz = Live<QuizScene>();
+			TestWorld.RunUntil(() => TestWorld.Find<QuizScene>() != null, 5f);
+			QuizScene quiz = TestWorld.Find<QuizScene>();
 			// The scene holds these labels in panels of their own, which QuizScene shows and hides;
 			// the stand-in's placeholders sit on the scene's root object.
 			foreach(TMP_Text label in new[] { quiz.questionLabel, quiz.finalAnswerLabel })
@@ -98,7 +69,7 @@ namespace Tests
 		{
 			player.currentGemCount = 10 + gemsLeft;
 			Container(2).OnClicked();
-			Press(Notice("Unlock Quiz"));
+			Press("Unlock Quiz");
 			return Opened();
 		}
 
@@ -119,8 +90,8 @@ namespace Tests
 
 		static void CloseRewards()
 		{
-			TestWorld.RunUntil(() => Live<RewardsScene>() != null, 3f);
-			Live<RewardsScene>().OnCloseButtonClicked();
+			TestWorld.RunUntil(() => TestWorld.Find<RewardsScene>() != null, 3f);
+			TestWorld.Find<RewardsScene>().OnCloseButtonClicked();
 			StandIn.Frame();
 		}
 
@@ -134,7 +105,7 @@ namespace Tests
 			Assert.That(Container(1).quizIconImage.sprite.name, Is.EqualTo("chef_antoine_portrait"));
 			Assert.That(SceneManager.GetTopmostScene(true), Is.EqualTo("TutorialScene"), "the quiz-list tutorial");
 
-			QuizListScene list = Live<QuizListScene>();
+			QuizListScene list = TestWorld.Find<QuizListScene>();
 			player.currentFameCount = 1500;
 			player.finishedQuizSets.Add("quizset_001");
 			list.ShowCompletedQuizSets();
@@ -148,12 +119,12 @@ namespace Tests
 		public void LeavingTheListWaitsForTheQuizTutorial()
 		{
 			ToQuizList();
-			Live<QuizListScene>().SwitchToBaseScene();
+			TestWorld.Find<QuizListScene>().SwitchToBaseScene();
 			StandIn.RunSeconds(1);
 			Assert.That(SceneManager.GetCurrentSceneName(), Is.EqualTo("QuizListScene"));
 
 			Game.GetComponent<TutorialManager>().MarkAsFinished(TutorialId.QUIZ_FIRST_TIME_END);
-			Live<QuizListScene>().SwitchToBaseScene();
+			TestWorld.Find<QuizListScene>().SwitchToBaseScene();
 			Assert.That(SceneManager.GetCurrentSceneName(), Is.EqualTo("BaseScene"));
 		}
 
@@ -163,7 +134,7 @@ namespace Tests
 			ToQuizList();
 			player.currentGemCount = 9;
 			Container(2).OnClicked();
-			Press(Notice("Not Enough Gems"));
+			Press("Not Enough Gems");
 			Assert.That(player.currentGemCount, Is.EqualTo(9));
 			Assert.That(player.purchasedQuizSets, Is.Empty);
 
@@ -186,8 +157,17 @@ namespace Tests
 			Assert.That(player.HasFinishedQuizQuestion("003_01"), Is.True);
 			Assert.That(player.currentFameLevel, Is.EqualTo(2));
 
+			Assert.That(player.unlockedIngredients, Is.SupersetOf(new[] { "rice", "egg", "soy_sauce" }));
+			Assert.That(player.unlockedChefs, Does.Contain("mei"));
 			StandIn.RunSeconds(1.1f);
 			Assert.That(quiz.quizNumberIndicatorLabel.text, Is.EqualTo("2 / 10"));
+
+			// The quiz scene's level-up listener shows the level's rewards.
+			TestWorld.RunUntil(() => TestWorld.Find<RewardsScene>() != null && TestWorld.Find<RewardsScene>().chefIcon.sprite.name == "chef_mei_portrait");
+			RewardsScene rewards = TestWorld.Find<RewardsScene>();
+			Assert.That(rewards.fameLevelLabel.text, Is.EqualTo("2"));
+			Assert.That(new[] { rewards.ingrIcon1, rewards.ingrIcon2, rewards.ingrIcon3 }.Select(icon => icon.sprite.name), Is.EqualTo(new[] { "rice", "egg", "soy_sauce" }));
+			Assert.That(rewards.ingrIcon4.gameObject.activeSelf, Is.False);
 			CloseRewards();
 			Assert.That(SceneManager.GetTopmostScene(true), Is.EqualTo("TutorialScene"), "the level 2 tutorial");
 		}
@@ -223,12 +203,12 @@ namespace Tests
 			QuizScene quiz = OpenDishes(19);
 			quiz.OnHintButton2Clicked();
 			StandIn.Frame();
-			Assert.That(Live<NotificationScene>(), Is.Null, "out of order");
+			Assert.That(TestWorld.Find<NotificationScene>(), Is.Null, "out of order");
 			for(int i = 1; i <= 3; i++)
 			{
 				typeof(QuizScene).GetMethod("OnHintButton" + i + "Clicked").Invoke(quiz, null);
-				Press(Notice("Buy a Hint"));
-				Press(Notice("Success!"));
+				Press("Buy a Hint");
+				Press("Success!");
 			}
 			Assert.That(player.currentGemCount, Is.EqualTo(4));
 			Assert.That(Current(quiz).hintsPurchased, Is.EqualTo(3));
@@ -236,7 +216,7 @@ namespace Tests
 
 			quiz.OnNextQuizButtonClicked();
 			quiz.OnHintButton1Clicked();
-			Notice("Not Enough Gems");
+			Assert.That(TestWorld.Notice().titleLabel.text, Is.EqualTo("Not Enough Gems"));
 			Assert.That(player.currentGemCount, Is.EqualTo(4));
 			Assert.That(Current(quiz).hintsPurchased, Is.EqualTo(0));
 		}
@@ -256,14 +236,15 @@ namespace Tests
 			Choose(quiz, false);
 			Choose(quiz, true);
 			StandIn.RunSeconds(1);
-			NotificationScene notice = Notice("Congratulations!");
+			NotificationScene notice = TestWorld.Notice();
+			Assert.That(notice.titleLabel.text, Is.EqualTo("Congratulations!"));
 			Assert.That(notice.iconImage.sprite.name, Is.EqualTo("medal_silver"), "100 - 30 fame");
 			Assert.That(player.finishedQuizSets, Is.EqualTo(new[] { "quizset_001" }));
 			Assert.That(player.currentFameCount, Is.EqualTo(970));
 
-			Press(notice);
-			TestWorld.RunUntil(() => Live<QuizListScene>() != null && Container(1) != null, 5f);
-			Live<QuizListScene>().ShowCompletedQuizSets();
+			TestWorld.PressNotice();
+			TestWorld.RunUntil(() => TestWorld.Find<QuizListScene>() != null && Container(1) != null, 5f);
+			TestWorld.Find<QuizListScene>().ShowCompletedQuizSets();
 			Assert.That(Container(1).countLabel.text, Is.EqualTo("10 / 10"));
 		}
 
@@ -276,11 +257,11 @@ namespace Tests
 			StandIn.RunSeconds(1.1f);
 			CloseRewards();
 			quiz.OnHintButton1Clicked();
-			Press(Notice("Buy a Hint"));
-			Press(Notice("Success!"));
+			Press("Buy a Hint");
+			Press("Success!");
 			quiz.answerInputField.StandInTypeAndSubmit("apple");
 			quiz.OnQuizListSceneButtonClicked();
-			TestWorld.RunUntil(() => Live<QuizScene>() == null && Live<QuizListScene>() != null && Container(1) != null, 5f);
+			TestWorld.RunUntil(() => TestWorld.Find<QuizScene>() == null && TestWorld.Find<QuizListScene>() != null && Container(1) != null, 5f);
 			Assert.That(File.Exists(Path.Combine(TestWorld.saveFolder, "quizzes.mck")), Is.True);
 			Assert.That(File.Exists(Path.Combine(TestWorld.saveFolder, "cloud", "quizzes")), Is.True);
 

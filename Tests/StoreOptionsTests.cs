@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using ChefWars;
 using NUnit.Framework;
 using UnityEngine;
@@ -18,9 +17,7 @@ namespace Tests
 		[SetUp]
 		public void SetUp()
 		{
-			TestWorld.Reset();
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			_player = Game.GetComponent<Player>();
+			_player = TestWorld.Boot();
 			// A returning player: every tutorial done but the store's.
 			_player.finishedTutorials.AddRange(typeof(TutorialId).GetProperties().Select(p => (string)p.GetValue(null)).Where(id => id != TutorialId.STORE_FIRST_TIME));
 			SceneManager.UnloadScene("NotificationScene");
@@ -28,42 +25,23 @@ namespace Tests
 				&& Game.GetComponent<IAPManager>().GetProduct(VirtualGood.GEMS_SMALL) != null);
 		}
 
-		static T Find<T>() where T : Component
-		{
-			return StandIn.AllObjects().Where(o => o != null).SelectMany(o => o.GetComponents<T>()).LastOrDefault();
-		}
-
-		/// <summary>Presses button 1 (OK / Yes) of the notice on top; its root may be hidden by the icon-less layout.</summary>
-		static string PressNotice()
-		{
-			TestWorld.RunUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			StandIn.Frame();
-			NotificationScene notice = Find<NotificationScene>();
-			string title = notice.titleLabel.text;
-			notice.button1.onClick.Invoke();
-			StandIn.Frame();
-			StandIn.Frame();
-			return title;
-		}
-
 		static void OpenStore(string tab)
 		{
 			SceneSwitcher.SwitchToItemStoreScene();
-			TestWorld.RunUntil(() => Find<StoreItemButton>() != null && Find<StoreItemButton>().storeItem != null);
+			TestWorld.RunUntil(() => TestWorld.Find<StoreItemButton>() != null && TestWorld.Find<StoreItemButton>().storeItem != null);
 			StandIn.Frame();
 			while(SceneManager.GetTopmostScene() == "TutorialScene")
 			{
-				Find<TutorialScene>().OnNextButtonClicked();
+				TestWorld.Find<TutorialScene>().OnNextButtonClicked();
 				StandIn.Frame();
 			}
-			Find<ItemStoreScene>().OnCategoryButtonClicked(tab);
+			TestWorld.Find<ItemStoreScene>().OnCategoryButtonClicked(tab);
 			StandIn.Frame();
 		}
 
 		static void PressItem(string id)
 		{
-			StandIn.AllObjects().Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<StoreItemButton>())
-				.First(b => b.storeItem != null && b.storeItem.id == id).buyButton.onClick.Invoke();
+			TestWorld.Live<StoreItemButton>().First(b => b.storeItem != null && b.storeItem.id == id).buyButton.onClick.Invoke();
 			StandIn.Frame();
 		}
 
@@ -79,7 +57,7 @@ namespace Tests
 			Assert.That(_player.currentGemCount, Is.EqualTo(Game.instance.globalConfig.tutorialGems));
 
 			PressItem("collectible_default_lamp");
-			Assert.That(PressNotice(), Is.EqualTo("Are You Sure?"));
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("Are You Sure?"));
 			Assert.That(_player.currentGemCount, Is.EqualTo(0));
 			Assert.That(Saved().purchasedFurnitures.Select(f => f.id), Does.Contain("collectible_default_lamp"));
 
@@ -97,8 +75,8 @@ namespace Tests
 			OpenStore("gems");
 			uint gems = _player.currentGemCount;
 			PressItem("gems_small");
-			PressNotice();
-			Assert.That(PressNotice(), Is.EqualTo("ERROR!"));
+			TestWorld.PressNotice();
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("ERROR!"));
 			Assert.That(_player.currentGemCount, Is.EqualTo(gems));
 			Assert.That(_player.gameOptions.areAdsDisabled, Is.False);
 		}
@@ -110,7 +88,7 @@ namespace Tests
 			uint gems = _player.currentGemCount;
 			StandInStoreController.StandInNextPurchaseSucceeds = true;
 			PressItem("gems_small");
-			PressNotice();
+			TestWorld.PressNotice();
 			TestWorld.RunUntil(() => _player.currentGemCount == gems + 100, 2f);
 			Assert.That(Saved().gameOptions.areAdsDisabled, Is.True);
 
@@ -125,7 +103,7 @@ namespace Tests
 			OpenStore("gems");
 			uint gems = _player.currentGemCount;
 			PressItem("watch_ad");
-			Assert.That(PressNotice(), Is.EqualTo("Thank You!"));
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("Thank You!"));
 			Assert.That(_player.currentGemCount, Is.EqualTo(gems + (uint)Game.instance.globalConfig.adRewardGems));
 			Assert.That(Saved().currentGemCount, Is.EqualTo(_player.currentGemCount));
 		}
@@ -135,8 +113,8 @@ namespace Tests
 		{
 			AdsManager adsManager = Game.GetComponent<AdsManager>();
 			adsManager.PromptVideoAd(false);
-			Assert.That(PressNotice(), Is.EqualTo("Free Gems"));
-			Assert.That(PressNotice(), Is.EqualTo("Thank You!"));
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("Free Gems"));
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("Thank You!"));
 			Assert.That(_player.currentGemCount, Is.EqualTo((uint)Game.instance.globalConfig.adRewardGems));
 
 			TestWorld.RunUntil(() => adsManager.HasLoadedVideo(), 10f);
@@ -154,10 +132,10 @@ namespace Tests
 		{
 			OpenStore("rooms");
 			PressItem("collectible_kindergarten_bg");
-			Assert.That(PressNotice(), Is.EqualTo("Not Enough Gems"));
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("Not Enough Gems"));
 			Assert.That(_player.currentGemCount, Is.EqualTo(Game.instance.globalConfig.tutorialGems));
 			Assert.That(_player.HasPurchasedTheme("collectible_kindergarten_bg"), Is.False);
-			Assert.That(Find<ItemStoreScene>().noteLabel.text, Does.Contain("ads"));
+			Assert.That(TestWorld.Find<ItemStoreScene>().noteLabel.text, Does.Contain("ads"));
 		}
 
 		[Test]
@@ -167,14 +145,14 @@ namespace Tests
 			SkinManager.PurchaseSkin("antoine", "summer");
 			OpenStore("rooms");
 			PressItem("collectible_forest_bg");
-			Find<ItemStoreScene>().OnCategoryButtonClicked("skins");
+			TestWorld.Find<ItemStoreScene>().OnCategoryButtonClicked("skins");
 			PressItem("antoine_summer");
 			Assert.That(_player.currentActiveTheme, Is.EqualTo("forest"));
 			Assert.That(SkinManager.GetEquippedSkinForChef("antoine"), Is.EqualTo("summer"));
 			Assert.That(_player.currentGemCount, Is.EqualTo(Game.instance.globalConfig.tutorialGems));
 
-			Find<ItemStoreScene>().OnCloseButtonClicked();
-			TestWorld.RunUntil(() => Find<ItemStoreScene>() == null && SceneManager.GetCurrentSceneName() == "BaseScene");
+			TestWorld.Find<ItemStoreScene>().OnCloseButtonClicked();
+			TestWorld.RunUntil(() => TestWorld.Find<ItemStoreScene>() == null && SceneManager.GetCurrentSceneName() == "BaseScene");
 			Assert.That(Saved().currentActiveTheme, Is.EqualTo("forest"));
 		}
 
@@ -183,7 +161,7 @@ namespace Tests
 			SceneSwitcher.SwitchToOptionsScene();
 			TestWorld.RunUntil(() => SceneManager.GetTopmostScene() == "OptionsScene");
 			StandIn.Frame();
-			return Find<OptionsScene>();
+			return TestWorld.Find<OptionsScene>();
 		}
 
 		[Test]
@@ -219,7 +197,7 @@ namespace Tests
 			Player.Save(_player, true);
 			OptionsScene options = OpenOptions();
 			options.OnClearSavesButtonClicked();
-			Assert.That(PressNotice(), Is.EqualTo("Clear Saves"));
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("Clear Saves"));
 			Assert.That(File.Exists(Path.Combine(TestWorld.saveFolder, "player.mck")), Is.False);
 			Assert.That(File.Exists(Path.Combine(TestWorld.saveFolder, "cloud", "player")), Is.False);
 		}

@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Reflection;
+using ChefWars;
 using NUnit.Framework;
 using UnityEngine;
+using Wellador;
 
 [assembly: NonParallelizable]
 
@@ -13,7 +15,8 @@ namespace Tests
 {
 	/// <summary>
 	/// A fresh world for each test: the engine stand-in reset, the game's static state back to its
-	/// values at the first reset (as in a new process), and an empty save folder.
+	/// values at the first reset (as in a new process), and an empty save folder. Then the boot as the
+	/// start does it, and what the tests look up and press on the screen.
 	/// </summary>
 	public static class TestWorld
 	{
@@ -21,12 +24,12 @@ namespace Tests
 
 		static List<KeyValuePair<FieldInfo, object>> _initialStatics;
 
-		public static void Reset(bool keepSaves = false)
+		public static void Reset(bool keepSaves = false, int seed = 1)
 		{
 			if(_initialStatics == null)
 			{
 				_initialStatics = new List<KeyValuePair<FieldInfo, object>>();
-				foreach(Type type in typeof(ChefWars.Game).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).Where(t => !t.IsGenericTypeDefinition))
+				foreach(Type type in typeof(Game).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).Where(t => !t.IsGenericTypeDefinition))
 				{
 					RuntimeHelpers.RunClassConstructor(type.TypeHandle);
 					foreach(FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
@@ -46,7 +49,7 @@ namespace Tests
 				}
 				initial.Key.SetValue(null, value);
 			}
-			StandIn.Reset(1);
+			StandIn.Reset(seed);
 			if(keepSaves)
 			{
 				return;
@@ -63,15 +66,46 @@ namespace Tests
 			RunUntil(condition, maxSeconds);
 		}
 
-		/// <summary>Loads what the base scene would for invention: the ingredient and recipe bundles and records.</summary>
-		public static void LoadIngredientsAndRecipes()
+		/// <summary>A first run in a fresh world up to the cloud notice: the records, tutorials and player are set up.</summary>
+		public static Player Boot(int seed = 1)
 		{
-			var assetManager = ChefWars.Game.GetComponent<Wellador.AssetBundleManager>();
+			Reset(false, seed);
+			BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
+			return Game.GetComponent<Player>();
+		}
+
+		/// <summary>
+		/// A first run on to the base: setUp changes the player before the notice's OK asks for the base,
+		/// inRoom runs once the base scene is there and before it sets up its room.
+		/// </summary>
+		public static BaseScene ToBase(Action<Player> setUp = null, Action inRoom = null)
+		{
+			Player player = Boot();
+			if(setUp != null) setUp(player);
+			Find<NotificationScene>().button1.onClick.Invoke();
+			RunUntil(() => Find<BaseScene>() != null);
+			if(inRoom != null) inRoom();
+			RunUntil(() => Find<BaseScene>().characterPositions != null);
+			return Find<BaseScene>();
+		}
+
+		/// <summary>A returning player: the start tutorial done and logged in today.</summary>
+		public static void Returning(Player player)
+		{
+			player.finishedTutorials.Add(TutorialId.START);
+			player.AddLoginDate(Game.GetCurrentDate());
+		}
+
+		/// <summary>Loads what the base scene would: the ingredient and recipe bundles, and the ingredient, recipe and postcard records.</summary>
+		public static void LoadRecords()
+		{
+			var assetManager = Game.GetComponent<AssetBundleManager>();
 			bool ready = false;
 			assetManager.LoadAssetBundle("ingredients_bundle")
 				.Then(bundle => assetManager.LoadAssetBundle("recipes_bundle"))
-				.Then(bundle => ChefWars.Game.instance.LoadIngredientRecord())
-				.Then(() => ChefWars.Game.instance.LoadRecipeRecord())
+				.Then(bundle => Game.instance.LoadIngredientRecord())
+				.Then(() => Game.instance.LoadRecipeRecord())
+				.Then(() => Game.instance.LoadPostcardRecord())
 				.Then(() => ready = true);
 			RunUntil(() => ready);
 		}
@@ -83,6 +117,60 @@ namespace Tests
 				StandIn.Frame();
 			}
 			Assert.That(condition(), Is.True, "condition not reached in " + maxSeconds + " s");
+		}
+
+		/// <summary>The live components of that class on active objects, in load order.</summary>
+		public static List<T> Live<T>() where T : Component
+		{
+			return StandIn.AllObjects().Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<T>()).ToList();
+		}
+
+		/// <summary>The live components of that class, active or not (GetComponent would add one where missing).</summary>
+		public static List<T> All<T>() where T : Component
+		{
+			return StandIn.AllObjects().SelectMany(o => o.GetComponents<T>()).ToList();
+		}
+
+		/// <summary>The one loaded last, active or not (a notice's layout may hide its root), or null.</summary>
+		public static T Find<T>() where T : Component
+		{
+			return All<T>().LastOrDefault();
+		}
+
+		/// <summary>The notice on top, once it has loaded.</summary>
+		public static NotificationScene Notice()
+		{
+			RunUntil(() => SceneManager.GetTopmostScene() == "NotificationScene" && Find<NotificationScene>().titleLabel.text != "");
+			return Find<NotificationScene>();
+		}
+
+		/// <summary>Presses button 1 (OK / Yes) of the notice on top; its title.</summary>
+		public static string PressNotice()
+		{
+			NotificationScene notice = Notice();
+			string title = notice.titleLabel.text;
+			notice.button1.onClick.Invoke();
+			StandIn.Frame();
+			return title;
+		}
+
+		/// <summary>Presses the shown inventory icon of that name (an ingredient, recipe or chef).</summary>
+		public static void PressIcon(string iconName)
+		{
+			Live<InventoryIcon>().First(icon => icon.name == iconName).OnClicked();
+			StandIn.Frame();
+		}
+
+		/// <summary>The names of the shown inventory icons (those that pass the filter).</summary>
+		public static string[] ShownIcons(Func<InventoryIcon, bool> which = null)
+		{
+			return Live<InventoryIcon>().Where(icon => which == null || which(icon)).Select(icon => icon.name).ToArray();
+		}
+
+		/// <summary>Whether a save file holds that text.</summary>
+		public static bool Saved(string text)
+		{
+			return Directory.GetFiles(saveFolder, "*", SearchOption.AllDirectories).Any(f => File.ReadAllText(f).Contains(text));
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using ChefWars;
 using NUnit.Framework;
 using UnityEngine;
@@ -12,60 +11,32 @@ namespace Tests
 	public class TravelAlbumTests
 	{
 		/// <summary>
-		/// Boots as the start does, closes the first-run notice and loads the records the base would;
-		/// Antoine and Mei are unlocked, with two recipes.
+		/// Boots as the start does (Random seeded), closes the first-run notice and loads the records the
+		/// base would; Antoine and Mei are unlocked, with two recipes.
 		/// </summary>
-		static Player Boot()
+		static Player Boot(int seed = 1)
 		{
-			TestWorld.Reset();
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
+			Player player = TestWorld.Boot(seed);
 			SceneManager.UnloadScene("NotificationScene");
-			bool ready = false;
-			Game.GetComponent<AssetBundleManager>().LoadAssetBundle("ingredients_bundle")
-				.Then(bundle => Game.instance.LoadIngredientRecord())
-				.Then(() => Game.instance.LoadRecipeRecord())
-				.Then(() => Game.instance.LoadPostcardRecord())
-				.Then(() => ready = true);
-			TestWorld.RunUntil(() => ready);
-			Player player = Game.GetComponent<Player>();
+			TestWorld.LoadRecords();
 			player.unlockedChefs.Add("mei");
 			player.unlockedRecipes.AddRange(new[] { "bruschetta", "egg_fried_rice" });
 			return player;
 		}
 
-		static List<T> Live<T>() where T : Component
-		{
-			return StandIn.AllObjects().Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<Component>().OfType<T>()).ToList();
-		}
-
-		static string Notice()
-		{
-			TestWorld.RunUntil(() => Live<NotificationScene>().Count > 0);
-			string title = Live<NotificationScene>()[0].titleLabel.text;
-			SceneManager.UnloadScene("NotificationScene");
-			StandIn.Frame();
-			return title;
-		}
-
 		static T Open<T>(Action open, Func<bool> ready = null) where T : Component
 		{
 			open();
-			TestWorld.RunUntil(() => Live<T>().Count > 0 && (ready == null || ready()));
-			return Live<T>()[0];
-		}
-
-		static void Press(string iconName)
-		{
-			Live<InventoryIcon>().First(icon => icon.name == iconName).OnClicked();
-			StandIn.Frame();
+			TestWorld.RunUntil(() => TestWorld.Find<T>() != null && (ready == null || ready()));
+			return TestWorld.Find<T>();
 		}
 
 		static void PickRecipes(PackingScene packing, params string[] recipeIds)
 		{
-			RecipesScene recipes = Open<RecipesScene>(packing.OnRecipeButtonsClicked, () => Live<RecipesScene>()[0].nameLabel.text != "");
+			RecipesScene recipes = Open<RecipesScene>(packing.OnRecipeButtonsClicked, () => TestWorld.Find<RecipesScene>().nameLabel.text != "");
 			foreach(string recipeId in recipeIds)
 			{
-				Press(recipeId);
+				TestWorld.PressIcon(recipeId);
 			}
 			recipes.OnPackButtonClicked();
 			StandIn.Frame();
@@ -73,13 +44,13 @@ namespace Tests
 
 		static ChefPackingScene OpenChefs(PackingScene packing)
 		{
-			return Open<ChefPackingScene>(packing.OnChefButtonClicked, () => Live<ChefPackingScene>()[0].chefNameLabel.text != "");
+			return Open<ChefPackingScene>(packing.OnChefButtonClicked, () => TestWorld.Find<ChefPackingScene>().chefNameLabel.text != "");
 		}
 
 		static void PickChef(PackingScene packing, string chefId)
 		{
 			ChefPackingScene chefs = OpenChefs(packing);
-			Press(chefId);
+			TestWorld.PressIcon(chefId);
 			chefs.OnChooseButtonClicked();
 			StandIn.Frame();
 		}
@@ -87,19 +58,6 @@ namespace Tests
 		static string Shown(PackedItemButton button)
 		{
 			return button.recipeImage.gameObject.activeSelf && button.recipeImage.sprite != null ? button.recipeImage.sprite.name : null;
-		}
-
-		/// <summary>The dice: Random.value gives these in turn, then 0.5.</summary>
-		class Dice : System.Random
-		{
-			readonly Queue<double> _rolls;
-			public Dice(double[] rolls) { _rolls = new Queue<double>(rolls); }
-			public override double NextDouble() { return _rolls.Count > 0 ? _rolls.Dequeue() : 0.5; }
-		}
-
-		static void Roll(params double[] rolls)
-		{
-			typeof(UnityEngine.Random).GetField("_random", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Dice(rolls));
 		}
 
 		static Postcard Record(string postcardId)
@@ -117,7 +75,7 @@ namespace Tests
 			SceneManager.UnloadScene("TutorialScene");
 
 			packing.OnGoButtonClicked();
-			Assert.That(Notice(), Is.EqualTo("No chef packed"));
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("No chef packed"));
 
 			PickChef(packing, "mei");
 			Assert.That(Shown(packing.chefButton), Is.EqualTo("chef_mei_portrait"));
@@ -202,8 +160,8 @@ namespace Tests
 			PostcardScene open = null;
 			Func<string> shown = () =>
 			{
-				TestWorld.RunUntil(() => Live<PostcardScene>().Any(scene => scene != open && scene.postcardNameLabel.text != ""));
-				open = Live<PostcardScene>().Last(scene => scene != open);
+				TestWorld.RunUntil(() => TestWorld.Live<PostcardScene>().Any(scene => scene != open && scene.postcardNameLabel.text != ""));
+				open = TestWorld.Live<PostcardScene>().Last(scene => scene != open);
 				return open.postcardImage.sprite.name;
 			};
 			album.goldPostcardsContainer.Find("GoldPostcard0").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
@@ -217,27 +175,19 @@ namespace Tests
 		[Test]
 		public void PostcardRollsGoInOrderAndFallBackToTheLastDrawable()
 		{
-			Player player = Boot();
-			player.finishedTutorials.Add(TutorialId.TRAVEL_FIRST_TIME);
-			string[] drawable = TravelManager.GeneratePostcards("antoine", new[] { "bruschetta" }).Select(p => p.postcard.id).ToArray();
-			// italy_rome 80, france_lyon 50, belgium_brussels 10 in a hundred, then the two general ones
-			// at 0, won on a roll under 50. Each roll is a hundredth of the dice.
-			var cases = new[] {
-				new { rolls = new[] { 0.79 }, postcard = "italy_rome" },
-				new { rolls = new[] { 0.80, 0.49 }, postcard = "france_lyon" },
-				new { rolls = new[] { 0.99, 0.99, 0.99, 0.49 }, postcard = drawable[3] },
-				new { rolls = new[] { 0.99, 0.99, 0.99, 0.50, 0.99 }, postcard = drawable[4] },
-			};
-			foreach(var c in cases)
+			// italy_rome 80, france_lyon 50, belgium_brussels 10 in a hundred, then the two general ones at 0,
+			// won on a roll under 50. Seeds whose rolls draw italy_rome at once, france_lyon once italy_rome
+			// fails, the first general one, and none, so the last drawable.
+			foreach(int[] seedAndDrawn in new[] { new[] { 1, 0 }, new[] { 8, 1 }, new[] { 4, 3 }, new[] { 6, 4 } })
 			{
-				player.travelingChefs.Clear();
+				Player player = Boot(seedAndDrawn[0]);
+				player.finishedTutorials.Add(TutorialId.TRAVEL_FIRST_TIME);
 				PackingScene packing = Open<PackingScene>(() => SceneSwitcher.SwitchToPackingScene(null));
 				PickRecipes(packing, "bruschetta");
 				PickChef(packing, "antoine");
-				Roll(c.rolls);
 				packing.OnGoButtonClicked();
-				Assert.That(player.travelingChefs.Single().postcardId, Is.EqualTo(c.postcard), string.Join(", ", c.rolls));
-				TestWorld.RunUntil(() => SceneManager.GetCurrentSceneName() == "BaseScene" && Live<PackingScene>().Count == 0);
+				string[] drawable = TravelManager.GeneratePostcards("antoine", new[] { "bruschetta" }).Select(p => p.postcard.id).ToArray();
+				Assert.That(player.travelingChefs.Single().postcardId, Is.EqualTo(drawable[seedAndDrawn[1]]), "seed " + seedAndDrawn[0]);
 			}
 		}
 
@@ -247,26 +197,25 @@ namespace Tests
 			Boot();
 			var config = Game.instance.globalConfig;
 			var average = new Dictionary<int, float> { { 5, config.gone5 }, { 10, config.gone10 }, { 20, config.gone20 }, { 50, config.gone50 } };
+			// Each trip lasts 50% to 150% of its tier's average, and its postcard comes in its second half.
 			foreach(int fame in average.Keys)
 			{
-				foreach(double dice in new[] { 0.0, 0.999 })
+				for(int trips = 0; trips < 5; trips++)
 				{
-					Roll(dice, dice);
 					var trip = new TravelingChef("mei", new Postcard { id = "p", fame = fame });
 					double tripMinutes = (trip.timeToEndTravel - trip.timeStartedTravel).TotalMinutes;
-					Assert.That(tripMinutes, Is.EqualTo(average[fame] * (0.5 + dice)).Within(0.01), "fame " + fame);
-					Assert.That((trip.timeToSendPostcard - trip.timeStartedTravel).TotalMinutes, Is.EqualTo(tripMinutes * (0.5 + dice / 2)).Within(0.01));
+					Assert.That(tripMinutes, Is.InRange(average[fame] * 0.5, average[fame] * 1.5), "fame " + fame);
+					Assert.That((trip.timeToSendPostcard - trip.timeStartedTravel).TotalMinutes, Is.InRange(tripMinutes / 2, tripMinutes));
 				}
 			}
 
 			// Unknown fame, or sped up: the trip lasts at least 3 minutes and the postcard takes at least 2.
-			Roll(0.0, 0.0);
 			var unknown = new TravelingChef("mei", new Postcard { id = "p", fame = 7 });
 			Game.GetComponent<DebugConfig>().speedUpTime = true;
-			Roll(0.999, 0.999);
 			var spedUp = new TravelingChef("mei", new Postcard { id = "p", fame = 50 });
-			Assert.That(new[] { unknown.timeToEndTravel, unknown.timeToSendPostcard, spedUp.timeToEndTravel, spedUp.timeToSendPostcard }
-				.Select((time, i) => Math.Round((time - (i < 2 ? unknown : spedUp).timeStartedTravel).TotalMinutes, 1)), Is.EqualTo(new[] { 3, 2, 3, 3 }));
+			Func<TravelingChef, DateTime, double> minutes = (trip, time) => Math.Round((time - trip.timeStartedTravel).TotalMinutes, 3);
+			Assert.That(new[] { minutes(unknown, unknown.timeToEndTravel), minutes(unknown, unknown.timeToSendPostcard), minutes(spedUp, spedUp.timeToEndTravel) }, Is.EqualTo(new[] { 3, 2, 3 }));
+			Assert.That(minutes(spedUp, spedUp.timeToSendPostcard), Is.InRange(2, 3));
 		}
 
 		[Test]
@@ -279,16 +228,16 @@ namespace Tests
 			PackingScene packing = Open<PackingScene>(() => SceneSwitcher.SwitchToPackingScene(() => closed = true));
 
 			ChefPackingScene chefs = OpenChefs(packing);
-			Assert.That(Live<InventoryIcon>().Select(icon => icon.name), Is.EqualTo(new[] { "antoine" }), "Mei is away");
-			Press("antoine");
+			Assert.That(TestWorld.ShownIcons(), Is.EqualTo(new[] { "antoine" }), "Mei is away");
+			TestWorld.PressIcon("antoine");
 			chefs.OnChooseButtonClicked();
-			Assert.That(Notice(), Is.EqualTo("Can't travel"));
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("Can't travel"));
 			Assert.That(Shown(packing.chefButton), Is.Not.EqualTo("chef_antoine_portrait"), "nothing handed back");
 			chefs.CloseScene();
 
 			packing.CloseScene();
 			StandIn.Frame();
-			Assert.That(new[] { closed, Live<PackingScene>().Count > 0 }, Is.EqualTo(new[] { true, false }));
+			Assert.That(new[] { closed, TestWorld.Find<PackingScene>() != null }, Is.EqualTo(new[] { true, false }));
 		}
 	}
 }

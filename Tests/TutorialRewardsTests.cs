@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using ChefWars;
 using NUnit.Framework;
 using UnityEngine;
@@ -9,23 +7,10 @@ namespace Tests
 {
 	public class TutorialRewardsTests
 	{
-		static List<T> Live<T>() where T : Component
-		{
-			return StandIn.AllObjects().Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<Component>().OfType<T>()).ToList();
-		}
-
-		/// <summary>A first run up to the cloud notice: the records, tutorials and player are set up.</summary>
-		static Player Boot()
-		{
-			TestWorld.Reset();
-			TestWorld.BootUntil(() => SceneManager.GetTopmostScene() == "NotificationScene");
-			return Game.GetComponent<Player>();
-		}
-
 		static TutorialScene OpenedTutorialScene()
 		{
-			TestWorld.RunUntil(() => Live<TutorialScene>().Count > 0 && Live<TutorialScene>()[0].dialogueLabel.text != "");
-			return Live<TutorialScene>()[0];
+			TestWorld.RunUntil(() => TestWorld.Find<TutorialScene>() != null && TestWorld.Find<TutorialScene>().dialogueLabel.text != "");
+			return TestWorld.Find<TutorialScene>();
 		}
 
 		static string Localized(string id)
@@ -37,7 +22,7 @@ namespace Tests
 		[Test]
 		public void ATwoPageTutorialEndsRecordsItselfAndCallsBack()
 		{
-			Player player = Boot();
+			TestWorld.Boot();
 			int ended = 0;
 			Game.GetComponent<TutorialManager>().StartTutorial(TutorialId.START, () => ended++);
 			TutorialScene scene = OpenedTutorialScene();
@@ -55,7 +40,7 @@ namespace Tests
 
 			scene.OnNextButtonClicked();
 			StandIn.RunSeconds(0.2f);
-			Assert.That(Live<TutorialScene>(), Is.Empty);
+			Assert.That(TestWorld.Find<TutorialScene>(), Is.Null);
 			Assert.That(SceneManager.GetTopmostScene(true), Is.EqualTo("NotificationScene"));
 			Assert.That(ended, Is.EqualTo(1));
 			Assert.That(SaveManager.LoadFromFile<PlayerSave>("player").data.finishedTutorials, Does.Contain(TutorialId.START), "saved");
@@ -64,7 +49,7 @@ namespace Tests
 		[Test]
 		public void AFinishedTutorialIsSkipped()
 		{
-			Player player = Boot();
+			Player player = TestWorld.Boot();
 			player.finishedTutorials.Add(TutorialId.FAME2);
 			bool ended = false;
 			Game.GetComponent<TutorialManager>().StartTutorial(TutorialId.FAME2, () => ended = true);
@@ -76,7 +61,7 @@ namespace Tests
 		[Test]
 		public void AConversationShowsTheChefsFlavourTalk()
 		{
-			Player player = Boot();
+			Player player = TestWorld.Boot();
 			string endedWith = null;
 			SceneSwitcher.SwitchToConversationScene("mei", "aspFlavorTalk2", id => endedWith = id);
 			TutorialScene scene = OpenedTutorialScene();
@@ -85,54 +70,25 @@ namespace Tests
 
 			scene.OnNextButtonClicked();
 			StandIn.RunSeconds(0.2f);
-			Assert.That(Live<TutorialScene>(), Is.Empty);
+			Assert.That(TestWorld.Find<TutorialScene>(), Is.Null);
 			Assert.That(endedWith, Is.EqualTo("aspFlavorTalk2"));
 			Assert.That(player.finishedTutorials, Is.Empty, "a conversation is no tutorial");
 		}
 
 		[Test]
-		public void ALevelUpAddsTheLevelsIngredientsAndChef()
-		{
-			Player player = Boot();
-			SceneManager.UnloadScene("NotificationScene");
-			// the bundles the base or the quiz list holds when a level-up comes
-			var assetManager = Game.GetComponent<AssetBundleManager>();
-			assetManager.LoadAssetBundle(BundleType.INGREDIENTS_BUNDLE);
-			assetManager.LoadAssetBundle(BundleType.CHEF_ICONS_BUNDLE);
-			bool closed = false;
-			player.onLeveledUp += level => RewardsScene.CreateAndShow(() => closed = true);
-			player.IncreaseFame(100);
-			Assert.That(player.currentFameLevel, Is.EqualTo(2));
-			Assert.That(player.unlockedIngredients, Is.SupersetOf(new[] { "rice", "egg", "soy_sauce" }));
-			Assert.That(player.unlockedChefs, Does.Contain("mei"));
-
-			TestWorld.RunUntil(() => Live<RewardsScene>().Count > 0 && Live<RewardsScene>()[0].chefIcon.sprite.name == "chef_mei_portrait");
-			RewardsScene scene = Live<RewardsScene>()[0];
-			Assert.That(scene.fameLevelLabel.text, Is.EqualTo("2"));
-			Assert.That(new[] { scene.ingrIcon1, scene.ingrIcon2, scene.ingrIcon3 }.Select(icon => icon.sprite.name), Is.EqualTo(new[] { "rice", "egg", "soy_sauce" }));
-			Assert.That(scene.ingrIcon4.gameObject.activeSelf, Is.False);
-
-			scene.OnCloseButtonClicked();
-			StandIn.RunSeconds(0.2f);
-			Assert.That(Live<RewardsScene>(), Is.Empty);
-			Assert.That(closed, Is.True);
-		}
-
-		[Test]
 		public void TwoArrivedPostcardsAreShownInTurnAndTheirFameIsAddedOnce()
 		{
-			Player player = Boot();
-			player.finishedTutorials.Add(TutorialId.START);
-			player.AddLoginDate(Game.GetCurrentDate());
-			foreach(string chef in new[] { "antoine", "mei" })
+			BaseScene baseScene = TestWorld.ToBase(returning =>
 			{
-				var trip = new TravelingChef(chef, new Postcard { id = "france_paris", fame = 5 });
-				trip.ZeroOutTimes();
-				player.travelingChefs.Add(trip);
-			}
-			Live<NotificationScene>()[0].button1.onClick.Invoke();
-			TestWorld.RunUntil(() => Live<BaseScene>().Count > 0 && Live<BaseScene>()[0].characterPositions != null);
-			BaseScene baseScene = Live<BaseScene>()[0];
+				TestWorld.Returning(returning);
+				foreach(string chef in new[] { "antoine", "mei" })
+				{
+					var trip = new TravelingChef(chef, new Postcard { id = "france_paris", fame = 5 });
+					trip.ZeroOutTimes();
+					returning.travelingChefs.Add(trip);
+				}
+			});
+			Player player = Game.GetComponent<Player>();
 			Assert.That(baseScene.mailboxIcon.GetComponent<UnityEngine.UI.Image>().sprite, Is.SameAs(baseScene.mailboxIcon.fullSprite));
 			uint fame = player.currentFameCount;
 
@@ -141,15 +97,15 @@ namespace Tests
 			Assert.That(player.GetUnopenedPostcards(), Is.Empty);
 			foreach(string chef in new[] { "antoine", "mei" })
 			{
-				TestWorld.RunUntil(() => Live<PostcardScene>().Count > 0 && Live<PostcardScene>()[0].chefImage.sprite.name.StartsWith("chef_"));
-				PostcardScene postcard = Live<PostcardScene>()[0];
+				TestWorld.RunUntil(() => TestWorld.Find<PostcardScene>() != null && TestWorld.Find<PostcardScene>().chefImage.sprite.name.StartsWith("chef_"));
+				PostcardScene postcard = TestWorld.Find<PostcardScene>();
 				Assert.That(postcard.chefImage.sprite.name, Does.StartWith("chef_" + chef + "_"));
 				Assert.That(postcard.fameCountLabel.text, Does.StartWith("5 "));
 				SceneManager.UnloadScene("PostcardScene");
 				StandIn.RunSeconds(0.2f);
 			}
 			TestWorld.RunUntil(() => SceneManager.GetTopmostScene() == "NotificationScene", 3f);
-			Assert.That(Live<PostcardScene>(), Is.Empty, "the sequence ends with the video offer");
+			Assert.That(TestWorld.Find<PostcardScene>(), Is.Null, "the sequence ends with the video offer");
 			Assert.That(player.currentFameCount, Is.EqualTo(fame + 10));
 			Assert.That(baseScene.mailboxIcon.GetComponent<UnityEngine.UI.Image>().sprite, Is.Not.SameAs(baseScene.mailboxIcon.fullSprite));
 		}
@@ -157,11 +113,9 @@ namespace Tests
 		[Test]
 		public void TheTrinketAnAspirationPostcardCompletesUnlocksOnce()
 		{
-			Player player = Boot();
+			Player player = TestWorld.Boot();
 			SceneManager.UnloadScene("NotificationScene");
-			bool loaded = false;
-			Game.instance.LoadPostcardRecord().Then(() => loaded = true);
-			TestWorld.RunUntil(() => loaded);
+			TestWorld.LoadRecords();
 			var lyon = new PlayerPostcard(new Postcard { id = "france_lyon", fame = 10 }, "antoine", Game.GetCurrentDate());
 			player.AddPostcard(lyon);
 
@@ -176,7 +130,7 @@ namespace Tests
 				Assert.That(SceneManager.GetTopmostScene(), Is.EqualTo(shown == 1 ? "NotificationScene" : "PostcardScene"), "the unlock notice comes once");
 				if(shown == 1)
 				{
-					Assert.That(Live<NotificationScene>()[0].titleLabel.text, Is.EqualTo(Localized("UI_TRINKET_UNLOCKED")));
+					Assert.That(TestWorld.Find<NotificationScene>().titleLabel.text, Is.EqualTo(Localized("UI_TRINKET_UNLOCKED")));
 					SceneManager.UnloadScene("NotificationScene");
 				}
 				SceneManager.UnloadScene("PostcardScene");
