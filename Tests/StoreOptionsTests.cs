@@ -63,7 +63,7 @@ namespace Tests
 
 			_player.currentGemCount = 100;
 			PressItem("collectible_default_lamp");
-			TestWorld.RunUntil(() => true, 1f);
+			StandIn.RunSeconds(1f);
 			Assert.That(SceneManager.GetTopmostScene(), Is.EqualTo("ItemStoreScene"), "owned furniture asks nothing");
 			Assert.That(_player.currentGemCount, Is.EqualTo(100));
 			Assert.That(_player.purchasedFurnitures.Count(f => f.id == "collectible_default_lamp"), Is.EqualTo(1));
