@@ -1,99 +1,60 @@
-using System.Collections.Generic;
+using ChefWars;
 using NUnit.Framework;
 using UnityEngine;
+using UnityEngine.UI;
 using Wellador;
 
 namespace Tests
 {
-	/// <summary>A scene component that records what happens to it, in order.</summary>
-	public abstract class RecordingScene : SceneComponent
-	{
-		public static List<string> events = new List<string>();
-		public static AssetBundleManager assetManager;
-
-		public override void ReceiveSceneParameters(SceneParameters sceneParameters)
-		{
-			events.Add(GetType().Name + " parameters " + GetSceneParameter<string>("dish", sceneParameters, true));
-		}
-
-		void Start()
-		{
-			events.Add(GetType().Name + " start" + (assetManager != null && assetManager.HasLoadedAssetBundle("test_records_bundle") ? " with bundle" : ""));
-		}
-
-		protected override void OnDestroy()
-		{
-			base.OnDestroy();
-			events.Add(GetType().Name + " destroyed");
-		}
-	}
-
-	public class Kitchen : RecordingScene { }
-	public class Larder : RecordingScene { }
-	public class Cellar : RecordingScene { }
-
 	public class SceneStackTests
 	{
-		[SetUp]
-		public void SetUp()
+		[Test]
+		public void PushStacksOnTheCurrentSceneAndLoadReplacesTheWholeStack()
 		{
-			TestWorld.Reset();
-			RecordingScene.events.Clear();
-		}
+			TestWorld.Boot();
+			bool closed = false;
+			SceneSwitcher.SwitchToQuestsScene(() => closed = true);
+			SceneSwitcher.SwitchToOptionsScene();
+			TestWorld.RunUntil(() => SceneManager.GetTopmostScene() == "OptionsScene");
+			Assert.That(SceneManager.GetCurrentSceneName(), Is.EqualTo("MainScene"));
+			Assert.That(new object[] { TestWorld.Find<NotificationScene>(), TestWorld.Find<QuestsScene>() }, Has.None.Null);
 
-		static void Settle()
-		{
-			StandIn.RunSeconds(0.3f);
+			SceneSwitcher.SwitchToBaseScene();
+			TestWorld.RunUntil(() => TestWorld.Find<BaseScene>() != null);
+			Assert.That(SceneManager.GetCurrentSceneName(), Is.EqualTo("BaseScene"));
+			Assert.That(new object[] { TestWorld.Find<NotificationScene>(), TestWorld.Find<QuestsScene>(), TestWorld.Find<OptionsScene>() }, Has.All.Null);
+			Assert.That(closed, Is.True, "the quests scene's OnDestroy ran");
 		}
 
 		[Test]
-		public void PushStacksAndLoadReplacesTheWholeStack()
+		public void QueuedNoticesShowOneAtATimeInTheOrderAskedWithTheirParameters()
 		{
-			SceneManager.LoadScene("Kitchen", null);
-			Settle();
-			SceneManager.LoadScene("Larder", null, null, LoadSceneType.PUSH);
-			Settle();
-			Assert.That(SceneManager.GetTopmostScene(), Is.EqualTo("Larder"));
-			Assert.That(SceneManager.GetCurrentSceneName(), Is.EqualTo("Kitchen"));
-			Assert.That(RecordingScene.events, Does.Not.Contain("Kitchen destroyed"));
-
-			SceneManager.LoadScene("Cellar", null);
-			Settle();
-			Assert.That(RecordingScene.events, Does.Contain("Kitchen destroyed").And.Contain("Larder destroyed"));
-			Assert.That(SceneManager.GetTopmostScene(), Is.EqualTo("Cellar"));
-			Assert.That(SceneManager.GetCurrentSceneName(), Is.EqualTo("Cellar"));
+			TestWorld.Boot();
+			SceneManager.UnloadScene("NotificationScene");
+			NotificationScene.CreateAndShow("First", "", "OK");
+			NotificationScene.CreateAndShow("Second", "", "OK");
+			Assert.That(TestWorld.Notice().titleLabel.text, Is.EqualTo("First"), "its parameters reached it before its Start");
+			StandIn.RunSeconds(0.5f);
+			Assert.That(TestWorld.All<NotificationScene>(), Has.Count.EqualTo(1), "the second waits");
+			TestWorld.PressNotice();
+			Assert.That(TestWorld.PressNotice(), Is.EqualTo("Second"));
 		}
 
 		[Test]
-		public void ParametersAndBundlesArriveBeforeTheSceneStartsAndFinishedLoadingFiresLater()
+		public void ASceneGetsItsBundlesBeforeItStartsAndFinishedLoadingFiresLater()
 		{
-			var assetManager = StandIn.CreateSceneObject("Game", typeof(AssetBundleManager)).GetComponent<AssetBundleManager>();
-			RecordingScene.assetManager = assetManager;
+			TestWorld.Boot().unlockedTrinkets.AddRange(new[] { "antoine_whisk", "mei_wok" });
 			int finished = 0;
 			SceneManager.onFinishedLoadingScene += () => finished++;
-			SceneManager.LoadScene("Kitchen", new SceneParameters(new { dish = "paella" }),
-				new BundleLoadingParameters(new[] { "test_records_bundle" }, assetManager), LoadSceneType.PUSH);
+			SceneSwitcher.SwitchToTrinketsScene();
 			Assert.That(finished, Is.EqualTo(0), "never inside the LoadScene call");
-			Settle();
 
-			Assert.That(RecordingScene.events, Is.EqualTo(new[] { "Kitchen parameters paella", "Kitchen start with bundle" }));
+			// The trinket shelf fetches its art from trinkets_bundle in its Start.
+			TestWorld.RunUntil(() => TestWorld.Find<TrinketsScene>() != null && TestWorld.Find<TrinketsScene>().trinketsContainer.childCount == 2);
+			Image whisk = TestWorld.Find<TrinketsScene>().trinketsContainer.GetChild(0).GetComponent<Image>();
+			Assert.That(whisk.sprite.name, Is.EqualTo("trinket_antoine_whisk"));
+			Assert.That(whisk.GetComponentInChildren<TMPro.TMP_Text>().text, Is.Not.Empty.And.Not.EqualTo("TRINKET_ANTOINE_WHISK_DESC"));
 			Assert.That(finished, Is.EqualTo(1));
-		}
-
-		[Test]
-		public void AQueuedSceneWaitsForTheOneBeforeItToClose()
-		{
-			SceneManager.LoadScene("Kitchen", null);
-			Settle();
-			SceneManager.QueueScene("Larder", null);
-			SceneManager.QueueScene("Cellar", null);
-			Settle();
-			Assert.That(SceneManager.GetTopmostScene(), Is.EqualTo("Larder"));
-
-			SceneManager.UnloadScene("Larder");
-			Settle();
-			Assert.That(RecordingScene.events, Does.Contain("Larder destroyed"));
-			Assert.That(SceneManager.GetTopmostScene(), Is.EqualTo("Cellar"));
 		}
 	}
 }
