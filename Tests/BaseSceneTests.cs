@@ -151,6 +151,31 @@ namespace Tests
 		}
 
 		[Test]
+		public void FameAddedWhereNothingListensStillRaisesTheLevel()
+		{
+			TestWorld.ToBase(TestWorld.Returning);
+			Player.IncreaseFame(100);
+			Assert.That(Player.currentFameLevel, Is.EqualTo(2));
+		}
+
+		[Test]
+		public void ALevelUpInTheInventionSceneRefreshesTheBasesChefAndIngredientCountsWhenItCloses()
+		{
+			BaseScene baseScene = TestWorld.ToBase(TestWorld.Returning);
+			CloseQuests();
+			baseScene.OpenInventionScene();
+			TestWorld.RunUntil(() => TestWorld.Find<InventionScene>() != null);
+			StandIn.Frame();
+			Player.IncreaseFame(100);
+			TestWorld.RunUntil(() => TestWorld.Find<RewardsScene>() != null);
+			TestWorld.Find<RewardsScene>().OnCloseButtonClicked();
+			SceneManager.UnloadScene("InventionScene");
+			StandIn.RunSeconds(1f);
+			Assert.That(baseScene.chefCountLabel.text, Is.EqualTo("2 / 2"));
+			Assert.That(baseScene.ingredientCountLabel.text, Is.EqualTo("6 / 8"));
+		}
+
+		[Test]
 		public void TheButtonsOpenTheirScenesAndTheDropUp()
 		{
 			BaseScene b = TestWorld.ToBase(TestWorld.Returning);
