@@ -35,7 +35,7 @@ public static class Program
 		Boot();
 
 		string line;
-		while(!StandIn.hasQuit && (line = Console.ReadLine()) != null)
+		while((line = Console.ReadLine()) != null)
 		{
 			line = line.Trim();
 			if(line.Length == 0 || line.StartsWith("#"))

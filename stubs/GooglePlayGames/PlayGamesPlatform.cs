@@ -8,33 +8,21 @@ using GooglePlayGames.BasicApi;
 
 namespace GooglePlayGames.BasicApi
 {
+    /// <summary>
+    /// Nothing is configured here: saved games are always on.
+    /// </summary>
     public struct PlayGamesClientConfiguration
     {
-        private readonly bool _enableSavedGames;
-
-        private PlayGamesClientConfiguration(Builder builder)
-        {
-            _enableSavedGames = builder.HasEnabledSavedGames;
-        }
-
-        public bool EnableSavedGames
-        {
-            get { return _enableSavedGames; }
-        }
-
         public class Builder
         {
-            internal bool HasEnabledSavedGames;
-
             public Builder EnableSavedGames()
             {
-                HasEnabledSavedGames = true;
                 return this;
             }
 
             public PlayGamesClientConfiguration Build()
             {
-                return new PlayGamesClientConfiguration(this);
+                return new PlayGamesClientConfiguration();
             }
         }
     }
@@ -47,12 +35,10 @@ namespace GooglePlayGames
         private static PlayGamesPlatform _instance;
         private static bool _debugLogEnabled;
 
-        private readonly PlayGamesClientConfiguration _configuration;
         private readonly ILocalUser _localUser = new StandInLocalUser();
 
-        private PlayGamesPlatform(PlayGamesClientConfiguration configuration)
+        private PlayGamesPlatform()
         {
-            _configuration = configuration;
         }
 
         public static bool DebugLogEnabled
@@ -62,7 +48,7 @@ namespace GooglePlayGames
         }
 
         /// <summary>
-        /// Made with the default configuration when InitializeInstance was not called first.
+        /// Made at once when InitializeInstance was not called first.
         /// </summary>
         public static PlayGamesPlatform Instance
         {
@@ -70,18 +56,10 @@ namespace GooglePlayGames
             {
                 if (_instance == null)
                 {
-                    _instance = new PlayGamesPlatform(new PlayGamesClientConfiguration.Builder().Build());
+                    _instance = new PlayGamesPlatform();
                 }
                 return _instance;
             }
-        }
-
-        /// <summary>
-        /// The configuration the instance was made with.
-        /// </summary>
-        internal PlayGamesClientConfiguration Configuration
-        {
-            get { return _configuration; }
         }
 
         public ILocalUser localUser
@@ -96,7 +74,7 @@ namespace GooglePlayGames
                 Debug.LogWarning("PlayGamesPlatform already initialized. Ignoring this call.");
                 return;
             }
-            _instance = new PlayGamesPlatform(configuration);
+            _instance = new PlayGamesPlatform();
         }
 
         /// <summary>

@@ -36,28 +36,21 @@ namespace GooglePlayGames.BasicApi.SavedGame
         string Filename { get; }
     }
 
+    /// <summary>
+    /// The saved game's description is not kept: files have no metadata.
+    /// </summary>
     public struct SavedGameMetadataUpdate
     {
-        internal readonly string UpdatedDescription;
-
-        private SavedGameMetadataUpdate(Builder builder)
-        {
-            UpdatedDescription = builder.UpdatedDescription;
-        }
-
         public struct Builder
         {
-            internal string UpdatedDescription;
-
             public Builder WithUpdatedDescription(string description)
             {
-                UpdatedDescription = description;
                 return this;
             }
 
             public SavedGameMetadataUpdate Build()
             {
-                return new SavedGameMetadataUpdate(this);
+                return new SavedGameMetadataUpdate();
             }
         }
     }

@@ -21,31 +21,16 @@ namespace Spine
 
     public class TrackEntry
     {
-        private readonly int _trackIndex;
         private readonly Animation _animation;
-        private bool _loop;
 
-        public TrackEntry(int trackIndex, Animation animation, bool loop)
+        public TrackEntry(Animation animation)
         {
-            _trackIndex = trackIndex;
             _animation = animation;
-            _loop = loop;
-        }
-
-        public int TrackIndex
-        {
-            get { return _trackIndex; }
         }
 
         public Animation Animation
         {
             get { return _animation; }
-        }
-
-        public bool Loop
-        {
-            get { return _loop; }
-            set { _loop = value; }
         }
     }
 
@@ -59,7 +44,7 @@ namespace Spine
         /// </summary>
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
-            TrackEntry entry = new TrackEntry(trackIndex, new Animation(animationName), loop);
+            TrackEntry entry = new TrackEntry(new Animation(animationName));
             _tracks[trackIndex] = entry;
             return entry;
         }

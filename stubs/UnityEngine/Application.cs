@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Application: the data folders, version and language of this machine's run;
-// OpenURL and Quit are logged (Quit sets StandIn.hasQuit).
+// OpenURL is logged.
 using System;
 using System.IO;
 using System.Reflection;
@@ -55,12 +55,6 @@ namespace UnityEngine
 		public static void OpenURL(string url)
 		{
 			Debug.Log("Application.OpenURL: " + url);
-		}
-
-		public static void Quit()
-		{
-			StandIn.hasQuit = true;
-			Debug.Log("Application.Quit");
 		}
 	}
 

@@ -18,16 +18,6 @@ namespace UnityEngine
 			World.pendingOps.Add(this);
 		}
 
-		public bool isDone
-		{
-			get { return _isDone; }
-		}
-
-		public float progress
-		{
-			get { return _isDone ? 1f : 0f; }
-		}
-
 		/// <summary>Fires when the operation finishes; a handler added after that is called at once.</summary>
 		public event Action<AsyncOperation> completed
 		{

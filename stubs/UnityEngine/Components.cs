@@ -26,7 +26,6 @@ namespace UnityEngine
 		AudioClip _lastPlayed;
 		float _volume = 1f;
 		bool _loop;
-		bool _playing;
 
 		public AudioClip clip
 		{
@@ -46,21 +45,9 @@ namespace UnityEngine
 			set { _loop = value; }
 		}
 
-		/// <summary>From Play until Stop (nothing is heard, so nothing ends by itself).</summary>
-		public bool isPlaying
-		{
-			get { return _playing; }
-		}
-
 		public void Play()
 		{
-			_playing = _clip != null;
 			_lastPlayed = _clip;
-		}
-
-		public void Stop()
-		{
-			_playing = false;
 		}
 
 		public void PlayOneShot(AudioClip clip)
@@ -72,17 +59,11 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		string _state = "";
-		readonly System.Collections.Generic.Dictionary<string, bool> _bools = new System.Collections.Generic.Dictionary<string, bool>();
 
 		/// <summary>A trigger moves to the state of that name here (there is no controller).</summary>
 		public void SetTrigger(string name)
 		{
 			_state = name;
-		}
-
-		public void SetBool(string name, bool value)
-		{
-			_bools[name] = value;
 		}
 
 		public void Play(string stateName)
@@ -93,7 +74,6 @@ namespace UnityEngine
 		public void Rebind()
 		{
 			_state = "";
-			_bools.Clear();
 		}
 	}
 

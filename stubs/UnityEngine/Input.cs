@@ -8,7 +8,6 @@ namespace UnityEngine
 	public static class Input
 	{
 		static readonly List<KeyCode> pressed = new List<KeyCode>();
-		static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
 
@@ -22,8 +21,6 @@ namespace UnityEngine
 			up.Clear();
 			up.UnionWith(held);
 			held.Clear();
-			down.Clear();
-			down.UnionWith(pressed);
 			held.UnionWith(pressed);
 			pressed.Clear();
 		}
@@ -31,19 +28,8 @@ namespace UnityEngine
 		internal static void ResetAll()
 		{
 			pressed.Clear();
-			down.Clear();
 			held.Clear();
 			up.Clear();
-		}
-
-		public static bool GetKeyDown(KeyCode key)
-		{
-			return down.Contains(key);
-		}
-
-		public static bool GetKey(KeyCode key)
-		{
-			return held.Contains(key);
 		}
 
 		public static bool GetKeyUp(KeyCode key)
@@ -72,24 +58,12 @@ namespace UnityEngine
 	public enum TouchPhase
 	{
 		Began,
-		Moved,
-		Stationary,
-		Ended,
-		Canceled
+		Ended
 	}
 
 	public enum KeyCode
 	{
-		None = 0,
-		Backspace = 8,
-		Tab = 9,
-		Return = 13,
-		Escape = 27,
-		Space = 32,
-		UpArrow = 273,
-		DownArrow = 274,
-		RightArrow = 275,
-		LeftArrow = 276
+		Escape = 27
 	}
 
 	/// <summary>No on-screen keyboard here: never visible, no area.</summary>

@@ -33,20 +33,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static string ToJson(object obj)
-		{
-			return ToJson(obj, false);
-		}
-
-		public static string ToJson(object obj, bool prettyPrint)
-		{
-			if (obj == null)
-			{
-				return "";
-			}
-			return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
-		}
-
 		sealed class FieldsResolver : DefaultContractResolver
 		{
 			protected override List<MemberInfo> GetSerializableMembers(Type objectType)

@@ -7,9 +7,6 @@ namespace UnityEngine
 {
 	public static class StandIn
 	{
-		/// <summary>Application.Quit was called.</summary>
-		public static bool hasQuit;
-
 		/// <summary>
 		/// One frame: pending async operations finish (their completed handlers fire), Start runs for new
 		/// components, Update for every active enabled one, then queued objects are destroyed; game time
@@ -32,12 +29,11 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Destroys every object (OnDestroy called) and clears scenes, loaded bundles, pending operations,
-		/// input and the quit flag; time goes back to 0.
+		/// and input; time goes back to 0.
 		/// </summary>
 		public static void Reset()
 		{
 			World.Reset();
-			hasQuit = false;
 		}
 
 		/// <summary>Reset, and Random reseeded so that runs repeat.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Transform and RectTransform: the hierarchy (parent, children, Find,
-// SetParent) and the position, rotation and scale values (rotation is kept, not applied).
+// SetParent) and the position and scale values.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,7 +10,6 @@ namespace UnityEngine
 		internal readonly List<Transform> children = new List<Transform>();
 		Vector3 _localPosition = Vector3.zero;
 		Vector3 _localScale = Vector3.one;
-		Quaternion _localRotation = Quaternion.identity;
 
 		public Transform parent
 		{
@@ -167,23 +166,10 @@ namespace UnityEngine
 			}
 		}
 
-		public Quaternion localRotation
-		{
-			get { return _localRotation; }
-			set { _localRotation = value; }
-		}
-
-		public Quaternion rotation
-		{
-			get { return parentTransform == null ? _localRotation : parentTransform.rotation * _localRotation; }
-			set { _localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
-		}
-
 		internal void CopyValuesFrom(Transform other)
 		{
 			_localPosition = other._localPosition;
 			_localScale = other._localScale;
-			_localRotation = other._localRotation;
 		}
 	}
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -43,7 +42,6 @@ namespace UnityEngine
 				}
 				return _active;
 			}
-			set { _active = value; }
 		}
 
 		/// <summary>The scene loaded last.</summary>
@@ -439,17 +437,10 @@ namespace UnityEngine
 			}
 		}
 
-		internal static SceneData LoadScene(string name, LoadSceneMode mode)
+		internal static SceneData LoadScene(string name)
 		{
-			if (mode == LoadSceneMode.Single)
-			{
-				foreach (SceneData old in scenes.ToArray())
-				{
-					UnloadScene(old);
-				}
-			}
 			SceneData scene = NewScene(name);
-			if (mode == LoadSceneMode.Single || _active == null)
+			if (_active == null)
 			{
 				_active = scene;
 			}

@@ -26,11 +26,6 @@ namespace UnityEngine.Events
 			_listeners.Add(call);
 		}
 
-		public void RemoveListener(UnityAction call)
-		{
-			_listeners.Remove(call);
-		}
-
 		public void RemoveAllListeners()
 		{
 			_listeners.Clear();
@@ -54,11 +49,6 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction<T0> call)
 		{
 			_listeners.Add(call);
-		}
-
-		public void RemoveListener(UnityAction<T0> call)
-		{
-			_listeners.Remove(call);
 		}
 
 		public void RemoveAllListeners()

@@ -10,9 +10,7 @@ namespace UnityEngine.Purchasing
 {
     public enum InitializationFailureReason
     {
-        PurchasingUnavailable,
-        NoProductsAvailable,
-        AppNotKnown
+        NoProductsAvailable
     }
 
     public enum PurchaseFailureReason
@@ -20,17 +18,12 @@ namespace UnityEngine.Purchasing
         PurchasingUnavailable,
         ExistingPurchasePending,
         ProductUnavailable,
-        SignatureInvalid,
-        UserCancelled,
-        PaymentDeclined,
-        DuplicateTransaction,
-        Unknown
+        PaymentDeclined
     }
 
     public enum PurchaseProcessingResult
     {
-        Complete,
-        Pending
+        Complete
     }
 
     public class PurchaseEventArgs
@@ -55,8 +48,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
-        void ConfirmPendingPurchase(Product product);
     }
 
     /// <summary>
@@ -118,7 +109,7 @@ namespace UnityEngine.Purchasing
                     return this;
                 }
             }
-            _products.Add(new ProductDefinition(id, type));
+            _products.Add(new ProductDefinition(id));
             return this;
         }
     }
@@ -164,11 +155,8 @@ namespace UnityEngine.Purchasing
         /// </summary>
         public static bool StandInNextPurchaseSucceeds = false;
 
-        private static int _nextTransactionNumber = 1;
-
         private readonly IStoreListener _listener;
         private readonly ProductCollection _products;
-        private bool _isPurchasing;
 
         internal StandInStoreController(IStoreListener listener, List<Product> products)
         {
@@ -181,25 +169,9 @@ namespace UnityEngine.Purchasing
             get { return _products; }
         }
 
-        public void InitiatePurchase(string productId)
-        {
-            Product product = _products.WithID(productId);
-            if (product == null)
-            {
-                Debug.LogWarning("UnityPurchasing: unknown product " + productId);
-                StandInFrames.RunNextFrame(delegate ()
-                {
-                    _listener.OnPurchaseFailed(null, PurchaseFailureReason.ProductUnavailable);
-                });
-                return;
-            }
-            InitiatePurchase(product);
-        }
-
         /// <summary>
         /// Answers at the next frame: OnPurchaseFailed(PaymentDeclined), or ProcessPurchase if a
-        /// test set StandInNextPurchaseSucceeds. A purchase started while another is open fails
-        /// with ExistingPurchasePending.
+        /// test set StandInNextPurchaseSucceeds.
         /// </summary>
         public void InitiatePurchase(Product product)
         {
@@ -209,22 +181,11 @@ namespace UnityEngine.Purchasing
                 return;
             }
 
-            if (_isPurchasing)
-            {
-                StandInFrames.RunNextFrame(delegate ()
-                {
-                    _listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending);
-                });
-                return;
-            }
-
             bool succeeds = StandInNextPurchaseSucceeds;
             StandInNextPurchaseSucceeds = false;
-            _isPurchasing = true;
 
             StandInFrames.RunNextFrame(delegate ()
             {
-                _isPurchasing = false;
                 if (!succeeds)
                 {
                     Debug.Log("UnityPurchasing: purchase of " + product.definition.id + " failed: PaymentDeclined");
@@ -232,15 +193,9 @@ namespace UnityEngine.Purchasing
                     return;
                 }
 
-                product.transactionID = "standin-" + _nextTransactionNumber++;
-                product.receipt = "{\"Store\":\"fake\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"\"}";
                 Debug.Log("UnityPurchasing: purchase of " + product.definition.id + " succeeded");
                 _listener.ProcessPurchase(new PurchaseEventArgs(product));
             });
-        }
-
-        public void ConfirmPendingPurchase(Product product)
-        {
         }
     }
 

@@ -6,7 +6,6 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode
 	{
-		Single,
 		Additive
 	}
 
@@ -27,11 +26,6 @@ namespace UnityEngine.SceneManagement
 		public bool isLoaded
 		{
 			get { return data != null && data.isLoaded; }
-		}
-
-		public bool IsValid()
-		{
-			return data != null;
 		}
 
 		public GameObject[] GetRootGameObjects()
@@ -60,7 +54,7 @@ namespace UnityEngine.SceneManagement
 		}
 	}
 
-	/// <summary>Loads finish at the next frame (LoadScene too, as in Unity); Single unloads the other scenes.</summary>
+	/// <summary>Loads finish at the next frame; a loaded scene is added to those loaded.</summary>
 	public static class SceneManager
 	{
 		public static int sceneCount
@@ -74,46 +68,9 @@ namespace UnityEngine.SceneManagement
 			return new Scene(World.scenes[index]);
 		}
 
-		public static Scene GetSceneByName(string name)
+		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
-			foreach (SceneData scene in World.scenes)
-			{
-				if (scene.name == name)
-				{
-					return new Scene(scene);
-				}
-			}
-			return new Scene(null);
-		}
-
-		public static Scene GetActiveScene()
-		{
-			return new Scene(World.ActiveScene);
-		}
-
-		public static bool SetActiveScene(Scene scene)
-		{
-			if (scene.data == null || !scene.data.isLoaded || !World.scenes.Contains(scene.data))
-			{
-				return false;
-			}
-			World.ActiveScene = scene.data;
-			return true;
-		}
-
-		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-		{
-			new SceneLoad(sceneName, mode);
-		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-		{
-			return new SceneLoad(sceneName, mode);
-		}
-
-		public static AsyncOperation UnloadSceneAsync(string sceneName)
-		{
-			return UnloadSceneAsync(GetSceneByName(sceneName));
+			return new SceneLoad(sceneName);
 		}
 
 		public static AsyncOperation UnloadSceneAsync(Scene scene)
@@ -129,17 +86,15 @@ namespace UnityEngine.SceneManagement
 		sealed class SceneLoad : AsyncOperation
 		{
 			readonly string _name;
-			readonly LoadSceneMode _mode;
 
-			internal SceneLoad(string name, LoadSceneMode mode)
+			internal SceneLoad(string name)
 			{
 				_name = name;
-				_mode = mode;
 			}
 
 			internal override void Finish()
 			{
-				World.LoadScene(_name, _mode);
+				World.LoadScene(_name);
 			}
 		}
 
