@@ -49,30 +49,23 @@ namespace ChefWars
             }
 
             ISavedGameClient savedGameClient = PlayGamesPlatform.Instance.SavedGame;
-            savedGameClient.OpenWithAutomaticConflictResolution(saveId, DataSource.ReadCacheOrNetwork,
-                ConflictResolutionStrategy.UseLongestPlaytime, (status, metadata) =>
+            OpenSavedGame(saveId, "save", (metadata) =>
+            {
+                SavedGameMetadataUpdate update = new SavedGameMetadataUpdate.Builder()
+                    .WithUpdatedDescription("Saved " + saveFile.dateSaved)
+                    .Build();
+                savedGameClient.CommitUpdate(metadata, update, data, (commitStatus, committedMetadata) =>
                 {
-                    if (status != SavedGameRequestStatus.Success)
+                    if (commitStatus != SavedGameRequestStatus.Success)
                     {
-                        Debug.LogError("CloudSaveManagerAndroid: Could not open " + saveId + " to save: " + status);
+                        Debug.LogError("CloudSaveManagerAndroid: Could not save " + saveId + ": " + commitStatus);
                         return;
                     }
 
-                    SavedGameMetadataUpdate update = new SavedGameMetadataUpdate.Builder()
-                        .WithUpdatedDescription("Saved " + saveFile.dateSaved)
-                        .Build();
-                    savedGameClient.CommitUpdate(metadata, update, data, (commitStatus, committedMetadata) =>
-                    {
-                        if (commitStatus != SavedGameRequestStatus.Success)
-                        {
-                            Debug.LogError("CloudSaveManagerAndroid: Could not save " + saveId + ": " + commitStatus);
-                            return;
-                        }
-
-                        CloudSaveManager.UpdateLastCloudSaveDate(saveFile.dateSaved, false);
-                        DebugOverlay.Log("CloudSaveManagerAndroid: Saved " + saveId + " to the cloud.", true, 2);
-                    });
+                    CloudSaveManager.UpdateLastCloudSaveDate(saveFile.dateSaved, false);
+                    DebugOverlay.Log("CloudSaveManagerAndroid: Saved " + saveId + " to the cloud.", true, 2);
                 });
+            });
         }
 
         /// <summary>
@@ -89,45 +82,37 @@ namespace ChefWars
             }
 
             ISavedGameClient savedGameClient = PlayGamesPlatform.Instance.SavedGame;
-            savedGameClient.OpenWithAutomaticConflictResolution(saveId, DataSource.ReadCacheOrNetwork,
-                ConflictResolutionStrategy.UseLongestPlaytime, (status, metadata) =>
+            OpenSavedGame(saveId, "load", (metadata) =>
+            {
+                savedGameClient.ReadBinaryData(metadata, (readStatus, data) =>
                 {
-                    if (status != SavedGameRequestStatus.Success)
+                    SaveFile<O> cloudSave = new SaveFile<O>();
+                    if (readStatus != SavedGameRequestStatus.Success)
                     {
-                        Debug.LogError("CloudSaveManagerAndroid: Could not open " + saveId + " to load: " + status);
-                        toCallOnLoaded(new SaveFile<O>());
-                        return;
+                        Debug.LogError("CloudSaveManagerAndroid: Could not read " + saveId + ": " + readStatus);
+                    }
+                    else if (data == null || data.Length == 0)
+                    {
+                        DebugOverlay.Log("CloudSaveManagerAndroid: No cloud save of " + saveId + ".", true, 2);
+                    }
+                    else
+                    {
+                        try
+                        {
+                            cloudSave = FromBytes<O>(data);
+                            CloudSaveManager.UpdateLastCloudSaveDate(cloudSave.dateSaved, true);
+                            DebugOverlay.Log("CloudSaveManagerAndroid: Loaded " + saveId + " from the cloud.", true, 2);
+                        }
+                        catch (Exception exception)
+                        {
+                            Debug.LogError("CloudSaveManagerAndroid: Could not deserialize " + saveId + ". " + exception);
+                            cloudSave = new SaveFile<O>();
+                        }
                     }
 
-                    savedGameClient.ReadBinaryData(metadata, (readStatus, data) =>
-                    {
-                        SaveFile<O> cloudSave = new SaveFile<O>();
-                        if (readStatus != SavedGameRequestStatus.Success)
-                        {
-                            Debug.LogError("CloudSaveManagerAndroid: Could not read " + saveId + ": " + readStatus);
-                        }
-                        else if (data == null || data.Length == 0)
-                        {
-                            DebugOverlay.Log("CloudSaveManagerAndroid: No cloud save of " + saveId + ".", true, 2);
-                        }
-                        else
-                        {
-                            try
-                            {
-                                cloudSave = FromBytes<O>(data);
-                                CloudSaveManager.UpdateLastCloudSaveDate(cloudSave.dateSaved, true);
-                                DebugOverlay.Log("CloudSaveManagerAndroid: Loaded " + saveId + " from the cloud.", true, 2);
-                            }
-                            catch (Exception exception)
-                            {
-                                Debug.LogError("CloudSaveManagerAndroid: Could not deserialize " + saveId + ". " + exception);
-                                cloudSave = new SaveFile<O>();
-                            }
-                        }
-
-                        toCallOnLoaded(cloudSave);
-                    });
+                    toCallOnLoaded(cloudSave);
                 });
+            }, () => toCallOnLoaded(new SaveFile<O>()));
         }
 
         /// <summary>
@@ -169,21 +154,37 @@ namespace ChefWars
             foreach (var saveId in saveIds)
             {
                 var saveIdToClear = saveId;
-                savedGameClient.OpenWithAutomaticConflictResolution(saveIdToClear, DataSource.ReadCacheOrNetwork,
-                    ConflictResolutionStrategy.UseLongestPlaytime, (status, metadata) =>
-                    {
-                        if (status != SavedGameRequestStatus.Success)
-                        {
-                            Debug.LogError("CloudSaveManagerAndroid: Could not open " + saveIdToClear + " to clear: " + status);
-                            return;
-                        }
-
-                        savedGameClient.Delete(metadata);
-                        DebugOverlay.Log("CloudSaveManagerAndroid: Cleared cloud save " + saveIdToClear + ".", true);
-                    });
+                OpenSavedGame(saveIdToClear, "clear", (metadata) =>
+                {
+                    savedGameClient.Delete(metadata);
+                    DebugOverlay.Log("CloudSaveManagerAndroid: Cleared cloud save " + saveIdToClear + ".", true);
+                });
             }
 
             CloudSaveManager.lastCloudSaveDate = null;
+        }
+
+        /// <summary>
+        /// Opens the saved game of saveId and hands it to toCallOnOpened. When it cannot be opened,
+        /// logs why it was opened ("save", "load", "clear") and calls toCallOnFailed, if given.
+        /// </summary>
+        static void OpenSavedGame(string saveId, string purpose, UnityAction<ISavedGameMetadata> toCallOnOpened, UnityAction toCallOnFailed = null)
+        {
+            PlayGamesPlatform.Instance.SavedGame.OpenWithAutomaticConflictResolution(saveId, DataSource.ReadCacheOrNetwork,
+                ConflictResolutionStrategy.UseLongestPlaytime, (status, metadata) =>
+                {
+                    if (status != SavedGameRequestStatus.Success)
+                    {
+                        Debug.LogError("CloudSaveManagerAndroid: Could not open " + saveId + " to " + purpose + ": " + status);
+                        if (toCallOnFailed != null)
+                        {
+                            toCallOnFailed();
+                        }
+                        return;
+                    }
+
+                    toCallOnOpened(metadata);
+                });
         }
 
         static byte[] ToBytes<O>(SaveFile<O> saveFile)

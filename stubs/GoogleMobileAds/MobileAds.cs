@@ -71,7 +71,7 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request, string adUnitId)
         {
-            AdFrames.RunNextFrame(delegate ()
+            World.RunNextFrame(delegate ()
             {
                 _isLoaded = true;
                 Debug.Log("RewardBasedVideoAd: loaded " + adUnitId);
@@ -99,7 +99,7 @@ namespace GoogleMobileAds.Api
             }
 
             _isLoaded = false;
-            AdFrames.RunNextFrame(delegate ()
+            World.RunNextFrame(delegate ()
             {
                 Debug.Log("RewardBasedVideoAd: shown");
                 if (OnAdOpening != null)
@@ -146,7 +146,7 @@ namespace GoogleMobileAds.Api
                 return;
             }
 
-            AdFrames.RunNextFrame(delegate ()
+            World.RunNextFrame(delegate ()
             {
                 if (_isDestroyed)
                 {
@@ -178,7 +178,7 @@ namespace GoogleMobileAds.Api
             }
 
             _isLoaded = false;
-            AdFrames.RunNextFrame(delegate ()
+            World.RunNextFrame(delegate ()
             {
                 Debug.Log("InterstitialAd: shown");
                 if (OnAdOpening != null)

@@ -143,18 +143,7 @@ namespace UnityEngine
 		internal static void Reparent(GameObject gameObject, Transform newParent)
 		{
 			Transform transform = gameObject.transform;
-			if (transform.parentTransform != null)
-			{
-				transform.parentTransform.children.Remove(transform);
-			}
-			else if (gameObject.isAsset)
-			{
-				assetObjects.Remove(gameObject);
-			}
-			else if (gameObject.sceneData != null)
-			{
-				gameObject.sceneData.roots.Remove(gameObject);
-			}
+			Detach(gameObject);
 			transform.parentTransform = newParent;
 			if (newParent != null)
 			{
@@ -174,6 +163,24 @@ namespace UnityEngine
 				gameObject.sceneData.roots.Add(gameObject);
 			}
 			AwakeSubtree(gameObject);
+		}
+
+		/// <summary>Takes an object out of its parent's children, or out of the asset or scene roots.</summary>
+		static void Detach(GameObject gameObject)
+		{
+			Transform transform = gameObject.transform;
+			if (transform.parentTransform != null)
+			{
+				transform.parentTransform.children.Remove(transform);
+			}
+			else if (gameObject.isAsset)
+			{
+				assetObjects.Remove(gameObject);
+			}
+			else if (gameObject.sceneData != null)
+			{
+				gameObject.sceneData.roots.Remove(gameObject);
+			}
 		}
 
 		static void SetScene(GameObject gameObject, SceneData scene, bool asset)
@@ -395,19 +402,7 @@ namespace UnityEngine
 			{
 				return;
 			}
-			Transform transform = gameObject.transform;
-			if (transform.parentTransform != null)
-			{
-				transform.parentTransform.children.Remove(transform);
-			}
-			else if (gameObject.isAsset)
-			{
-				assetObjects.Remove(gameObject);
-			}
-			else if (gameObject.sceneData != null)
-			{
-				gameObject.sceneData.roots.Remove(gameObject);
-			}
+			Detach(gameObject);
 			var gone = new HashSet<Component>(ReferenceEqualityComparer.Instance);
 			foreach (GameObject each in all)
 			{
@@ -454,6 +449,19 @@ namespace UnityEngine
 		}
 
 		// ---- frames ----
+
+		/// <summary>
+		/// Runs the action when the next frame starts, with the async operations that finish then, as a
+		/// plug-in answers after the call returns.
+		/// </summary>
+		internal static void RunNextFrame(Action action)
+		{
+			AsyncOperation operation = new AsyncOperation();
+			operation.completed += delegate (AsyncOperation done)
+			{
+				action();
+			};
+		}
 
 		internal static void Frame()
 		{

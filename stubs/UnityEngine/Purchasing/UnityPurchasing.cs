@@ -129,7 +129,7 @@ namespace UnityEngine.Purchasing
                     "Fake description for " + definition.id, "USD", 0.01m)));
             }
 
-            StandInFrames.RunNextFrame(delegate ()
+            World.RunNextFrame(delegate ()
             {
                 if (products.Count == 0)
                 {
@@ -184,7 +184,7 @@ namespace UnityEngine.Purchasing
             bool succeeds = StandInNextPurchaseSucceeds;
             StandInNextPurchaseSucceeds = false;
 
-            StandInFrames.RunNextFrame(delegate ()
+            World.RunNextFrame(delegate ()
             {
                 if (!succeeds)
                 {
@@ -201,21 +201,5 @@ namespace UnityEngine.Purchasing
 
     internal class StandInExtensionProvider : IExtensionProvider
     {
-    }
-
-    /// <summary>
-    /// Runs the store's answers at the next frame of the engine stand-in, as a store answers after
-    /// the call returns.
-    /// </summary>
-    internal static class StandInFrames
-    {
-        internal static void RunNextFrame(Action action)
-        {
-            AsyncOperation operation = new AsyncOperation();
-            operation.completed += delegate (AsyncOperation done)
-            {
-                action();
-            };
-        }
     }
 }
