@@ -16,12 +16,10 @@ namespace ChefWars
         public Transform trinketsContainer;
         // Each item is a copy: its Image shows the art, its child label the description.
         public Image trinketPrefab;
-        // Shown instead of the items while no trinket is unlocked.
-        public GameObject emptyLabel;
 
         private void Start()
         {
-            MiscUtils.AssertIfNullFields(this, "trinketsContainer", "trinketPrefab", "emptyLabel");
+            MiscUtils.AssertIfNullFields(this, "trinketsContainer", "trinketPrefab");
 
             Player player = Game.GetComponent<Player>();
 
@@ -38,8 +36,6 @@ namespace ChefWars
                     }
                 );
             }
-
-            emptyLabel.SetActive(trinkets.Count <= 0);
 
             List<string> imageIds = new List<string>();
             foreach (Trinket trinket in trinkets)
