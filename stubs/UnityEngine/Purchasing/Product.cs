@@ -1,6 +1,6 @@
 // Stand-in for Unity IAP's products (UnityEngine.Purchasing.Product, ProductDefinition,
-// ProductMetadata, ProductCollection, ProductType): the products the game registers, with the
-// placeholder store data of Unity's own fake store.
+// ProductMetadata, ProductCollection, ProductType): the products the game registers. No store is
+// reached, so there are no store prices or texts: a product has no metadata.
 using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
@@ -20,35 +20,31 @@ namespace UnityEngine.Purchasing
         public string id { get; private set; }
     }
 
+    /// <summary>
+    /// A store's price of a product; the stand-in store gives none (Product.metadata is null).
+    /// </summary>
     public class ProductMetadata
     {
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
-        {
-            localizedPriceString = priceString;
-            localizedTitle = title;
-            localizedDescription = description;
-            isoCurrencyCode = currencyCode;
-            this.localizedPrice = localizedPrice;
-        }
-
-        public string localizedPriceString { get; private set; }
-        public string localizedTitle { get; private set; }
-        public string localizedDescription { get; private set; }
         public string isoCurrencyCode { get; private set; }
         public decimal localizedPrice { get; private set; }
     }
 
     public class Product
     {
-        internal Product(ProductDefinition definition, ProductMetadata metadata)
+        internal Product(ProductDefinition definition)
         {
             this.definition = definition;
-            this.metadata = metadata;
             availableToPurchase = true;
         }
 
         public ProductDefinition definition { get; private set; }
-        public ProductMetadata metadata { get; internal set; }
+        /// <summary>
+        /// Null: there are no store prices, so the game shows the prices of its own records.
+        /// </summary>
+        public ProductMetadata metadata
+        {
+            get { return null; }
+        }
         public bool availableToPurchase { get; internal set; }
     }
 

@@ -3,7 +3,6 @@
 // reached. Initializing succeeds at the next frame with the products the game registered; every
 // purchase fails at the next frame as unpaid (PaymentDeclined), unless a test has set
 // StandInStoreController.StandInNextPurchaseSucceeds.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
@@ -125,8 +124,7 @@ namespace UnityEngine.Purchasing
             List<Product> products = new List<Product>();
             foreach (ProductDefinition definition in builder.products)
             {
-                products.Add(new Product(definition, new ProductMetadata("$0.01", "Fake title for " + definition.id,
-                    "Fake description for " + definition.id, "USD", 0.01m)));
+                products.Add(new Product(definition));
             }
 
             World.RunNextFrame(delegate ()
