@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -43,7 +42,6 @@ namespace UnityEngine
 				}
 				return _active;
 			}
-			set { _active = value; }
 		}
 
 		/// <summary>The scene loaded last.</summary>
@@ -145,18 +143,7 @@ namespace UnityEngine
 		internal static void Reparent(GameObject gameObject, Transform newParent)
 		{
 			Transform transform = gameObject.transform;
-			if (transform.parentTransform != null)
-			{
-				transform.parentTransform.children.Remove(transform);
-			}
-			else if (gameObject.isAsset)
-			{
-				assetObjects.Remove(gameObject);
-			}
-			else if (gameObject.sceneData != null)
-			{
-				gameObject.sceneData.roots.Remove(gameObject);
-			}
+			Detach(gameObject);
 			transform.parentTransform = newParent;
 			if (newParent != null)
 			{
@@ -176,6 +163,24 @@ namespace UnityEngine
 				gameObject.sceneData.roots.Add(gameObject);
 			}
 			AwakeSubtree(gameObject);
+		}
+
+		/// <summary>Takes an object out of its parent's children, or out of the asset or scene roots.</summary>
+		static void Detach(GameObject gameObject)
+		{
+			Transform transform = gameObject.transform;
+			if (transform.parentTransform != null)
+			{
+				transform.parentTransform.children.Remove(transform);
+			}
+			else if (gameObject.isAsset)
+			{
+				assetObjects.Remove(gameObject);
+			}
+			else if (gameObject.sceneData != null)
+			{
+				gameObject.sceneData.roots.Remove(gameObject);
+			}
 		}
 
 		static void SetScene(GameObject gameObject, SceneData scene, bool asset)
@@ -397,19 +402,7 @@ namespace UnityEngine
 			{
 				return;
 			}
-			Transform transform = gameObject.transform;
-			if (transform.parentTransform != null)
-			{
-				transform.parentTransform.children.Remove(transform);
-			}
-			else if (gameObject.isAsset)
-			{
-				assetObjects.Remove(gameObject);
-			}
-			else if (gameObject.sceneData != null)
-			{
-				gameObject.sceneData.roots.Remove(gameObject);
-			}
+			Detach(gameObject);
 			var gone = new HashSet<Component>(ReferenceEqualityComparer.Instance);
 			foreach (GameObject each in all)
 			{
@@ -439,17 +432,10 @@ namespace UnityEngine
 			}
 		}
 
-		internal static SceneData LoadScene(string name, LoadSceneMode mode)
+		internal static SceneData LoadScene(string name)
 		{
-			if (mode == LoadSceneMode.Single)
-			{
-				foreach (SceneData old in scenes.ToArray())
-				{
-					UnloadScene(old);
-				}
-			}
 			SceneData scene = NewScene(name);
-			if (mode == LoadSceneMode.Single || _active == null)
+			if (_active == null)
 			{
 				_active = scene;
 			}
@@ -463,6 +449,19 @@ namespace UnityEngine
 		}
 
 		// ---- frames ----
+
+		/// <summary>
+		/// Runs the action when the next frame starts, with the async operations that finish then, as a
+		/// plug-in answers after the call returns.
+		/// </summary>
+		internal static void RunNextFrame(Action action)
+		{
+			AsyncOperation operation = new AsyncOperation();
+			operation.completed += delegate (AsyncOperation done)
+			{
+				action();
+			};
+		}
 
 		internal static void Frame()
 		{

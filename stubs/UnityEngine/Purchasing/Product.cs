@@ -1,72 +1,51 @@
 // Stand-in for Unity IAP's products (UnityEngine.Purchasing.Product, ProductDefinition,
-// ProductMetadata, ProductCollection, ProductType): the products the game registers, with the
-// placeholder store data of Unity's own fake store.
+// ProductMetadata, ProductCollection, ProductType): the products the game registers. No store is
+// reached, so there are no store prices or texts: a product has no metadata.
 using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
 {
     public enum ProductType
     {
-        Consumable,
-        NonConsumable,
-        Subscription
+        Consumable
     }
 
     public class ProductDefinition
     {
-        public ProductDefinition(string id, string storeSpecificId, ProductType type)
+        public ProductDefinition(string id)
         {
             this.id = id;
-            this.storeSpecificId = storeSpecificId;
-            this.type = type;
-        }
-
-        public ProductDefinition(string id, ProductType type) : this(id, id, type)
-        {
         }
 
         public string id { get; private set; }
-        public string storeSpecificId { get; private set; }
-        public ProductType type { get; private set; }
     }
 
+    /// <summary>
+    /// A store's price of a product; the stand-in store gives none (Product.metadata is null).
+    /// </summary>
     public class ProductMetadata
     {
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
-        {
-            localizedPriceString = priceString;
-            localizedTitle = title;
-            localizedDescription = description;
-            isoCurrencyCode = currencyCode;
-            this.localizedPrice = localizedPrice;
-        }
-
-        public string localizedPriceString { get; private set; }
-        public string localizedTitle { get; private set; }
-        public string localizedDescription { get; private set; }
         public string isoCurrencyCode { get; private set; }
         public decimal localizedPrice { get; private set; }
     }
 
     public class Product
     {
-        internal Product(ProductDefinition definition, ProductMetadata metadata)
+        internal Product(ProductDefinition definition)
         {
             this.definition = definition;
-            this.metadata = metadata;
             availableToPurchase = true;
         }
 
         public ProductDefinition definition { get; private set; }
-        public ProductMetadata metadata { get; internal set; }
-        public bool availableToPurchase { get; internal set; }
-        public string transactionID { get; internal set; }
-        public string receipt { get; internal set; }
-
-        public bool hasReceipt
+        /// <summary>
+        /// Null: there are no store prices, so the game shows the prices of its own records.
+        /// </summary>
+        public ProductMetadata metadata
         {
-            get { return !string.IsNullOrEmpty(receipt); }
+            get { return null; }
         }
+        public bool availableToPurchase { get; internal set; }
     }
 
     public class ProductCollection
@@ -76,11 +55,6 @@ namespace UnityEngine.Purchasing
         internal ProductCollection(List<Product> products)
         {
             _products = products;
-        }
-
-        public Product[] all
-        {
-            get { return _products.ToArray(); }
         }
 
         /// <summary>
