@@ -167,6 +167,21 @@ namespace Tests
 			return Live<InventoryIcon>().Where(icon => which == null || which(icon)).Select(icon => icon.name).ToArray();
 		}
 
+		/// <summary>Moves a bundle folder or an asset file under StreamingAssets aside until disposed, so loading it fails.</summary>
+		public static IDisposable Without(string path)
+		{
+			string from = Path.Combine(Application.streamingAssetsPath, path), aside = from + ".aside";
+			if(Directory.Exists(from)) Directory.Move(from, aside); else File.Move(from, aside);
+			return new PutBack(() => { if(Directory.Exists(aside)) Directory.Move(aside, from); else File.Move(aside, from); });
+		}
+
+		sealed class PutBack : IDisposable
+		{
+			readonly Action _undo;
+			public PutBack(Action undo) { _undo = undo; }
+			public void Dispose() { _undo(); }
+		}
+
 		/// <summary>Whether a save file holds that text.</summary>
 		public static bool Saved(string text)
 		{
