@@ -9,8 +9,8 @@ using RSG;
 namespace Wellador
 {
 	/// <summary>
-	/// Cache entry keyed by bundle name plus the object's own name, so lookups use the loaded
-	/// object's name rather than the requested path.
+	/// Cache entry keyed by bundle name plus the requested asset name, so lookups use the same
+	/// name the asset was fetched with; the cached object's type is matched on lookup.
 	/// </summary>
 	class CachedAsset
 	{
@@ -18,11 +18,11 @@ namespace Wellador
 		public string assetId;
 		public UnityEngine.Object cachedObject;
 
-		public CachedAsset(string assetBundle, UnityEngine.Object cachedObject)
+		public CachedAsset(string assetBundle, string assetId, UnityEngine.Object cachedObject)
 		{
 			this.assetBundle = assetBundle;
 			this.cachedObject = cachedObject;
-			this.assetId = cachedObject.name;
+			this.assetId = assetId;
 		}
 
 	}
@@ -55,6 +55,8 @@ namespace Wellador
 		public void UnloadAllAssetBundles()
 		{
 			AssetBundle.UnloadAllAssetBundles (true);
+			loadedAssetBundles = new List<AssetBundle>();
+			_cachedAssets = null;
 		}
 
 		/// <summary>
@@ -101,7 +103,7 @@ namespace Wellador
 			string assetBundleToLoadFrom = null;
 			foreach(var assetBundleName in assetBundleNames)
 			{
-				var cachedAsset = GetFromCache(assetBundleName, assetName);
+				var cachedAsset = GetFromCache(assetBundleName, assetName, typeof(T));
 				if (cachedAsset != null)
 				{
 					promise.Resolve(cachedAsset.cachedObject as T);
@@ -160,12 +162,12 @@ namespace Wellador
 					                    				// Rechecked on completion because overlapping
 					                    				// fetches of the same asset may both miss the cache
 					                    				// at start.
-					                    				var cachedAsset = GetFromCache(assetBundle.name, assetName);
+					                    				var cachedAsset = GetFromCache(assetBundle.name, assetName, typeof(T));
 					                    				
 					                    				if (cachedAsset == null)
 					                    				{
 					                    					DebugOverlay.Log("AssetBundleManager: Cache MISS for "+assetName+" in "+assetBundleToLoadFrom, true, 2);
-					                    					AddToCache(assetBundle.name, assetRequest.asset);
+					                    					AddToCache(assetBundle.name, assetName, assetRequest.asset);
 					                    					DebugOverlay.Log("AssetBundleManager: Added "+assetName+" to the cache", true, 2);
 					                    				}
 					                    			}
@@ -191,8 +193,8 @@ namespace Wellador
 		}
 
 		/// <summary>
-		/// Assets not found in any bundle are logged and left out, so the result can be shorter
-		/// than assetNames and indices don't line up.
+		/// An asset not found in any bundle rejects the whole call when errorOnNotFound is set;
+		/// otherwise it is logged and left out, so the result can be shorter than assetNames.
 		/// </summary>
 		public IPromise<T[]> FetchAssets<T>(string[] assetBundleNames, string[] assetNames, bool cacheAssets = true, bool errorOnNotFound = true) where T : UnityEngine.Object
 		{
@@ -247,6 +249,11 @@ namespace Wellador
 				{
 					var assetNotFoundMessage = "AssetBundleManager: Asset " + assetName + " is not found in " + assetBundleToLoadFrom;
 					DebugOverlay.LogError(assetNotFoundMessage, true);
+					if (errorOnNotFound)
+					{
+						promise.Reject(new Exception(assetNotFoundMessage));
+						return promise;
+					}
 					continue;
 				}
 			}
@@ -332,8 +339,8 @@ namespace Wellador
 		}
 
 		/// <summary>
-		/// Cache entries are dropped only when objects are unloaded too; otherwise cached objects
-		/// stay usable after the bundle is released.
+		/// Cache entries of the bundle are dropped only when objects are unloaded too; otherwise
+		/// cached objects stay usable after the bundle is released.
 		/// </summary>
 		public void UnloadAssetBundle(string assetBundleToUnload, bool unloadAllObjects)
 		{
@@ -341,22 +348,9 @@ namespace Wellador
 			(
 				assetBundle =>
 				{
-					if (unloadAllObjects)
+					if (unloadAllObjects && _cachedAssets != null)
 					{
-						foreach(var assetName in assetBundle.GetAllAssetNames())
-						{
-							// Turns a bundle path like "assets/art/foo.png" into "foo" to match
-							// the cache key; names containing dots are cut at the first dot.
-							var assetNameSplit = assetName.Split('/');
-							var trueName = assetNameSplit[assetNameSplit.Length-1];
-							var trueName2 = trueName.Split('.')[0];
-
-							var trueCachedAsset = GetFromCache(assetBundle.name, trueName2);
-							if(trueCachedAsset != null)
-							{
-								_cachedAssets.Remove(trueCachedAsset);
-							}
-						}
+						_cachedAssets.RemoveAll(cachedAsset => cachedAsset.assetBundle == assetBundle.name);
 					}
 
 					loadedAssetBundles.Remove(assetBundle);
@@ -410,7 +404,7 @@ namespace Wellador
 			return isInBundle;
 		}
 
-		void AddToCache(string bundleName, UnityEngine.Object objectToCache)
+		void AddToCache(string bundleName, string assetId, UnityEngine.Object objectToCache)
 		{
 			if (_cachedAssets == null)
 			{
@@ -422,10 +416,10 @@ namespace Wellador
 				Debug.Log("here");
 			}
 			
-			_cachedAssets.Add(new CachedAsset(bundleName, objectToCache));
+			_cachedAssets.Add(new CachedAsset(bundleName, assetId, objectToCache));
 		}
 
-		CachedAsset GetFromCache(string assetBundle, string assetId)
+		CachedAsset GetFromCache(string assetBundle, string assetId, Type assetType)
 		{
 			if (_cachedAssets == null)
 			{
@@ -435,7 +429,8 @@ namespace Wellador
 			foreach (var cachedAsset in _cachedAssets)
 			{
 				if (cachedAsset.assetBundle == assetBundle &&
-				    cachedAsset.assetId == assetId)
+				    cachedAsset.assetId == assetId &&
+				    assetType.IsInstanceOfType(cachedAsset.cachedObject))
 				{
 					return cachedAsset;
 				}
