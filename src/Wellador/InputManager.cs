@@ -28,10 +28,9 @@ namespace Wellador
         private float _timeStartedTouch;
         private float _durationOfLastTouch;
         /// <summary>
-        /// Starting true means the first Began is ignored until an Ended resets it, so the first
-        /// gesture after start isn't measured.
+        /// Starts false, so the first Began after start opens a gesture and is measured.
         /// </summary>
-        private bool _isTouchDown = true;
+        private bool _isTouchDown = false;
 
         void Update()
         {
