@@ -177,9 +177,9 @@ namespace Wellador
                     {
                         Debug.Log("Successfully fetched the asset " + bundleName+": "+jsonFileName);
                         parsed = SimpleJSON.JSON.Parse(textAsset.text);
-                        // Add throws on a duplicate key; two loads of the same uncached file in
-                        // flight before either completes would collide here.
-                        _cachedJsonAssets.Add(jsonFileName, parsed);
+                        // Set rather than added: two loads of the same uncached file in flight
+                        // before either completes both store it here.
+                        _cachedJsonAssets[jsonFileName] = parsed;
 
                         var toLoadIds = GetToLoadIds(parsed);
                         if(toLoadIds.Length > 0)
@@ -242,7 +242,7 @@ namespace Wellador
                     textAsset =>
                     {
                         parsed = SimpleJSON.JSON.Parse(textAsset.text);
-                        _cachedJsonAssets.Add(jsonFileName, parsed);
+                        _cachedJsonAssets[jsonFileName] = parsed;
 
                         ParseTextAsset(parsed, toLoadIds, bundleName, jsonFileName);
                         promise.Resolve();
