@@ -31,8 +31,8 @@ namespace Wellador
         }
 
         /// <summary>
-        /// Fields that couldn't be replaced keep their value, since a default result is ignored in
-        /// favour of the current object.
+        /// Fields that couldn't be replaced keep their value, since a failed replacement hands back
+        /// the current object unchanged.
         /// </summary>
         public static T ReplaceWithLocalizedStrings<T>(T toReplace, string[] fieldIds, SimpleJSON.JSONNode localizedStrings, string[] languages)
         {
@@ -55,8 +55,8 @@ namespace Wellador
         }
         
         /// <summary>
-        /// Returns default(T) on every failure so the caller keeps its prior value; for a struct T
-        /// the default is a zeroed value, not null.
+        /// Returns toReplace unchanged on every failure so the caller keeps its prior value, for a
+        /// struct T too.
         /// </summary>
         private static T ReplaceWithLocalizedString<T>(T toReplace, string fieldId, SimpleJSON.JSONNode localizedStrings, string[] languages)
         {
@@ -71,13 +71,13 @@ namespace Wellador
             if (fieldInfo == null)
             {
                 Debug.LogError("Could not GetField field id: "+fieldId);
-                return default(T);
+                return toReplace;
             }
             
             var fieldValue = fieldInfo.GetValue(toReplace);            
             if (fieldValue == null)
             {
-                return default(T);
+                return toReplace;
             }
             
             var fieldValueString = fieldValue as string;
@@ -87,13 +87,13 @@ namespace Wellador
             {
                 //It's probably fine to exist as a field with no value.
                 Debug.LogWarning("String value for "+fieldId+" is empty");
-                return default(T);
+                return toReplace;
             }
             
             if (fieldValueString == null)
             {
                 Debug.LogWarning("Could not get string value for "+fieldId);
-                return default(T);
+                return toReplace;
             }
             
             // The field's current value is used as the key into the localized table, e.g.
@@ -102,7 +102,7 @@ namespace Wellador
             if (json == null)
             {
                 Debug.LogWarning("Could not get the node for fieldId: "+fieldId+" with key: "+fieldValueString);
-                return default(T);
+                return toReplace;
             }
 
             string newValue = null;
