@@ -144,6 +144,9 @@ namespace Wellador
 					LocalizeDataObjects<T>(records.ToArray(), fieldIds, assetManager, currentLanguage).Then(localized =>
 					{
 						promise.Resolve();
+					}).Catch(exception =>
+					{
+						promise.Reject(exception);
 					});
 				}, ()=>
 				{
@@ -315,12 +318,13 @@ namespace Wellador
 		{
 			List<string> variables = new List<string>();
 
-			if(variable1!=null)
+			// A null before a set variable is kept, so each variable stays in its own slot.
+			if(variable1!=null || variable2!=null || variable3!=null)
 			{
 				variables.Add(variable1);
 			}
 
-			if(variable2!=null)
+			if(variable2!=null || variable3!=null)
 			{
 				variables.Add(variable2);
 			}
