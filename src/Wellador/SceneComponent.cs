@@ -14,7 +14,7 @@ namespace Wellador
 
 		public SafetyNet.Option<T> GetParameterValue<T>(string propertyName)
 		{
-			System.Type anonType = _anonymousParameters.GetType();
+			System.Type anonType = _anonymousParameters == null ? null : _anonymousParameters.GetType();
 
 			if(anonType==null)
 			{
