@@ -3,6 +3,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Reflection;
 using System;
 using System.IO;
+using System.Globalization;
 using SafetyNet;
 using UnityEngine;
 using UnityEngine.Events;
@@ -15,7 +16,7 @@ namespace Wellador
 		{
 			// file which is going to be saved.
 			SaveFile<O> saveFile = new SaveFile<O>();
-			saveFile.dateSaved = DateTime.Now.ToString();
+			saveFile.dateSaved = DateTime.Now.ToString("o", CultureInfo.InvariantCulture);
 			saveFile.data = objectSave;
 			return saveFile;
 		}
@@ -115,6 +116,7 @@ namespace Wellador
 					()=>
 					{
 						DebugOverlay.Log("Could not get class object for " + saveId);
+						toCallOnLoaded(default(T));
 					});
 			});
 
@@ -157,8 +159,8 @@ namespace Wellador
 			}
 			else
 			{
-				DateTime saveDateFile = DateTime.Parse(fileSave.dateSaved);
-				DateTime saveDateCloud = DateTime.Parse(cloudSave.dateSaved);
+				DateTime saveDateFile = ParseDateSaved(fileSave.dateSaved);
+				DateTime saveDateCloud = ParseDateSaved(cloudSave.dateSaved);
 				if(saveDateFile == saveDateCloud || saveDateFile > saveDateCloud)
 				{
 					toReturn = fileSave;
@@ -174,6 +176,20 @@ namespace Wellador
 			}
 
 			return toReturn;
+		}
+
+		/// <summary>
+		/// Reads a dateSaved in the culture-independent round-trip form, or else one written
+		/// earlier in the device's own culture.
+		/// </summary>
+		static DateTime ParseDateSaved(string dateSaved)
+		{
+			DateTime date;
+			if(DateTime.TryParseExact(dateSaved, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out date))
+			{
+				return date;
+			}
+			return DateTime.Parse(dateSaved);
 		}
 
 		private static Option<T> LoadClassObjectFromSaveFile<T, O>(SaveFile<O> saveFile, string saveId, T instance)
@@ -196,6 +212,7 @@ namespace Wellador
 				()=>
 				{
 					Debug.LogError("Error in copying fields to instance");
+					instance = default(T);
 				});
 
 			if(instance==null)
@@ -212,6 +229,10 @@ namespace Wellador
 			saveId = saveId.ToLower();
 
 			SaveFile<O> saveFile = LoadFromFile<O>(saveId);
+			if(saveFile.dateSaved == null)
+			{
+				return Option<T>.None();
+			}
 
 			string[] fieldsToCopy = null;
 			GetFieldsToCopy<O>().Match(
@@ -231,6 +252,7 @@ namespace Wellador
 				()=>
 				{
 					Debug.LogError("Error in copying fields to instance");
+					instance = default(T);
 				});
 
 			if(instance==null)
@@ -386,12 +408,17 @@ namespace Wellador
 					  + Application.persistentDataPath);
 			
 			BinaryFormatter bFormatter = new BinaryFormatter();
+			FileStream file = null;
 			try {
-				FileStream file = File.Create(Application.persistentDataPath + "/"  + saveId + ".mck");
+				file = File.Create(Application.persistentDataPath + "/"  + saveId + ".mck");
 				bFormatter.Serialize(file, saveFile);
-				file.Close();
 			} catch (Exception e) {
 				Debug.LogError("Error " + e);
+				return;
+			} finally {
+				if (file != null) {
+					file.Close();
+				}
 			}
 			Debug.Log("Save success!");
 		}
@@ -403,15 +430,19 @@ namespace Wellador
 			SaveFile<T> save = new SaveFile<T>();
 
 			if (File.Exists(Application.persistentDataPath + "/"  + saveId + ".mck")) {
+				FileStream file = null;
 				try {
 					BinaryFormatter bFormatter = new BinaryFormatter();
-					FileStream file = File.Open(Application.persistentDataPath + "/" + saveId + ".mck",
+					file = File.Open(Application.persistentDataPath + "/" + saveId + ".mck",
 						FileMode.Open);
 					save = (SaveFile<T>) bFormatter.Deserialize(file);
-					file.Close();
 					Debug.Log("Loaded: " + saveId + "; " + save.data);
 				} catch (Exception e) {
 					Debug.LogError("Error " + e);
+				} finally {
+					if (file != null) {
+						file.Close();
+					}
 				}
 			} else {
 				Debug.Log("Save file " + saveId + " could not be found!");
