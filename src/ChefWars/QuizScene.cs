@@ -664,8 +664,8 @@ namespace ChefWars
         /// </summary>
         private void OnContinuedHintPurchase(Player player, QuizQuestion currentQuiz, uint gemCost)
         {
-            // Gems are subtracted only when the balance is above zero at confirm time.
-            if (player.currentGemCount > 0)
+            // Gems are subtracted only when the balance covers the cost at confirm time.
+            if (player.currentGemCount >= gemCost)
             {
                 player.currentGemCount -= gemCost;
             }
