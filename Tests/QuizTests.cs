@@ -222,6 +222,49 @@ namespace Tests
 		}
 
 		[Test]
+		public void AHintConfirmedWithFewerGemsThanItsCostTakesNoGems()
+		{
+			ToQuizList();
+			QuizScene quiz = OpenDishes(5);
+			quiz.OnHintButton1Clicked();
+			TestWorld.Notice();
+			player.currentGemCount = 3;
+			Press("Buy a Hint");
+			Assert.That(player.currentGemCount, Is.EqualTo(3));
+		}
+
+		/// <summary>Opens a trivia set by its number and runs until the loading overlay is hidden.</summary>
+		static void OpenUntilTheOverlayHides(string quizNumberId)
+		{
+			SceneSwitcher.SwitchToQuizScene(new QuizSet(), quizNumberId, "trivia");
+			TestWorld.RunUntil(() => TestWorld.Find<QuizScene>() != null && !Game.instance.loadingOverlay.gameObject.activeSelf, 5f);
+		}
+
+		[Test]
+		public void AQuizSetThatCannotLoadHidesTheOverlay()
+		{
+			TestWorld.Boot();
+			using(TestWorld.Without("quiz_scene_bundle/quiz_questions.json"))
+			{
+				OpenUntilTheOverlayHides("001");
+				SaveManager.SaveToFile("quizzes", SaveManager.GenerateSaveFile(new System.Collections.Generic.List<QuizQuestionSave> { new QuizQuestionSave { id = "001_01" } }));
+				OpenUntilTheOverlayHides("001");
+			}
+			OpenUntilTheOverlayHides("999");
+		}
+
+		[Test]
+		public void AQuizListThatCannotLoadHidesTheOverlay()
+		{
+			TestWorld.ToBase();
+			using(TestWorld.Without("quiz_list_bundle/quiz.json"))
+			{
+				SceneSwitcher.SwitchToQuizListScene();
+				TestWorld.RunUntil(() => TestWorld.Find<QuizListScene>() != null && !Game.instance.loadingOverlay.gameObject.activeSelf, 5f);
+			}
+		}
+
+		[Test]
 		public void TheTenthAnswerFinishesTheSetWithTheMedalOfItsFame()
 		{
 			ToQuizList();

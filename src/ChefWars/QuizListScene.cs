@@ -117,7 +117,7 @@ namespace ChefWars
             .Then(tChefSprites =>
             {
                 // Runs only after loading, localizing and both fetches have finished. Any failure
-                // along the chain goes straight to Catch, which only logs it.
+                // along the chain goes straight to Catch, which logs it and hides the overlay.
                 Game.instance.loadingOverlay.Hide();
 
                 TopUI topUI = topUICanvas.GetComponent<TopUI>();
@@ -132,6 +132,7 @@ namespace ChefWars
             .Catch(exception =>
             {
                 Debug.LogError(exception);
+                Game.instance.loadingOverlay.Hide();
             });
         }
 

@@ -232,8 +232,7 @@ namespace ChefWars
                             tutorialManager.MarkAsFinished(TutorialId.QUIZ_FIRST_TIME_END);
                         }
 
-                        // The overlay is hidden only on the success path. If loading throws, the
-                        // Catch only logs.
+                        // If loading throws, the Catch logs it and hides the overlay.
                         Game.instance.loadingOverlay.Hide();
 
                         HandleTutorials();
@@ -241,6 +240,7 @@ namespace ChefWars
                     .Catch(exception =>
                     {
                         Debug.LogError("Three was an error: " + exception);
+                        Game.instance.loadingOverlay.Hide();
                     });
             };
 

@@ -45,12 +45,12 @@ namespace ChefWars {
 			)
 			.Then(() => LocalizeQuizQuestions(quizQuestionIds, assetManager, languageToUse))
 			.Then(quizQuestions => SetupQuizAssets(quizQuestionIds, quizType, assetManager))
+			.Then(() => {
+				returnValue.Resolve();
+			})
 			.Catch((exception) => {
 				Debug.LogError("There was an error loading the quizzes: " + exception);
 				returnValue.Reject(exception);
-			})
-			.Done(() => {
-				returnValue.Resolve();
 			});
 			
 			return returnValue;
@@ -205,8 +205,8 @@ namespace ChefWars {
 		}
 
 		/// <summary>
-		/// If the record file load fails, the returned promise never settles, because no rejection
-		/// is passed on.
+		/// If the record file load fails, or an id is in neither the save nor the records, the
+		/// returned promise is rejected.
 		/// </summary>
 		private Promise LoadQuizzesFromRecords(string[] quizQuestionIds, AssetBundleManager assetManager) {
 			Promise returnPromise = new Promise();
@@ -225,6 +225,8 @@ namespace ChefWars {
 				}
 
 				returnPromise.Resolve();
+			}).Catch(exception => {
+				returnPromise.Reject(exception);
 			});
 			
 			return returnPromise;
@@ -283,6 +285,8 @@ namespace ChefWars {
 					}
 					
 					returnPromise.Resolve();
+				}).Catch(exception => {
+					returnPromise.Reject(exception);
 				});
 			}
 			
