@@ -76,6 +76,16 @@ namespace Tests
 		}
 
 		[Test]
+		public void AnInterstitialLoadedAtBootIsShownWhenAskedFor()
+		{
+			TestWorld.Boot();
+			string result = null;
+			Game.GetComponent<AdsManager>().RequestThenShowInterstitial(() => result = "shown", () => result = "failed");
+			StandIn.RunSeconds(6f);
+			Assert.That(result, Is.EqualTo("shown"));
+		}
+
+		[Test]
 		public void TwoArrivedPostcardsAreShownInTurnAndTheirFameIsAddedOnce()
 		{
 			BaseScene baseScene = TestWorld.ToBase(returning =>

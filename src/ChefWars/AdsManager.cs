@@ -39,8 +39,13 @@ public class AdsManager : MonoBehaviour {
 
   private float _currentTimer;
 
-  private string _rewardedAdUnitId = "YOUR_ANDROID_REWARDED_AD_UNIT_ID";
-  private string _interstitialAdUnitId = "YOUR_ANDROID_INTERSTITIAL_AD_UNIT_ID";
+#if UNITY_IOS
+  private string _rewardedAdUnitId = idRewardedIos;
+  private string _interstitialAdUnitId = idInterstitialIos;
+#else
+  private string _rewardedAdUnitId = idRewardedAndroid;
+  private string _interstitialAdUnitId = idInterstitialAndroid;
+#endif
 
   private UnityAction _toCallOnRewarded;
   private UnityAction _toCallOnVideoLoaded;
@@ -182,6 +187,7 @@ public class AdsManager : MonoBehaviour {
     };
 
     RequestRewardBasedVideo();
+    if (_rewardBasedVideoLoaded) _toCallOnVideoLoaded();
 
     _promiseTimer.WaitFor(10f).Then(() =>
     {
@@ -214,6 +220,7 @@ public class AdsManager : MonoBehaviour {
     };
 
     RequestInterstitial();
+    if (_interstitialLoaded) _toCallOnInterstitialLoaded();
 
     _promiseTimer.WaitFor(5f).Then(() =>
     {
