@@ -83,6 +83,8 @@ namespace ChefWars
                         Game.instance.SetupPlayer(delegate {
                             assetManager.FetchAsset<TextAsset>(BundleType.PRE_SETUP_BUNDLE, "fonts").Then(delegate (TextAsset tTextAsset) {
                                 promise.Resolve(tTextAsset);
+                            }).Catch(delegate (Exception exception) {
+                                promise.Reject(exception);
                             });
                         });
 

@@ -124,7 +124,7 @@ namespace ChefWars
         /// </summary>
         public TutorialPage[] GenerateTutorialPages(string sectionId)
         {
-            List<Tutorial> records = null;
+            List<Tutorial> records = new List<Tutorial>();
 
             _tutorialRecords.GetAllRecords()
                 .Match((List<Tutorial> tRecords) =>
