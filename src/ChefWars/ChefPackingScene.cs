@@ -90,9 +90,9 @@ namespace ChefWars {
                 return assetManager.FetchAssets<Sprite>("chef_poses_bundle", chefPoseIds, true, true);
             }).Then(sprites => {
                 _posesSprites = sprites;
-                if (_selectedChefOnStart != null) {
-                    // If the preselected chef was dropped from the list or had no record,
-                    // selectedChefIconData is still null and this line throws.
+                // A preselected chef dropped from the list (no record or portrait) is not
+                // selected, and the first chef's details are shown instead.
+                if (selectedChefIconData != null) {
                     _selectedChef = selectedChefIconData.inventoryIconParent;
                     UpdateDetailsSection(_selectedChefOnStart.id);
                     
@@ -101,11 +101,10 @@ namespace ChefWars {
                     UpdateDetailsSection(inventoryIconData.name);
                 }
 
-                // The overlay is hidden only on success, so if a fetch fails it stays up and the
-                // error is only logged.
                 Game.instance.loadingOverlay.Hide();
             }).Catch(exception => {
                 Debug.LogError(exception.ToString());
+                Game.instance.loadingOverlay.Hide();
             });
         }
 
