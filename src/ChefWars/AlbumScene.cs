@@ -133,8 +133,6 @@ namespace ChefWars
                     UpdatePostcardsSection(chefId);
                 }
 
-                // The overlay is hidden only on success. If either fetch fails, Catch only logs
-                // it.
                 Game.instance.loadingOverlay.Hide();
 
                 // Runs after the content is built, so the tutorial opens over a filled screen.
@@ -143,6 +141,7 @@ namespace ChefWars
             }).Catch((Exception exception) => 
             {
                 Debug.LogError(exception.ToString());
+                Game.instance.loadingOverlay.Hide();
             });
         }
 

@@ -93,7 +93,7 @@ namespace ChefWars
 
 						this.chefImage.sprite = sprite;
 						// The loading overlay stays up until the pose sprite has arrived, so the
-						// card never shows without its chef.
+						// card shows without its chef only when the pose cannot be loaded.
 						Game.instance.loadingOverlay.Hide ();
 						if (this._playConfetti) {
 							this.confetti.gameObject.SetActive (true);
@@ -207,6 +207,7 @@ namespace ChefWars
 					}
 				).Catch (delegate (System.Exception exception) {
 					Debug.LogError ("" + exception);
+					Game.instance.loadingOverlay.Hide ();
 				});
 		}
 
