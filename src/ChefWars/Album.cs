@@ -23,7 +23,8 @@ namespace ChefWars
         /// </summary>
         public static TutorialPage[] GenerateTutorialPages(string chefId, string talkId)
         {
-            List<Album> records = null;
+            // Stays empty when there are no records, so no page is built.
+            List<Album> records = new List<Album>();
 
             Game.instance.albumRecords.GetAllRecords()
                 .Match((List<Album> tRecords) =>

@@ -29,13 +29,14 @@ namespace ChefWars
 		#region GeneratePostcards
 
 		/// <summary>
-		/// If either record lookup fails, the array stays null and the failure is only logged.
+		/// If the postcard lookup fails, no postcard is generated; if the recipe lookup fails, only
+		/// chef and general postcards can be. Either failure is logged.
 		/// </summary>
 		public static GeneratedPostcard[] GeneratePostcards(string chefId, string[] recipeIds)
 		{
 			// Get Postcards
 
-			var postcardRecords = default(Postcard[]);
+			var postcardRecords = new Postcard[0];
 			var postcardRecordsOption = Game.instance.postcardJsonRecords.GetAllRecords();
 
 			postcardRecordsOption.Match(records => 
