@@ -173,6 +173,33 @@ namespace Tests
 		}
 
 		[Test]
+		public void PosesThatFailToLoadStillHideTheLoadingOverlay()
+		{
+			Player player = Boot();
+			var postcard = new PlayerPostcard(Record("china_beijing"), "mei", DateTime.Now);
+			player.AddPostcard(postcard);
+			Func<bool> hidden = () => !Game.instance.loadingOverlay.gameObject.activeSelf;
+			using(TestWorld.Without("chef_poses_bundle"))
+			{
+				Open<AlbumScene>(() => SceneSwitcher.SwitchToAlbumScene("antoine"), hidden);
+				SceneManager.UnloadScene("AlbumScene");
+				Open<PostcardScene>(() => SceneSwitcher.ShowPostcardScene(postcard, new Sprite(), new Sprite(), "mei", 0, false, null, true), hidden);
+			}
+		}
+
+		[Test]
+		public void WithNoRecordsAConversationEndsAndNoPostcardIsDrawn()
+		{
+			Boot();
+			Game.instance.albumRecords = new JsonRecord<Album>();
+			Game.instance.postcardJsonRecords = new JsonRecord<Postcard>();
+			string ended = "not yet";
+			SceneSwitcher.SwitchToConversationScene("mei", "aspFlavorTalk1", id => ended = id);
+			TestWorld.RunUntil(() => ended != "not yet");
+			Assert.That(TravelManager.GeneratePostcards("mei", new[] { "bruschetta" }), Is.Empty);
+		}
+
+		[Test]
 		public void PostcardRollsGoInOrderAndFallBackToTheLastDrawable()
 		{
 			// italy_rome 80, france_lyon 50, belgium_brussels 10 in a hundred, then the two general ones at 0,
@@ -223,12 +250,14 @@ namespace Tests
 		{
 			Player player = Boot();
 			player.finishedTutorials.Add(TutorialId.TRAVEL_FIRST_TIME);
-			TravelManager.StartTravel(new TravelingChef("mei", Record("china_beijing")));
 			bool closed = false;
 			PackingScene packing = Open<PackingScene>(() => SceneSwitcher.SwitchToPackingScene(() => closed = true));
+			PickChef(packing, "mei");
+			TravelManager.StartTravel(new TravelingChef("mei", Record("china_beijing")));
 
 			ChefPackingScene chefs = OpenChefs(packing);
 			Assert.That(TestWorld.ShownIcons(), Is.EqualTo(new[] { "antoine" }), "Mei is away");
+			Assert.That(new object[] { chefs.chefNameLabel.text, Game.instance.loadingOverlay.gameObject.activeSelf }, Is.EqualTo(new object[] { "Antoine", false }), "the packed Mei, now away, is not selected");
 			TestWorld.PressIcon("antoine");
 			chefs.OnChooseButtonClicked();
 			Assert.That(TestWorld.PressNotice(), Is.EqualTo("Can't travel"));
