@@ -128,6 +128,20 @@ namespace Tests
 		}
 
 		[Test]
+		public void TheBooksAndTheInventionHideTheLoadingOverlayWhenTheIngredientPicturesFailToLoad()
+		{
+			Boot(StartIngredients, "bruschetta");
+			Game.GetComponent<AssetBundleManager>().UnloadAssetBundle("ingredients_bundle", true);
+			System.Action[] opens = { () => SceneSwitcher.SwitchToIngredientsScene(null), () => SceneSwitcher.SwitchToRecipesScene(false), () => SceneSwitcher.SwitchToInventionScene(Game.instance.recipeJsonRecords) };
+			foreach(System.Action open in opens)
+			{
+				open();
+				StandIn.RunSeconds(1f);
+				Assert.That(Game.instance.loadingOverlay.gameObject.activeSelf, Is.False, SceneManager.GetTopmostScene());
+			}
+		}
+
+		[Test]
 		public void TheRecipeBookShowsARecipesDetails()
 		{
 			Boot(StartIngredients, "bruschetta", "egg_fried_rice");

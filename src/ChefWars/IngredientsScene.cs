@@ -147,6 +147,7 @@ namespace ChefWars {
                 })
                 .Catch(exception => {
                     Debug.LogError("There was an error in IngredientScene start. " + exception.ToString());
+                    Game.instance.loadingOverlay.Hide();
                 });
         }
 

@@ -347,6 +347,7 @@ namespace ChefWars
 
             }).Catch(exception => {
                 Debug.LogError("Cannot load ingredients." + exception);
+                Game.instance.loadingOverlay.Hide();
             });
         }
 

@@ -380,6 +380,7 @@ namespace ChefWars
                 .Catch((exception) =>
                 {
                     Debug.LogError("There was an error in RecipeScene start. " + exception.ToString());
+                    Game.instance.loadingOverlay.Hide();
                 });
         }
 
