@@ -128,6 +128,26 @@ namespace Tests
 		}
 
 		[Test]
+		public void InventPressedTwiceBeforeThePictureLoadsInventsTheRecipeOnce()
+		{
+			Player player = Boot(StartIngredients);
+			player.ongoingQuests.Add(new OngoingQuest(new Quest { id = "invent_any_2", questType = "invent_general", questQuantity = 2 }));
+			InventionScene scene = OpenInvention();
+			uint fame = player.currentFameCount;
+
+			foreach(string name in new[] { "Tomato", "Basil", "Garlic" })
+			{
+				TestWorld.PressIcon(name);
+			}
+			scene.OnInventButtonClicked();
+			scene.OnInventButtonClicked();
+			StandIn.RunSeconds(0.5f);
+			Assert.That(player.unlockedRecipes, Is.EqualTo(new[] { "bruschetta" }));
+			Assert.That(player.currentFameCount, Is.EqualTo(fame + Game.instance.globalConfig.inventFame));
+			Assert.That(player.ongoingQuests[0].progress, Is.EqualTo(1));
+		}
+
+		[Test]
 		public void TheBooksAndTheInventionHideTheLoadingOverlayWhenTheIngredientPicturesFailToLoad()
 		{
 			Boot(StartIngredients, "bruschetta");

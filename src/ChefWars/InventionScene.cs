@@ -610,9 +610,16 @@ namespace ChefWars
                 string[] bundle = { "recipes_bundle" };
                 foreach (Recipe recipeToInvent in _recipesToInvent.ToArray())
                 {
-                    List<Recipe> inventedRecipes = _recipesToInvent;
+                    List<Recipe> inventedRecipes = new List<Recipe> { recipeToInvent };
                     assetManager.FetchAsset<Sprite>(bundle, recipeToInvent.id, true).Then(asset =>
                     {
+                        // A recipe unlocked since the press (a second press before its picture
+                        // loaded) is not invented again.
+                        if (Game.GetComponent<Player>().unlockedRecipes.Contains(recipeToInvent.id))
+                        {
+                            return;
+                        }
+
                         uint gainedFame = Game.instance.globalConfig.inventFame;
                         string gainedFameString = "<size=32>" + gainedFame + " <size=36><sprite=1>";
                         string notifString = "<size=24>" + recipeToInvent.recipeName + "<size=18>";
