@@ -148,6 +148,15 @@ namespace Tests
 		}
 
 		[Test]
+		public void AnIngredientOfATypeWithNoTranslationIsStillShown()
+		{
+			Boot(StartIngredients);
+			Game.instance.ingredientJsonRecords.GetRecordById("tomato").MatchSome(tomato => tomato.ingredientType = "vegetable, spicy");
+			OpenInvention();
+			Assert.That(TestWorld.ShownIcons(), Does.Contain("Tomato"));
+		}
+
+		[Test]
 		public void TheBooksAndTheInventionHideTheLoadingOverlayWhenTheIngredientPicturesFailToLoad()
 		{
 			Boot(StartIngredients, "bruschetta");
