@@ -689,7 +689,8 @@ namespace ChefWars
 
                 // The mark stays visible until the shared PromiseTimer has advanced one second
                 // through Update.
-                _currentTimer = _promiseTimer.WaitFor(1f).Then(() =>
+                _currentTimer = _promiseTimer.WaitFor(1f);
+                _currentTimer.Then(() =>
                 {
                     xMark.gameObject.SetActive(false);
                 });
