@@ -128,6 +128,49 @@ namespace Tests
 		}
 
 		[Test]
+		public void InventPressedTwiceBeforeThePictureLoadsInventsTheRecipeOnce()
+		{
+			Player player = Boot(StartIngredients);
+			player.ongoingQuests.Add(new OngoingQuest(new Quest { id = "invent_any_2", questType = "invent_general", questQuantity = 2 }));
+			InventionScene scene = OpenInvention();
+			uint fame = player.currentFameCount;
+
+			foreach(string name in new[] { "Tomato", "Basil", "Garlic" })
+			{
+				TestWorld.PressIcon(name);
+			}
+			scene.OnInventButtonClicked();
+			scene.OnInventButtonClicked();
+			StandIn.RunSeconds(0.5f);
+			Assert.That(player.unlockedRecipes, Is.EqualTo(new[] { "bruschetta" }));
+			Assert.That(player.currentFameCount, Is.EqualTo(fame + Game.instance.globalConfig.inventFame));
+			Assert.That(player.ongoingQuests[0].progress, Is.EqualTo(1));
+		}
+
+		[Test]
+		public void AnIngredientOfATypeWithNoTranslationIsStillShown()
+		{
+			Boot(StartIngredients);
+			Game.instance.ingredientJsonRecords.GetRecordById("tomato").MatchSome(tomato => tomato.ingredientType = "vegetable, spicy");
+			OpenInvention();
+			Assert.That(TestWorld.ShownIcons(), Does.Contain("Tomato"));
+		}
+
+		[Test]
+		public void TheBooksAndTheInventionHideTheLoadingOverlayWhenTheIngredientPicturesFailToLoad()
+		{
+			Boot(StartIngredients, "bruschetta");
+			Game.GetComponent<AssetBundleManager>().UnloadAssetBundle("ingredients_bundle", true);
+			System.Action[] opens = { () => SceneSwitcher.SwitchToIngredientsScene(null), () => SceneSwitcher.SwitchToRecipesScene(false), () => SceneSwitcher.SwitchToInventionScene(Game.instance.recipeJsonRecords) };
+			foreach(System.Action open in opens)
+			{
+				open();
+				StandIn.RunSeconds(1f);
+				Assert.That(Game.instance.loadingOverlay.gameObject.activeSelf, Is.False, SceneManager.GetTopmostScene());
+			}
+		}
+
+		[Test]
 		public void TheRecipeBookShowsARecipesDetails()
 		{
 			Boot(StartIngredients, "bruschetta", "egg_fried_rice");

@@ -347,6 +347,7 @@ namespace ChefWars
 
             }).Catch(exception => {
                 Debug.LogError("Cannot load ingredients." + exception);
+                Game.instance.loadingOverlay.Hide();
             });
         }
 
@@ -609,9 +610,16 @@ namespace ChefWars
                 string[] bundle = { "recipes_bundle" };
                 foreach (Recipe recipeToInvent in _recipesToInvent.ToArray())
                 {
-                    List<Recipe> inventedRecipes = _recipesToInvent;
+                    List<Recipe> inventedRecipes = new List<Recipe> { recipeToInvent };
                     assetManager.FetchAsset<Sprite>(bundle, recipeToInvent.id, true).Then(asset =>
                     {
+                        // A recipe unlocked since the press (a second press before its picture
+                        // loaded) is not invented again.
+                        if (Game.GetComponent<Player>().unlockedRecipes.Contains(recipeToInvent.id))
+                        {
+                            return;
+                        }
+
                         uint gainedFame = Game.instance.globalConfig.inventFame;
                         string gainedFameString = "<size=32>" + gainedFame + " <size=36><sprite=1>";
                         string notifString = "<size=24>" + recipeToInvent.recipeName + "<size=18>";
@@ -681,7 +689,8 @@ namespace ChefWars
 
                 // The mark stays visible until the shared PromiseTimer has advanced one second
                 // through Update.
-                _currentTimer = _promiseTimer.WaitFor(1f).Then(() =>
+                _currentTimer = _promiseTimer.WaitFor(1f);
+                _currentTimer.Then(() =>
                 {
                     xMark.gameObject.SetActive(false);
                 });
