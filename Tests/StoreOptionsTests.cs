@@ -156,6 +156,16 @@ namespace Tests
 			Assert.That(Saved().currentActiveTheme, Is.EqualTo("forest"));
 		}
 
+		[Test]
+		public void PickingTheSecondChefShowsThatChefsSkins()
+		{
+			_player.unlockedChefs.Add("mei");
+			OpenStore("skins");
+			TestWorld.Find<ItemStoreScene>().dropdown.value = 1;
+			StandIn.Frame();
+			Assert.That(TestWorld.Live<StoreItemButton>().Select(b => b.storeItem.id), Is.EqualTo(new[] { "mei_default", "mei_winter" }));
+		}
+
 		static OptionsScene OpenOptions()
 		{
 			SceneSwitcher.SwitchToOptionsScene();

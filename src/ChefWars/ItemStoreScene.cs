@@ -435,16 +435,19 @@ namespace ChefWars
 
 		/// <summary>
 		/// The index is stored for the current category before reloading, so the new selection is
-		/// read by ShowStoreCategory.
+		/// read by ShowStoreCategory. SetupDropdown reapplies the stored index after ClearOptions has
+		/// reset the value to 0, which calls this again; the index already shown is not reloaded.
 		/// </summary>
 		private void OnDropdownChanged(int dropdownIndex)
 		{
 			switch (_currentStoreCategory)
 			{
 				case StoreCategory.FURNITURE:
+					if (_furnitureDropdownIndex == dropdownIndex) return;
 					_furnitureDropdownIndex = dropdownIndex;
 					break;
 				case StoreCategory.SKINS:
+					if (_skinsDropdownIndex == dropdownIndex) return;
 					_skinsDropdownIndex = dropdownIndex;
 					break;
 			}

@@ -64,11 +64,12 @@ namespace TMPro
         }
 
         /// <summary>
-        /// Removes the options only; the value stays as it was, as in TMP.
+        /// Removes the options and sets the value back to 0 without firing onValueChanged, as in TMP.
         /// </summary>
         public void ClearOptions()
         {
             _options.Clear();
+            _value = 0;
         }
     }
 }
