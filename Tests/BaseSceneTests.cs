@@ -77,6 +77,21 @@ namespace Tests
 		}
 
 		[Test]
+		public void ABaseWhoseRoomCannotLoadStillHidesTheLoadingOverlay()
+		{
+			TestWorld.ToBase(TestWorld.Returning);
+			CloseQuests();
+			TestWorld.RunUntil(() => !Game.instance.loadingOverlay.gameObject.activeSelf);
+			Player.currentActiveTheme = "forest";
+			using(TestWorld.Without("base_forest_bundle"))
+			{
+				SceneSwitcher.SwitchToBaseScene();
+				Assert.That(Game.instance.loadingOverlay.gameObject.activeSelf, Is.True);
+				TestWorld.RunUntil(() => !Game.instance.loadingOverlay.gameObject.activeSelf, 5f);
+			}
+		}
+
+		[Test]
 		public void OnANewDayTheBoardOffersTheDaysRewardAndCollectingAddsIt()
 		{
 			// Eight days in a row: a full week starts again, so this is day 2.

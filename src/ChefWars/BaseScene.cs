@@ -427,6 +427,7 @@ public class BaseScene : SceneComponent
                     HandleAfterSetup();
                 }).Catch(exception => {
                     DebugOverlay.LogError("Cannot load. " + exception);
+                    Game.instance.loadingOverlay.Hide();
                 });
     }
 
