@@ -649,8 +649,9 @@ namespace ChefWars
 
             int currFameLevel = Int32.Parse(currFL.id);
             // The level only ever rises here; a fame drop or an unchanged level leaves
-            // _currentFameLevel as it is and fires no event.
-            if (currFameLevel <= Int32.Parse(prevFL.id)) return;
+            // _currentFameLevel as it is and fires no event. A previous amount below every level
+            // counts as a rise to the new one.
+            if (prevFL != null && currFameLevel <= Int32.Parse(prevFL.id)) return;
             
             // Writes the backing field directly, so the minimum-of-1 clamp in the currentFameLevel
             // setter is bypassed; the value here comes from a parsed record id.
