@@ -191,6 +191,21 @@ namespace Tests
 		}
 
 		[Test]
+		public void TheQuizListsTopBarStopsFollowingThePlayerOnceLeft()
+		{
+			BaseScene baseScene = TestWorld.ToBase(TestWorld.Returning);
+			CloseQuests();
+			baseScene.SwitchToQuizListScene();
+			TestWorld.RunUntil(() => TestWorld.Find<TopUI>() != null && TestWorld.Find<TopUI>().gemCountLabel.text != "");
+			TopUI topUI = TestWorld.Find<TopUI>();
+			string gems = topUI.gemCountLabel.text;
+			SceneSwitcher.SwitchToBaseScene();
+			TestWorld.RunUntil(() => topUI == null);
+			Player.IncreaseGems(5);
+			Assert.That(topUI.gemCountLabel.text, Is.EqualTo(gems));
+		}
+
+		[Test]
 		public void TheButtonsOpenTheirScenesAndTheDropUp()
 		{
 			BaseScene b = TestWorld.ToBase(TestWorld.Returning);

@@ -9,7 +9,7 @@ namespace ChefWars
 {
     /// <summary>
     /// Keeps the fame, gem and fame-level display in step with Player events; everything is read
-    /// once in Start and then updated through subscriptions.
+    /// once in Start and then updated through subscriptions, which OnDestroy removes.
     /// </summary>
     public class TopUI : MonoBehaviour
     {
@@ -71,6 +71,19 @@ namespace ChefWars
             player.onLeveledUp += UpdateFameLevel;
             // Done once by hand because onLeveledUp only fires on later changes.
             UpdateFameLevel(player.currentFameLevel);
+        }
+
+        void OnDestroy()
+        {
+            Player player = Game.GetComponent<Player>();
+            // The player can already be gone during teardown, so it is checked before
+            // unsubscribing.
+            if (player != null)
+            {
+                player.currentFameCountChanged -= OnFameCountChanged;
+                player.currentGemCountChanged -= OnGemCountChanged;
+                player.onLeveledUp -= UpdateFameLevel;
+            }
         }
 
         private void OnFameCountChanged(uint amount)
