@@ -202,6 +202,15 @@ namespace Tests
 		}
 
 		[Test]
+		public void ASoundAskedForBeforeTheSoundManagerHasStartedIsFound()
+		{
+			AudioClip cheer = Resources.Load<AudioClip>(SfxList.CHEER);
+			var sfxManager = new GameObject("Sounds").AddComponent<SfxManager>();
+			sfxManager.preloadedSfx = new[] { cheer };
+			Assert.That(sfxManager.GetPreloadedSfx(SfxList.CHEER), Is.SameAs(cheer));
+		}
+
+		[Test]
 		public void ClearingSavesStartsOverAsANewPlayerThatTheNextSaveKeeps()
 		{
 			_player.IncreaseGems(7);

@@ -9,7 +9,7 @@ namespace ChefWars {
     public class SfxManager : MonoBehaviour
     {
         public AudioClip[] preloadedSfx;
-        Dictionary<string, AudioClip> _preloadedSfxDict;
+        Dictionary<string, AudioClip> _preloadedSfxDict = new Dictionary<string, AudioClip>();
 
         /// <summary>
         /// Even on a cache hit the array is scanned again and its result returned; names not in
@@ -38,8 +38,8 @@ namespace ChefWars {
 
         // Use this for initialization
         void Start () {
-            // The cache exists only after Start; GetPreloadedSfx called earlier would hit a null
-            // dictionary.
+            // The cache is also made with the component, so GetPreloadedSfx called before Start
+            // finds an empty one.
             _preloadedSfxDict = new Dictionary<string, AudioClip>();
         }
     }
