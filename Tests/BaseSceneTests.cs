@@ -144,6 +144,24 @@ namespace Tests
 		}
 
 		[Test]
+		public void HintsMadeAgainAfterTheLastWasPassedStartAtTheFirst()
+		{
+			BaseScene baseScene = TestWorld.ToBase(p =>
+			{
+				TestWorld.Returning(p);
+				p.unlockedIngredients.AddRange(new[] { "rice", "egg", "soy_sauce" });
+			}, () => Room((string)null));
+			CloseQuests();
+			var hints = baseScene.GetComponent<BaseHintManager>();
+			// Every hinted recipe already invented: each hint is passed over, to the end of the list.
+			Game.instance.recipeJsonRecords.GetAllRecords().MatchSome(all => Player.unlockedRecipes = all.Select(r => r.id).ToList());
+			StandIn.RunSeconds(3f);
+			Player.unlockedRecipes.Clear();
+			hints.GenerateHint();
+			TestWorld.RunUntil(() => hints.thoughtBubble.gameObject.activeSelf, 3f);
+		}
+
+		[Test]
 		public void TheStoreNoticeThenTheRatingNoticeShowAtTheirLevelsWhenTheQuestsClose()
 		{
 			// Level 8: the store notice never shown yet, the rating notice last shown at 3 (levels 3, 8, 13...).

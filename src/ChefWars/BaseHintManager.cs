@@ -32,7 +32,7 @@ public class BaseHintManager : MonoBehaviour {
   public void GenerateHint()
   {
     Player player = Game.GetComponent<Player>();
-    if (player.unlockedChefs.Count < 0)
+    if (player.unlockedChefs.Count <= 0)
     {
       Debug.LogWarning("Cannot generate hint. No chefs");
       return;
@@ -54,6 +54,7 @@ public class BaseHintManager : MonoBehaviour {
     }
 
     _inventionHints = new List<InventionHint>();
+    _currentHintIndex = 0;
 
     foreach (var recipe in bestRecipes)
     {
@@ -164,6 +165,7 @@ public class BaseHintManager : MonoBehaviour {
             ingredient3.sprite = sprites[2];
 
             List<CharacterPosition> characterPositions = gameObject.GetComponent<BaseScene>().characterPositions;
+            _characterPositionToFollow = null;
             for (int i = 999; i > 0 && characterPositions.Count > 0; i--)
             {
               int randIndex = Random.Range(0, characterPositions.Count);
