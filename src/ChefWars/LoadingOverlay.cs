@@ -36,7 +36,7 @@ namespace ChefWars
 
         public void SetText(string str)
         {
-            GetComponent<TMP_Text>().text = str;
+            loadingLabel.text = str;
         }
 
         void Start()
