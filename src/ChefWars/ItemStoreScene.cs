@@ -159,6 +159,7 @@ namespace ChefWars
 			.Catch((exception) =>
 			{
 				Wellador.Debug.LogError(exception);
+				Game.instance.loadingOverlay.Hide();
 			});
 		}
 
@@ -221,7 +222,7 @@ namespace ChefWars
 					break;
 			}
 
-			StoreItemButton[] storeItemButtons = buttonContainer.GetComponentsInChildren<StoreItemButton>();
+			StoreItemButton[] storeItemButtons = buttonContainer.GetComponentsInChildren<StoreItemButton>(true);
 			foreach (var itemButton in storeItemButtons)
 			{
 				itemButton.gameObject.SetActive(false);
@@ -668,14 +669,18 @@ namespace ChefWars
 
 						if (purchasedProduct != null)
 						{
-							// Falls back to "USD" when the store gives no currency code.
+							// Falls back to "USD" and the record's usdCost when the store gives no
+							// currency code. The amount is sent in cents.
 							string purchaseCurrencyType = "USD";
+							decimal purchasePrice;
+							decimal.TryParse(storeItem.usdCost, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out purchasePrice);
 							if (purchasedProduct.metadata != null && purchasedProduct.metadata.isoCurrencyCode != null && purchasedProduct.metadata.isoCurrencyCode != string.Empty)
 							{
 								purchaseCurrencyType = purchasedProduct.metadata.isoCurrencyCode;
+								purchasePrice = purchasedProduct.metadata.localizedPrice;
 							}
 
-							int purchaseAmount = 0;
+							int purchaseAmount = (int)(purchasePrice * 100);
 
 							GameAnalytics.NewBusinessEvent(currency: purchaseCurrencyType,
 														   amount: purchaseAmount,
@@ -1006,6 +1011,7 @@ namespace ChefWars
 				BundleType.STORE_SCENE_BUNDLE,
 				BundleType.BASE_DEFAULT_BUNDLE,
 				BundleType.BASE_FOREST_BUNDLE,
+				BundleType.BASE_KINDERGARTEN_BUNDLE,
 				BundleType.CHEF_POSES_BUNDLE
 			};
 
