@@ -221,7 +221,7 @@ namespace ChefWars
 
 
                 // The overlay stays up on success because the scene switch replaces this screen.
-                // On an error the load only logs, so the overlay stays and the screen stays open.
+                // On an error the load logs and hides the overlay, and the screen stays open.
                 Game.instance.loadingOverlay.Show(true);
 
                 string[] bundleNamesToLoad = {"base_scene_bundle"};
@@ -267,11 +267,13 @@ namespace ChefWars
                                       }).
                                       Catch(delegate (Exception exception) {
                                           DebugOverlay.LogError(exception.ToString(), true);
+                                          Game.instance.loadingOverlay.Hide();
                                       });
                         }).
                         Catch(delegate(Exception exception)
                         {
                             DebugOverlay.LogError(exception.ToString(), true);
+                            Game.instance.loadingOverlay.Hide();
                         });
             }
             else
