@@ -84,6 +84,7 @@ namespace ChefWars
 				).Catch (
 					delegate (Exception exception) {
 						Debug.LogError (exception);
+						Game.instance.loadingOverlay.Hide();
 					});
 		}
 
