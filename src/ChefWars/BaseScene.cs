@@ -772,10 +772,9 @@ public class BaseScene : SceneComponent
                 objectPosition.AssignSprite(sprite);
                 _recipeSprites.Remove(sprite);
 
-                if (_recipeSprites.Count <= 0)
+                if (_recipeSprites.Count <= 0 && _ingredientSprites.Count <= 0 && _trinketSprites.Count <= 0)
                 {
-                    // Filling stops as soon as any one sprite list runs out. The remaining
-                    // positions stay empty even if other lists still have sprites.
+                    // Filling stops once every sprite list has run out.
                     break;
                 }
             }
@@ -785,7 +784,7 @@ public class BaseScene : SceneComponent
                 objectPosition.AssignSprite(sprite);
                 _ingredientSprites.Remove(sprite);
 
-                if (_ingredientSprites.Count <= 0)
+                if (_recipeSprites.Count <= 0 && _ingredientSprites.Count <= 0 && _trinketSprites.Count <= 0)
                 {
                     break;
                 }                
@@ -796,7 +795,7 @@ public class BaseScene : SceneComponent
                 objectPosition.AssignSprite(sprite);
                 _trinketSprites.Remove(sprite);
 
-                if (_trinketSprites.Count <= 0)
+                if (_recipeSprites.Count <= 0 && _ingredientSprites.Count <= 0 && _trinketSprites.Count <= 0)
                 {
                     break;
                 }
