@@ -77,6 +77,21 @@ namespace Tests
 		}
 
 		[Test]
+		public void ABaseWhoseRoomCannotLoadStillHidesTheLoadingOverlay()
+		{
+			TestWorld.ToBase(TestWorld.Returning);
+			CloseQuests();
+			TestWorld.RunUntil(() => !Game.instance.loadingOverlay.gameObject.activeSelf);
+			Player.currentActiveTheme = "forest";
+			using(TestWorld.Without("base_forest_bundle"))
+			{
+				SceneSwitcher.SwitchToBaseScene();
+				Assert.That(Game.instance.loadingOverlay.gameObject.activeSelf, Is.True);
+				TestWorld.RunUntil(() => !Game.instance.loadingOverlay.gameObject.activeSelf, 5f);
+			}
+		}
+
+		[Test]
 		public void OnANewDayTheBoardOffersTheDaysRewardAndCollectingAddsIt()
 		{
 			// Eight days in a row: a full week starts again, so this is day 2.
@@ -129,6 +144,24 @@ namespace Tests
 		}
 
 		[Test]
+		public void HintsMadeAgainAfterTheLastWasPassedStartAtTheFirst()
+		{
+			BaseScene baseScene = TestWorld.ToBase(p =>
+			{
+				TestWorld.Returning(p);
+				p.unlockedIngredients.AddRange(new[] { "rice", "egg", "soy_sauce" });
+			}, () => Room((string)null));
+			CloseQuests();
+			var hints = baseScene.GetComponent<BaseHintManager>();
+			// Every hinted recipe already invented: each hint is passed over, to the end of the list.
+			Game.instance.recipeJsonRecords.GetAllRecords().MatchSome(all => Player.unlockedRecipes = all.Select(r => r.id).ToList());
+			StandIn.RunSeconds(3f);
+			Player.unlockedRecipes.Clear();
+			hints.GenerateHint();
+			TestWorld.RunUntil(() => hints.thoughtBubble.gameObject.activeSelf, 3f);
+		}
+
+		[Test]
 		public void TheStoreNoticeThenTheRatingNoticeShowAtTheirLevelsWhenTheQuestsClose()
 		{
 			// Level 8: the store notice never shown yet, the rating notice last shown at 3 (levels 3, 8, 13...).
@@ -173,6 +206,21 @@ namespace Tests
 			StandIn.RunSeconds(1f);
 			Assert.That(baseScene.chefCountLabel.text, Is.EqualTo("2 / 2"));
 			Assert.That(baseScene.ingredientCountLabel.text, Is.EqualTo("6 / 8"));
+		}
+
+		[Test]
+		public void TheQuizListsTopBarStopsFollowingThePlayerOnceLeft()
+		{
+			BaseScene baseScene = TestWorld.ToBase(TestWorld.Returning);
+			CloseQuests();
+			baseScene.SwitchToQuizListScene();
+			TestWorld.RunUntil(() => TestWorld.Find<TopUI>() != null && TestWorld.Find<TopUI>().gemCountLabel.text != "");
+			TopUI topUI = TestWorld.Find<TopUI>();
+			string gems = topUI.gemCountLabel.text;
+			SceneSwitcher.SwitchToBaseScene();
+			TestWorld.RunUntil(() => topUI == null);
+			Player.IncreaseGems(5);
+			Assert.That(topUI.gemCountLabel.text, Is.EqualTo(gems));
 		}
 
 		[Test]

@@ -156,6 +156,16 @@ namespace Tests
 			Assert.That(Saved().currentActiveTheme, Is.EqualTo("forest"));
 		}
 
+		[Test]
+		public void PickingTheSecondChefShowsThatChefsSkins()
+		{
+			_player.unlockedChefs.Add("mei");
+			OpenStore("skins");
+			TestWorld.Find<ItemStoreScene>().dropdown.value = 1;
+			StandIn.Frame();
+			Assert.That(TestWorld.Live<StoreItemButton>().Select(b => b.storeItem.id), Is.EqualTo(new[] { "mei_default", "mei_winter" }));
+		}
+
 		static OptionsScene OpenOptions()
 		{
 			SceneSwitcher.SwitchToOptionsScene();
@@ -189,6 +199,15 @@ namespace Tests
 			Assert.That(Saved().gameOptions.isSoundOn, Is.False);
 			options.OnSoundButtonClicked();
 			Assert.That(Game.GetComponent<AudioSource>().volume, Is.EqualTo(1f));
+		}
+
+		[Test]
+		public void ASoundAskedForBeforeTheSoundManagerHasStartedIsFound()
+		{
+			AudioClip cheer = Resources.Load<AudioClip>(SfxList.CHEER);
+			var sfxManager = new GameObject("Sounds").AddComponent<SfxManager>();
+			sfxManager.preloadedSfx = new[] { cheer };
+			Assert.That(sfxManager.GetPreloadedSfx(SfxList.CHEER), Is.SameAs(cheer));
 		}
 
 		[Test]
