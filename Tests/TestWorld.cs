@@ -167,7 +167,7 @@ namespace Tests
 			return Live<InventoryIcon>().Where(icon => which == null || which(icon)).Select(icon => icon.name).ToArray();
 		}
 
-		/// <summary>Moves a bundle folder or an asset file under StreamingAssets aside until disposed, so loading it fails.</summary>
+		/// <summary>Moves a bundle folder or a JSON asset under StreamingAssets aside until disposed, so loading it fails.</summary>
 		public static IDisposable Without(string path)
 		{
 			string from = Path.Combine(Application.streamingAssetsPath, path), aside = from + ".aside";
