@@ -423,8 +423,8 @@ namespace ChefWars
                 localizationManager.GetLocalizedTexts(localizationIds, assetManager)
                     .Then((texts) =>
                     {
-                        // Appended asynchronously, so quickly switching recipes could let an
-                        // earlier reply append to a later recipe's details.
+                        // localized_strings is parsed once and kept, so this reply comes within
+                        // the same call, before another recipe can be picked.
                         detailsLabel.text += "<color=#0E7EECFF>" + texts[0] + " - " + texts[1];
                     })
                     .Catch((exception) =>
