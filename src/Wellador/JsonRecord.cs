@@ -79,9 +79,9 @@ namespace Wellador
             // cost of ids times keys comparisons.
             foreach(var id in ids)
             {
-                foreach(var thing in _dataMap.Keys)
+                foreach(var key in _dataMap.Keys)
                 {
-                    if (id == thing)
+                    if (id == key)
                     {
                         returnList.Add(_dataMap[id]);   
                     }
@@ -110,9 +110,9 @@ namespace Wellador
             
             var returnList = new List<T>();
             
-            foreach(var thing in _dataMap.Keys)
+            foreach(var key in _dataMap.Keys)
             {
-                returnList.Add(_dataMap[thing]);   
+                returnList.Add(_dataMap[key]);   
             }
             
             if(returnList.Count <= 0)
@@ -295,8 +295,8 @@ namespace Wellador
                     continue;
                 }
 
-                var thing = JsonUtils.SerializeJson<T>(jsonpart, toLoadId);
-                _dataMap.Add(toLoadId, thing);
+                var record = JsonUtils.DeserializeJson<T>(jsonpart, toLoadId);
+                _dataMap.Add(toLoadId, record);
             }
         }
         

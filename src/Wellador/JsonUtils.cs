@@ -14,7 +14,7 @@ namespace Wellador
         /// Writes the id into the node before converting, so the id lands in a field named "id" if
         /// T has one; the cached parsed node is changed too.
         /// </summary>
-        public static T SerializeJson<T>(SimpleJSON.JSONNode node, string id = null)
+        public static T DeserializeJson<T>(SimpleJSON.JSONNode node, string id = null)
         {
             if (id != null)
             {
@@ -110,10 +110,10 @@ namespace Wellador
             // falls back to English when French is missing or empty.
             foreach (var language in languages)
             {
-                var thing = json[language];
-                if (thing != null && thing != string.Empty)
+                var translation = json[language];
+                if (translation != null && translation != string.Empty)
                 {
-                    newValue = thing;
+                    newValue = translation;
                     break;
                 }
             }
@@ -126,9 +126,9 @@ namespace Wellador
             
             // Boxing before SetValue makes the change stick for struct types; setting on an
             // unboxed struct copy would be lost.
-            object obj = toReplace;
-            fieldInfo.SetValue(obj, newValue);
-            toReplace = (T) obj;
+            object boxed = toReplace;
+            fieldInfo.SetValue(boxed, newValue);
+            toReplace = (T) boxed;
             
             return toReplace;
         }
