@@ -174,17 +174,16 @@ namespace Wellador
 
 		public string GetFontIdForLanguage(string languageId)
 		{
-			string fontId = _languageJsonNode[languageId]["font"];
-			return fontId;
+			return _languageJsonNode[languageId]["font"];
 		}
 
-		public TMP_FontAsset GetFontById(string fontToUse)
+		public TMP_FontAsset GetFontById(string fontId)
 		{
-			TMP_FontAsset font = Resources.Load("Fonts/" + fontToUse, typeof(TMP_FontAsset)) as TMP_FontAsset;
+			TMP_FontAsset font = Resources.Load("Fonts/" + fontId, typeof(TMP_FontAsset)) as TMP_FontAsset;
 
 			if(font == null)
 			{
-				Debug.LogError("Could not find font " + fontToUse);
+				Debug.LogError("Could not find font " + fontId);
 				return null;
 			}
 
@@ -270,10 +269,9 @@ namespace Wellador
 
 				JSONNode nodeInfo = _languageJsonNode[languageId];
 
-				string _languageId = languageId;
-				if(_languageId != null && _languageId != string.Empty)
+				if(languageId != null && languageId != string.Empty)
 				{
-					_languageIds[count] = _languageId;
+					_languageIds[count] = languageId;
 				}
 
 				var languageString = nodeInfo["displayString"];
