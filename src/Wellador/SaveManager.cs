@@ -131,9 +131,7 @@ namespace Wellador
 
 			ChefWars.CloudSaveManagerAndroid.LoadGameData<O>(saveId, (cloudSave) =>
 			{
-				SaveFile<O> toReturn = ResolveBetweenFileOrCloud(saveId, fileSave, cloudSave);
-
-				toCallOnLoaded(toReturn);
+				toCallOnLoaded(ResolveBetweenFileOrCloud(saveId, fileSave, cloudSave));
 			});
 		}
 
@@ -321,16 +319,16 @@ namespace Wellador
 				if (typeB.GetField (fieldToCopy) != null) {
 					FieldInfo fieldInfo = typeB.GetField(fieldToCopy);
 					if (fieldInfo != null) {
-						var boxType = (object)objectB;
-						fieldInfo.SetValue(boxType, fieldValue);
-						objectB = (K)boxType;
+						var boxed = (object)objectB;
+						fieldInfo.SetValue(boxed, fieldValue);
+						objectB = (K)boxed;
 					}
 				} else if (typeB.GetProperty(fieldToCopy) != null) {
 					PropertyInfo propertyInfo = typeB.GetProperty(fieldToCopy);
 					if (propertyInfo != null) {
-						var boxType = (object)objectB;
-						propertyInfo.SetValue(boxType, fieldValue, null);
-						objectB = (K)boxType;
+						var boxed = (object)objectB;
+						propertyInfo.SetValue(boxed, fieldValue, null);
+						objectB = (K)boxed;
 					}
 				} else {
 					Debug.LogWarning("Could not copy to " + fieldToCopy);
@@ -466,8 +464,7 @@ namespace Wellador
 			BinaryFormatter binForm = new BinaryFormatter ();
 			memStream.Write(arrBytes, 0, arrBytes.Length);
 			memStream.Seek (0, SeekOrigin.Begin);
-			object obj = (object)binForm.Deserialize (memStream);
-			return obj;
+			return binForm.Deserialize (memStream);
 		}
 	}
 
