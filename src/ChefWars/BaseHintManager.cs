@@ -90,9 +90,9 @@ public class BaseHintManager : MonoBehaviour {
           InventionHint hint = null;
           while (true)
           {
-            Player player2 = Game.GetComponent<Player>();
+            Player player = Game.GetComponent<Player>();
             hint = _inventionHints[_currentHintIndex];
-            if (!player2.unlockedRecipes.Contains(hint.recipe.id)) break;
+            if (!player.unlockedRecipes.Contains(hint.recipe.id)) break;
             _currentHintIndex++;
             if (_currentHintIndex >= _inventionHints.Count)
             {
@@ -243,8 +243,8 @@ public class BaseHintManager : MonoBehaviour {
     Player player = Game.GetComponent<Player>();
     if (player.currentGemCount < 1)
     {
-      string[] Ids = new string[] { "UI_NOTIF_NOT_ENOUGH_GEMS_HEADER", "UI_NOTIF_NOT_ENOUGH_GEMS_MESSAGE", "UI_OK", "UI_CANCEL" };
-      NotificationScene.LocalizeThenCreateAndShow(Ids, null,
+      string[] ids = new string[] { "UI_NOTIF_NOT_ENOUGH_GEMS_HEADER", "UI_NOTIF_NOT_ENOUGH_GEMS_MESSAGE", "UI_OK", "UI_CANCEL" };
+      NotificationScene.LocalizeThenCreateAndShow(ids, null,
         () =>
         {
           SceneManager.UnloadScene("NotificationScene");

@@ -331,17 +331,17 @@ public class BaseScene : SceneComponent
                 availableChefs = player.GetAvailableChefs();
                 MiscUtils.ShuffleArray(availableChefs);
 
-                // Despite its name, this list holds the skeleton ids to fetch. These are one per
-                // available chef, plus the departing chef if there is one.
-                var skeletonDataToUnload = new List<string>();
+                // The skeleton ids to fetch: one per available chef, plus the departing chef if
+                // there is one.
+                var skeletonDataIds = new List<string>();
                 for (var i = 0; i < availableChefs.Length; i++)
                 {
-                  skeletonDataToUnload.Add(SkinManager.GetSkeletonDataIdForChef(availableChefs[i]));
+                  skeletonDataIds.Add(SkinManager.GetSkeletonDataIdForChef(availableChefs[i]));
                 }
 
                 if (_departingChef != null)
                 {
-                    skeletonDataToUnload.Add(SkinManager.GetSkeletonDataIdForChef(_departingChef));
+                    skeletonDataIds.Add(SkinManager.GetSkeletonDataIdForChef(_departingChef));
                 }
              
                 var bundles = new List<string>();
@@ -366,7 +366,7 @@ public class BaseScene : SceneComponent
                 }
                 // Skeletons are looked up by name in GetSkeletonDataFor, so a chef whose asset did
                 // not load gets null.
-                return assetManager.FetchAssets<Spine.Unity.SkeletonDataAsset> (bundles.ToArray(), skeletonDataToUnload.ToArray(), false, true);
+                return assetManager.FetchAssets<Spine.Unity.SkeletonDataAsset> (bundles.ToArray(), skeletonDataIds.ToArray(), false, true);
             }).Then((tSkeletonDataArray) =>
                 {
                     DebugOverlay.Log("BaseScene: Finished loading chef skeleton data assets..", true, 2);
@@ -535,7 +535,7 @@ public class BaseScene : SceneComponent
 
     private void HandleNoticeLogic(ref int lastLevel, int minLevel, int frequency, string headerStr, string messageStr, string confirmStr, UnityAction toCallOnConfirmed, string cancelStr, UnityAction toCallOnCancelled, string spriteId)
     {
-        string[] locStrCheck = cancelStr != null ? new string[] { headerStr, messageStr, confirmStr, cancelStr } : new string[] { headerStr, messageStr, confirmStr };
+        string[] localizationIds = cancelStr != null ? new string[] { headerStr, messageStr, confirmStr, cancelStr } : new string[] { headerStr, messageStr, confirmStr };
 
         Player player = Game.GetComponent<Player>();
 
@@ -561,7 +561,7 @@ public class BaseScene : SceneComponent
                         lastLevel = (int)player.currentFameLevel;
                         NotificationScene.LocalizeThenCreateAndShow
                         (
-                            locStrCheck, null,
+                            localizationIds, null,
                             () =>
                             {
                                 // Close the notification scene
@@ -664,7 +664,7 @@ public class BaseScene : SceneComponent
             }
         }
 
-        var reverseCheckArray = new List<string>(availableObjectIds);
+        var ownedObjectIds = new List<string>(availableObjectIds);
 
         var baseObjects = _objectsContainer.gameObject.GetComponentsInChildren<BaseObject>();
         MiscUtils.ShuffleArray(baseObjects);
@@ -678,7 +678,7 @@ public class BaseScene : SceneComponent
             {
                 // Positions count as owned only if their object's name is among the active-theme
                 // objects the player bought, or is the floor.
-                if (reverseCheckArray.Contains(baseObject.name))
+                if (ownedObjectIds.Contains(baseObject.name))
                 {
                     if (characterPosition.isPlacementPriority)
                     {
