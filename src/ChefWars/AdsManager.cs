@@ -284,8 +284,7 @@ public class AdsManager : MonoBehaviour {
 
     string adUnitId = _rewardedAdUnitId;
 
-    AdRequest request = null;
-    request = new AdRequest.Builder().Build();
+    AdRequest request = new AdRequest.Builder().Build();
     DebugOverlay.Log("AdsManager: Rewarded: Starting as a NON-test Device.");
 
     DebugOverlay.Log("AdsManager: adUnitId is " + adUnitId);
@@ -334,8 +333,7 @@ public class AdsManager : MonoBehaviour {
     _interstitial.OnAdClosed += HandleOnAdClosed;
     _interstitial.OnAdLeavingApplication += HandleOnAdLeavingApplication;
 
-    AdRequest request = null;
-    request = new AdRequest.Builder().Build();
+    AdRequest request = new AdRequest.Builder().Build();
     DebugOverlay.Log("AdsManager: Interstitial: Starting as a NON-test Device.");
 
     DebugOverlay.Log("AdsManager: adUnitId is " + adUnitId);

@@ -56,12 +56,12 @@ namespace ChefWars
       skeletonAnimation.AnimationName = selectedAnimation.ToString().ToLower();
 
       if (enableCollider) {
-        BoxCollider collider2d = gameObject.AddComponent<BoxCollider>();
-        collider2d.center = new Vector3(0f, 1.5f, 0f);
-        collider2d.size = new Vector3(2.5f, 3f, 0f);
+        BoxCollider boxCollider = gameObject.AddComponent<BoxCollider>();
+        boxCollider.center = new Vector3(0f, 1.5f, 0f);
+        boxCollider.size = new Vector3(2.5f, 3f, 0f);
         // Starts disabled; enableClicking turns it on, and only when the collider was requested.
-        collider2d.enabled = false;
-        collider2d.isTrigger = true;
+        boxCollider.enabled = false;
+        boxCollider.isTrigger = true;
 
         ColliderTouchDetector colliderTouchDetector = _baseScene.GetComponent<ColliderTouchDetector>();
         // Subscribed here and removed in OnDestroy, so the handler does not outlive this spot.
@@ -87,8 +87,8 @@ namespace ChefWars
         return;
       }
       
-      BoxCollider collider2d = gameObject.GetComponent<BoxCollider>();
-      collider2d.enabled = true;
+      BoxCollider boxCollider = gameObject.GetComponent<BoxCollider>();
+      boxCollider.enabled = true;
     }
 
     public void disableClicking()
@@ -97,8 +97,8 @@ namespace ChefWars
         return;
       }
       
-      BoxCollider collider2d = gameObject.GetComponent<BoxCollider>();
-      collider2d.enabled = false;
+      BoxCollider boxCollider = gameObject.GetComponent<BoxCollider>();
+      boxCollider.enabled = false;
     }
 
     // Use this for initialization
@@ -110,7 +110,7 @@ namespace ChefWars
     /// Every spot hears every release, so the transform check keeps only the touched spot. Ignored
     /// outside the base scene or while the help overlay shows.
     /// </summary>
-    void OnReleasedCollider(Transform transform)
+    void OnReleasedCollider(Transform releasedTransform)
     {
       if (SceneManager.GetTopmostScene(true) != "BaseScene" || _baseScene.helpOverlayButton.isShown) {
         return;
@@ -127,7 +127,7 @@ namespace ChefWars
         return;
       }
       
-      if ((Transform)transform == this.transform && _assignedChef != null)
+      if (releasedTransform == this.transform && _assignedChef != null)
       {
         SceneSwitcher.SwitchToAlbumScene(_assignedChef);
       }
