@@ -93,7 +93,7 @@ namespace ChefWars
                 return;
             }
 
-            InventoryIcon inventoryIcon = GetInventoryIconById(name);
+            InventoryIcon inventoryIcon = GetInventoryIconByName(name);
             if (inventoryIcon != null)
             {
                 inventoryIcon.Deselect();
@@ -122,7 +122,7 @@ namespace ChefWars
         {
             foreach (SelectedIngredient selectedIngredient in _selectedIngredients)
             {
-                InventoryIcon inventoryIcon = GetInventoryIconById(selectedIngredient.inventoryIconData.name);
+                InventoryIcon inventoryIcon = GetInventoryIconByName(selectedIngredient.inventoryIconData.name);
                 if (inventoryIcon != null)
                 {
                     inventoryIcon.Deselect();
@@ -153,7 +153,7 @@ namespace ChefWars
         {
             // These inspector references must be assigned; ingredientTypeMap is excluded from the
             // check by its attribute because it is filled at runtime.
-            string[] needThis =
+            string[] requiredFields =
             {
                 "possibleCountLabel",
                 "ingredientsContainer",
@@ -169,7 +169,7 @@ namespace ChefWars
                 "tooltip"
             };
 
-            MiscUtils.AssertIfNullFields(this, needThis);
+            MiscUtils.AssertIfNullFields(this, requiredFields);
 
             _promiseTimer = new PromiseTimer();
 
@@ -223,7 +223,7 @@ namespace ChefWars
             }
         }
 
-        private InventoryIcon GetInventoryIconById(string name)
+        private InventoryIcon GetInventoryIconByName(string name)
         {
             foreach (InventoryIconData inventoryIconData in inventoryContainer.inventoryIconDataArray)
             {
@@ -353,16 +353,15 @@ namespace ChefWars
 
         private void OnCategoryFilterButtonClicked(string ingredientType)
         {
-            string searchStr = ingredientType;
             // A category click is handled as a typed search for the category name, so it goes
             // through the same tag matching as the search field.
-            searchFilterField.ManualSearch(searchStr, 1f);
+            searchFilterField.ManualSearch(ingredientType, 1f);
         }
 
-        private List<string> ConvertSelectedIngredientsToIds(List<SelectedIngredient> selectedArray)
+        private List<string> ConvertSelectedIngredientsToIds(List<SelectedIngredient> selectedIngredients)
         {
             List<string> convertedIds = new List<string>();
-            foreach (SelectedIngredient selectedIngredient in selectedArray)
+            foreach (SelectedIngredient selectedIngredient in selectedIngredients)
             {
                 convertedIds.Add(selectedIngredient.ingredient.id);
             }
@@ -456,8 +455,7 @@ namespace ChefWars
                                 isDisabled = false;
                             }
 
-                            InventoryIconData inventoryIcon = new InventoryIconData(ingredient.name, ingredient.name, sprite, tags.ToArray(), IsSelectedIngredient(ingredientId), isDisabled);
-                            inventoryIconDataList.Add(inventoryIcon);
+                            inventoryIconDataList.Add(new InventoryIconData(ingredient.name, ingredient.name, sprite, tags.ToArray(), IsSelectedIngredient(ingredientId), isDisabled));
                         },
                         () =>
                         {
@@ -642,10 +640,10 @@ namespace ChefWars
                             NotificationScene.CreateAndShow("<color=#008912FF>" + localized[0], notifString, localized[1], OnInventionSuccessEnded, null, null, asset, audioClip);
                         });
 
-                        Player newPlayer = Game.GetComponent<Player>();
+                        Player player = Game.GetComponent<Player>();
                         // Fame is added and the recipe is unlocked on the same Player instance,
                         // and the player is saved below.
-                        newPlayer.currentFameCount += gainedFame;
+                        player.currentFameCount += gainedFame;
 
                         // The analytics resource event is sent only when some fame was actually
                         // gained.
@@ -658,13 +656,13 @@ namespace ChefWars
                         {
                             // The unlock is added only if it is not already present, so
                             // unlockedRecipes holds each id at most once.
-                            if (!newPlayer.unlockedRecipes.Contains(recipeToInvent.id))
+                            if (!player.unlockedRecipes.Contains(recipeToInvent.id))
                             {
-                                newPlayer.unlockedRecipes.Add(recipeToInvent.id);
+                                player.unlockedRecipes.Add(recipeToInvent.id);
                             }
                         }
 
-                        Player.Save(newPlayer);
+                        Player.Save(player);
 
                         ClearAllSelected();
                     }).Catch(exception => {
