@@ -97,8 +97,7 @@ namespace ChefWars {
                     UpdateDetailsSection(_selectedChefOnStart.id);
                     
                 } else  if (inventoryIconDataList.Count > 0) {
-                    var inventoryIconData = inventoryIconDataList[0];
-                    UpdateDetailsSection(inventoryIconData.name);
+                    UpdateDetailsSection(inventoryIconDataList[0].name);
                 }
 
                 Game.instance.loadingOverlay.Hide();

@@ -119,8 +119,8 @@ namespace ChefWars
             var count = recordKeys != null ? recordKeys.Length : 0;
             if(currentFameLevel == null && count > 0)
             {
-                string lastRecord = recordKeys[count - 1];
-                fameLevelRecords.GetRecordById(lastRecord)
+                string lastRecordId = recordKeys[count - 1];
+                fameLevelRecords.GetRecordById(lastRecordId)
                     .Match((FameLevel fameLevel) =>
                     {
                         if (currentFameAmount >= fameLevel.famePointsMin)
@@ -130,7 +130,7 @@ namespace ChefWars
                     },
                     () => 
                     {
-                        Debug.LogError("Could not get record for " + lastRecord);
+                        Debug.LogError("Could not get record for " + lastRecordId);
                     });
             }
 
