@@ -28,11 +28,10 @@ namespace ChefWars
         {
             LocalizationManager localizationManager = Game.GetComponent<LocalizationManager>();
 
-            // The value is a font id, not a language id, despite the variable name.
-            string langId = localizationManager.GetFontIdForLanguage(data.languageId);
+            string fontId = localizationManager.GetFontIdForLanguage(data.languageId);
 
 
-            mainLabel.font = localizationManager.GetFontById(langId);
+            mainLabel.font = localizationManager.GetFontById(fontId);
             mainLabel.text = data.str;
         }
 

@@ -28,10 +28,10 @@ namespace ChefWars
 
             LocalizationManager localizationManager = Game.GetComponent<LocalizationManager>();
 
-            string langId = localizationManager.GetFontIdForLanguage(data.languageId);
+            string fontId = localizationManager.GetFontIdForLanguage(data.languageId);
 
             TMP_Text mainLabel = GetComponentInChildren<TMP_Text>();
-            mainLabel.font = localizationManager.GetFontById(langId);
+            mainLabel.font = localizationManager.GetFontById(fontId);
             mainLabel.text = data.str;
 
             Button button = GetComponent<Button>();
