@@ -66,10 +66,10 @@ namespace ChefWars
             // iterate through all available languages and add them to drop down if they are available / valid
             foreach (var languageId in localizationManager.languageIds)
             {
-                var memberDisplayName = localizationManager.GetLanguageString(languageId);
-                if (memberDisplayName == null || memberDisplayName == String.Empty) continue;
+                var languageDisplayName = localizationManager.GetLanguageString(languageId);
+                if (languageDisplayName == null || languageDisplayName == String.Empty) continue;
 
-                dropdownData.Add(new LocalizableDropdownData(memberDisplayName, languageId));
+                dropdownData.Add(new LocalizableDropdownData(languageDisplayName, languageId));
             }
 
             // add items to the dropdown
@@ -157,8 +157,8 @@ namespace ChefWars
         {
             LocalizationManager localizationManager = Game.GetComponent<LocalizationManager>();
 
-            var memberDisplayName = languageDropdown.items[dropdownIndex].text;
-            var language = localizationManager.GetLanguageId(memberDisplayName);
+            var languageDisplayName = languageDropdown.items[dropdownIndex].text;
+            var language = localizationManager.GetLanguageId(languageDisplayName);
             localizationManager.ChangeCurrentLanguage(language);
 
             // save preference of user

@@ -161,30 +161,30 @@ namespace ChefWars
 			// Postcards are rolled in the order they are returned, and the first success wins, so
 			// earlier entries effectively have priority. For example, with chances 30 and 60, the
 			// second is only reached about 70% of the time.
-			foreach (GeneratedPostcard foo in postcards) {
+			foreach (GeneratedPostcard generatedPostcard in postcards) {
 				// Random.value is in [0, 1], so the roll falls between 0 and 100 and is compared
 				// directly against a percentage chance.
 				float roll = UnityEngine.Random.value * 100;
-				if (foo.successChance <= 0) {
-					Debug.Log (foo.postcard.id + ": Rolled " + roll);
+				if (generatedPostcard.successChance <= 0) {
+					Debug.Log (generatedPostcard.postcard.id + ": Rolled " + roll);
 					// If success chance is zero, the postcard is won on a flat 50% roll
 					if (roll < 50) {
-						DebugOverlay.Log (foo.postcard.id + ": ROLL SUCCESS!", true, 1);
+						DebugOverlay.Log (generatedPostcard.postcard.id + ": ROLL SUCCESS!", true, 1);
 						Debug.Log ("Roll success!");
-						selectedPostcard = foo.postcard;
+						selectedPostcard = generatedPostcard.postcard;
 						break;
 					}
-					DebugOverlay.Log (foo.postcard.id + ": ROLL FAILED!", true, 1);
+					DebugOverlay.Log (generatedPostcard.postcard.id + ": ROLL FAILED!", true, 1);
 					continue;
 				} else {
-					Debug.Log (foo.postcard.id + ": Rolled " + roll + " against " + foo.successChance);
-					if (roll < foo.successChance) {
-						DebugOverlay.Log (foo.postcard.id + ": ROLL SUCCESS!", true, 1);
+					Debug.Log (generatedPostcard.postcard.id + ": Rolled " + roll + " against " + generatedPostcard.successChance);
+					if (roll < generatedPostcard.successChance) {
+						DebugOverlay.Log (generatedPostcard.postcard.id + ": ROLL SUCCESS!", true, 1);
 						Debug.Log ("Roll success!");
-						selectedPostcard = foo.postcard;
+						selectedPostcard = generatedPostcard.postcard;
 						break;
 					}
-					DebugOverlay.Log (foo.postcard.id + ": ROLL FAILED!", true, 1);
+					DebugOverlay.Log (generatedPostcard.postcard.id + ": ROLL FAILED!", true, 1);
 				}
 			}
 			// If every roll fails, the last generated postcard is the fallback. This indexes

@@ -128,8 +128,8 @@ namespace ChefWars
 
         public bool HasPurchasedFurniture(string storeId)
         {
-            foreach (Furniture furt in purchasedFurnitures)
-                if (furt.id == storeId) return true;
+            foreach (Furniture furniture in purchasedFurnitures)
+                if (furniture.id == storeId) return true;
 
             return false;
         }
@@ -384,8 +384,8 @@ namespace ChefWars
 
         public void ClearAllSaves()
         {
-            string[] localizedTexts = new string[] {"UI_CLEAR_SAVES_HEADER", "UI_CLEAR_SAVES_MESSAGE", "UI_OK", "UI_CANCEL"};
-            NotificationScene.LocalizeThenCreateAndShow(localizedTexts, null, delegate
+            string[] localizedTextIds = new string[] {"UI_CLEAR_SAVES_HEADER", "UI_CLEAR_SAVES_MESSAGE", "UI_OK", "UI_CANCEL"};
+            NotificationScene.LocalizeThenCreateAndShow(localizedTextIds, null, delegate
             {
                 ClearCloudSaves();
                 Game.instance.ClearSaves();
@@ -889,14 +889,14 @@ namespace ChefWars
                     return AnswerMatchColors.GREEN;
                 }
 
-                var findDiceCoefficient = givenAnswer.DiceCoefficient(solution);
-                Debug.Log("Coefficient for " + solution + " is " + findDiceCoefficient);
+                var diceCoefficient = givenAnswer.DiceCoefficient(solution);
+                Debug.Log("Coefficient for " + solution + " is " + diceCoefficient);
                 // Only a strictly higher score replaces the best, so on ties the earliest
                 // comma-separated solution wins; if every score is 0 the index stays -1 and the
                 // answer grades RED.
-                if(findDiceCoefficient > maxCoefficient)
+                if(diceCoefficient > maxCoefficient)
                 {
-                    maxCoefficient = findDiceCoefficient;
+                    maxCoefficient = diceCoefficient;
                     correctAnswerMaxIndex = i;
                 }
             }
