@@ -697,14 +697,14 @@ namespace ChefWars
 					{
 						Game.instance.loadingOverlay.Hide();
 
-						string errorMesage = "There was an error with your purchase.";
+						string errorMessage = "There was an error with your purchase.";
 						// User cancels and unknown failures show the generic message with no code.
 						if (reason != "UserCancelled" && reason != "Unknown")
 						{
-							errorMesage = errorMesage + "\nError code: " + reason;
+							errorMessage = errorMessage + "\nError code: " + reason;
 						}
 
-						NotificationScene.CreateAndShow("ERROR!", errorMesage, "OK");
+						NotificationScene.CreateAndShow("ERROR!", errorMessage, "OK");
 					});
 
 				return;
@@ -972,8 +972,7 @@ namespace ChefWars
 
 		public void OnItemStoreButtonClicked(StoreItem storeItem)
 		{
-			string itemName = storeItem.name;
-			Wellador.Debug.LogError("Clicked: " + itemName);
+			Wellador.Debug.LogError("Clicked: " + storeItem.name);
 
 			Player player = Game.GetComponent<Player>();
 
@@ -981,8 +980,7 @@ namespace ChefWars
 			// are not saved.
 			if (storeItem.category == "furniture" && !player.HasPurchasedFurniture(storeItem.id))
 			{
-				var newFurniture = new Furniture(storeItem.id);
-				player.purchasedFurnitures.Add(newFurniture);
+				player.purchasedFurnitures.Add(new Furniture(storeItem.id));
 
 				Player.Save(player, false);
 			}

@@ -45,8 +45,8 @@ namespace ChefWars
                                                      Sprite tIconSprite = null, AudioClip audioClipToPlay = null ,bool enableSunburst = false, bool enableConfetti = false,
                                                      bool isQueued = true)
         {
-            AssetBundleManager assetManager = (AssetBundleManager)Game.GetComponent<AssetBundleManager>();
-            LocalizationManager localizationManager = (LocalizationManager)Game.GetComponent<LocalizationManager>();
+            AssetBundleManager assetManager = Game.GetComponent<AssetBundleManager>();
+            LocalizationManager localizationManager = Game.GetComponent<LocalizationManager>();
             localizationManager.GetLocalizedTexts(ids, assetManager, variables).Then(delegate (string[] texts)
              {
                  // localized
