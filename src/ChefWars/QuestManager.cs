@@ -16,32 +16,30 @@ namespace ChefWars {
 		/// </summary>
 		public void HandleInventQuest(Recipe[] inventedRecipes) {
 			var player = Game.GetComponent<Player>();
-			var isWithinFameRange = false;
+			var anyQuestProgressed = false;
 
 			foreach (var recipe in inventedRecipes) {
 				foreach (var ongoingQuest in GetQuestsOfType(QuestType.INVENT_GENERAL)) {
 					if (ongoingQuest != null) {
 						ongoingQuest.progress++;
-						isWithinFameRange = true;
+						anyQuestProgressed = true;
 					}
 				}
 				foreach (var ongoingQuest in GetQuestsOfType(QuestType.INVENT_TYPE)) {
 					if (ongoingQuest != null && ongoingQuest.questConditional == recipe.type) {
 						ongoingQuest.progress++;
-						isWithinFameRange = true;
+						anyQuestProgressed = true;
 					}
 				}
 				foreach (var ongoingQuest in GetQuestsOfType(QuestType.INVENT_GEO)) {
 					if (ongoingQuest != null && ongoingQuest.questConditional == recipe.geography) {
 						ongoingQuest.progress++;
-						isWithinFameRange = true;
+						anyQuestProgressed = true;
 					}
 				}
 			}
 
-			// Despite its name, the flag only records that some quest progressed; fame range is
-			// not checked here.
-			if (isWithinFameRange) {
+			if (anyQuestProgressed) {
                 Player.Save(player);
 			}
 		}
@@ -51,52 +49,52 @@ namespace ChefWars {
 		/// TRAVEL_LOCATION quests whose conditional equals its sender or id.
 		/// </summary>
 		public void HandleTravelQuest(PlayerPostcard[] postcards) {
-			var isWithinFameRange = false;
+			var anyQuestProgressed = false;
 			foreach (var postcard in postcards) {
 				foreach (var ongoingQuest in GetQuestsOfType(QuestType.TRAVEL_GENERAL)) {
 					if (ongoingQuest != null) {
 						ongoingQuest.progress++;
-						isWithinFameRange = true;
+						anyQuestProgressed = true;
 					}
 				}
 				foreach (var ongoingQuest in GetQuestsOfType(QuestType.TRAVEL_CHEF)) {
 					if (ongoingQuest != null && ongoingQuest.questConditional == postcard.sender) {
 						ongoingQuest.progress++;
-						isWithinFameRange = true;
+						anyQuestProgressed = true;
 					}
 				}
 				foreach (var ongoingQuest in GetQuestsOfType(QuestType.TRAVEL_LOCATION)) {
 					if (ongoingQuest != null && ongoingQuest.questConditional == postcard.id) {
 						ongoingQuest.progress++;
-						isWithinFameRange = true;
+						anyQuestProgressed = true;
 					}
 				}
 			}
-			if (isWithinFameRange) {
+			if (anyQuestProgressed) {
 				var player = Game.GetComponent<Player>();
                 Player.Save(player);
 			}
 		}
 
 		public void HandleQuizQuestionQuest(QuizQuestion quizQuestion) {
-			var isWithinFameRange = false;
+			var anyQuestProgressed = false;
 			foreach (var ongoingQuest in GetQuestsOfType(QuestType.QUIZ_QUESTION)) {
 				ongoingQuest.progress++;
-				isWithinFameRange = true;
+				anyQuestProgressed = true;
 			}
-			if (isWithinFameRange) {
+			if (anyQuestProgressed) {
 				var player = Game.GetComponent<Player>();
                 Player.Save(player);
 			}
 		}
 
 		public void HandleQuizSetQuest(QuizSet quizSet) {
-			var isWithinFameRange = false;
+			var anyQuestProgressed = false;
 			foreach (var ongoingQuest in GetQuestsOfType(QuestType.QUIZ_QUIZ)) {
 				ongoingQuest.progress++;
-				isWithinFameRange = true;
+				anyQuestProgressed = true;
 			}
-			if (isWithinFameRange) {
+			if (anyQuestProgressed) {
 				var player = Game.GetComponent<Player>();
                 Player.Save(player);
 			}
@@ -107,20 +105,20 @@ namespace ChefWars {
 		/// quests and save untouched.
 		/// </summary>
 		public void HandleStoreQuest(StoreItem storeItem) {
-			var isWithinFameRange = false;
+			var anyQuestProgressed = false;
 			if (storeItem.category == "furniture") {
 				foreach (var ongoingQuest in GetQuestsOfType(QuestType.STORE_FURNITURE)) {
 					ongoingQuest.progress++;
-					isWithinFameRange = true;
+					anyQuestProgressed = true;
 				}
 			}
 			if (storeItem.category == "skins") {
 				foreach (var ongoingQuest in GetQuestsOfType(QuestType.STORE_SKIN)) {
 					ongoingQuest.progress++;
-					isWithinFameRange = true;
+					anyQuestProgressed = true;
 				}
 			}
-			if (isWithinFameRange) {
+			if (anyQuestProgressed) {
 				var player = Game.GetComponent<Player>();
                 Player.Save(player);
 			}

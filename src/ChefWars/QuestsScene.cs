@@ -90,7 +90,7 @@ namespace ChefWars
 
 		private void UpdateQuestList (Quest[] quests)
 		{
-			bool hasSaved = false;
+			bool needsSave = false;
 			// Get the unoccupied slots
 			for (int i = 0; i < 3; i++) {
 				string containerName = "QuestContainer" + i;
@@ -122,7 +122,7 @@ namespace ChefWars
 				// A target of zero marks a quest that has not been shown yet. Its target is copied
 				// from the quest data once, and then the player is saved.
 				if (ongoingQuest.target == 0) {
-					hasSaved = true;
+					needsSave = true;
 					ongoingQuest.target = quest.questQuantity;
 				}
 
@@ -130,7 +130,7 @@ namespace ChefWars
 				container.transform.SetParent (this.questContainers);
 				container.transform.localScale = new Vector3 (1, 1, 1);
 			}
-			if (hasSaved) {
+			if (needsSave) {
 				Player.Save (Game.GetComponent<Player> ());
 			}
 		}
@@ -241,11 +241,11 @@ namespace ChefWars
 			// it.
 			if (ongoingQuest.progress >= quest.questQuantity) {
 				bool hasLeveledUp = false;
-				uint curFameLvel = player.currentFameLevel;
+				uint previousFameLevel = player.currentFameLevel;
 				player.currentFameCount += (uint)quest.rewardFameQuantity;
 				// The fame level is compared before and after adding fame, which shows whether the
 				// reward caused a level-up.
-				if (curFameLvel != player.currentFameLevel) {
+				if (previousFameLevel != player.currentFameLevel) {
 					hasLeveledUp = true;
 				}
 				player.currentGemCount += (uint)quest.rewardGemQuantity;
