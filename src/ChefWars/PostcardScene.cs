@@ -83,9 +83,8 @@ namespace ChefWars
 					delegate (Sprite sprite) {
 						// A fame reward of zero or less hides the fame label entirely rather than
 						// showing 0.
-						int fReward = fameReward;
-						if (fReward > 0) {
-							this.fameCountLabel.text = fReward.ToString () + " <size=32><sprite=1>";
+						if (fameReward > 0) {
+							this.fameCountLabel.text = fameReward.ToString () + " <size=32><sprite=1>";
 							this.fameCountLabel.gameObject.SetActive (true);
 						} else {
 							this.fameCountLabel.gameObject.SetActive (false);
@@ -143,10 +142,10 @@ namespace ChefWars
 														string[] texts = new string [] { "UI_TRINKET_UNLOCKED", "UI_OK" };
 														LocalizationManager locaManager = Game.GetComponent<LocalizationManager>();
 														locaManager.GetLocalizedTexts (texts, assetManager).Then (
-															delegate (string[] texts2) {
+															delegate (string[] localizedTexts) {
 																NotificationScene.CreateAndShow (
-																	texts2 [0],
-																	trinket.description, texts2 [1], null, null, null,
+																	localizedTexts [0],
+																	trinket.description, localizedTexts [1], null, null, null,
 																	tSprite, null, false, true, false
 																);
 															}

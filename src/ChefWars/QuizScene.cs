@@ -822,16 +822,16 @@ namespace ChefWars
             if (answerInputField.wasCanceled) return;
             ResetInputFieldPosition();
 
-            var qs = _quizzes.quizQuestions[_currentQuizIds[_currentQuizIndex]];
+            var currentQuiz = _quizzes.quizQuestions[_currentQuizIds[_currentQuizIndex]];
             var answer = string.Empty;
 
             if (_currentQuizType == QuizType.INGREDIENT)
             {
-                answer = qs.ingrAnswer;
+                answer = currentQuiz.ingrAnswer;
             }
             else
             {
-                answer = qs.dishAnswer;
+                answer = currentQuiz.dishAnswer;
             }
 
             // Reads the rendered text component rather than the input's text property.
@@ -903,13 +903,13 @@ namespace ChefWars
             var localizationManager = Game.GetComponent<LocalizationManager>();
             var assetManager = Game.GetComponent<AssetBundleManager>();
 
-            var qs = _quizzes.quizQuestions[_currentQuizIds[_currentQuizIndex]];
+            var currentQuiz = _quizzes.quizQuestions[_currentQuizIds[_currentQuizIndex]];
 
             var correctAnimationAnimator = correctAnimation.GetComponent<Animator>();
             var correctAnimationText = correctAnimation.transform.GetComponentInChildren<TMP_Text>();
 
             // If currentAnswer is different from correctAnswer and was already inputted
-            if (currentAnswer.ToLower() != correctAnswer.ToLower() && qs.answerHistory.Contains(currentAnswer))
+            if (currentAnswer.ToLower() != correctAnswer.ToLower() && currentQuiz.answerHistory.Contains(currentAnswer))
             {
                 correctAnimation.gameObject.SetActive(true);
                 correctAnimationAnimator.Rebind();
@@ -930,7 +930,7 @@ namespace ChefWars
 
             // History stores the trimmed text before lowercasing, which is the same form the
             // choice buttons compare against.
-            qs.answerHistory.Add(currentAnswer);
+            currentQuiz.answerHistory.Add(currentAnswer);
 
             if (sanitizeAnswer) currentAnswer = currentAnswer.ToLower();
             var player = Game.GetComponent<Player>();
@@ -943,7 +943,7 @@ namespace ChefWars
             // is wrong.
             AnswerMatchColors answerMatchColor = QuizQuestion.GetAnswerMatchColor(currentAnswer, correctAnswer);
 
-            qs.correctAnswerColor = answerMatchColor;
+            currentQuiz.correctAnswerColor = answerMatchColor;
             if (answerMatchColor == AnswerMatchColors.GREEN)
             {
                 Debug.Log("### Correct!");
@@ -951,7 +951,7 @@ namespace ChefWars
 
                 // Same fame formula as the finished-question display, so the shown and awarded
                 // amounts agree.
-                long fameReward = Game.instance.globalConfig.scoreMax + qs.fameRewardDeductions;
+                long fameReward = Game.instance.globalConfig.scoreMax + currentQuiz.fameRewardDeductions;
                 if (fameReward < Game.instance.globalConfig.scoreMin) fameReward = Game.instance.globalConfig.scoreMin;
 
                 var localizationLabel = (string)null;
@@ -970,7 +970,7 @@ namespace ChefWars
                 correctAnimation.GetComponentInChildren<LocalizableText>().Setup("%s1", localizationLabel, localizationManager, assetManager);
 
                 var finishedQuiz = new FinishedQuizQuestion();
-                finishedQuiz.quizQuestionId = qs.id;
+                finishedQuiz.quizQuestionId = currentQuiz.id;
                 // fameReward is at least scoreMin here, so this cast assumes scoreMin is not
                 // negative.
                 finishedQuiz.fameRewardsEarned = (uint)fameReward;
@@ -997,7 +997,7 @@ namespace ChefWars
                 player.currentFameCount += (uint)fameReward;
                 if (fameReward > 0)
                 {
-                    GameAnalytics.NewResourceEvent(GAResourceFlowType.Source, "Fame", fameReward, "Quiz", qs.id);
+                    GameAnalytics.NewResourceEvent(GAResourceFlowType.Source, "Fame", fameReward, "Quiz", currentQuiz.id);
                 }
 
                 Debug.LogWarning("Increased fame by " + fameReward + ". Current fame is now: " + Game.GetComponent<Player>().currentFameCount);
@@ -1005,7 +1005,7 @@ namespace ChefWars
 
                 solvedQuizzesCount++;
                 var questManager = Game.GetComponent<QuestManager>();
-                questManager.HandleQuizQuestionQuest(qs);
+                questManager.HandleQuizQuestionQuest(currentQuiz);
 
                 var tutorialManager = Game.GetComponent<TutorialManager>();
 
@@ -1020,7 +1020,7 @@ namespace ChefWars
                 }
                 else
                 {
-                    GameAnalytics.NewProgressionEvent(GAProgressionStatus.Complete, "Question", _currentQuizSet.id, qs.id);
+                    GameAnalytics.NewProgressionEvent(GAProgressionStatus.Complete, "Question", _currentQuizSet.id, currentQuiz.id);
                     // Otherwise it waits one second with navigation locked, then moves to the next
                     // question and may show an ad.
                     _onPlayingCorrectAnimation = true;
@@ -1042,7 +1042,7 @@ namespace ChefWars
                 correctAnimationText.color = new Color32(248, 138, 0, 255);
 
                 // Near misses add the guessAlmost deduction, lowering the eventual reward.
-                qs.fameRewardDeductions += Game.instance.globalConfig.guessAlmost;
+                currentQuiz.fameRewardDeductions += Game.instance.globalConfig.guessAlmost;
 
                 messageSection.SetActive(true);
                 var localizationLabels = new string[] { "UI_ALMOST_THERE", "UI_TRY_AGAIN" };
@@ -1062,13 +1062,13 @@ namespace ChefWars
 
                 // The deduction for a wrong answer depends on whether the question is in choice
                 // mode (triviaIncorrect) or typed mode (guessIncorrect).
-                if (_currentQuizType == QuizType.TRIVIA || qs.hintsPurchased >= 3)
+                if (_currentQuizType == QuizType.TRIVIA || currentQuiz.hintsPurchased >= 3)
                 {
-                    qs.fameRewardDeductions += Game.instance.globalConfig.triviaIncorrect;
+                    currentQuiz.fameRewardDeductions += Game.instance.globalConfig.triviaIncorrect;
                 }
                 else
                 {
-                    qs.fameRewardDeductions += Game.instance.globalConfig.guessIncorrect;
+                    currentQuiz.fameRewardDeductions += Game.instance.globalConfig.guessIncorrect;
                 }
 
                 messageSection.SetActive(true);
@@ -1083,15 +1083,15 @@ namespace ChefWars
                 }
             }
 
-            UpdateMessageLabelPosition(qs);
+            UpdateMessageLabelPosition(currentQuiz);
 
-            Debug.Log("FameRewardDeductions: " + qs.fameRewardDeductions);
+            Debug.Log("FameRewardDeductions: " + currentQuiz.fameRewardDeductions);
 
             // Player and quiz data are saved after every graded attempt, right or wrong.
             player = Player.Save(player);
             _quizzes.SaveQuizzes();
 
-            UpdateDisplayedQuiz(qs, Game.GetComponent<Player>(), false);
+            UpdateDisplayedQuiz(currentQuiz, Game.GetComponent<Player>(), false);
         }
 
         private void HandleSolvedQuizzesAdShowing()

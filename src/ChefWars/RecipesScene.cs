@@ -46,7 +46,7 @@ namespace ChefWars
         /// Selection is capped at three. At three, a further click does nothing, and the detail
         /// panel is not refreshed either.
         /// </summary>
-        void OnSelectedIngredient(InventoryIconData inventoryIconData)
+        void OnSelectedRecipe(InventoryIconData inventoryIconData)
         {
             if (_selectedRecipes.Count >= 3)
             {
@@ -70,7 +70,7 @@ namespace ChefWars
         /// Deselect is only wired as allowed in travel mode, and this guard also keeps a
         /// browse-only visit from touching the list.
         /// </summary>
-        void OnDeselectedIngredient(InventoryIconData inventoryIconData)
+        void OnDeselectedRecipe(InventoryIconData inventoryIconData)
         {
             if (!_isFromTravelModule)
             {
@@ -160,7 +160,7 @@ namespace ChefWars
             }
             // Must be set up before any icons are assigned, so that clicks route to the select and
             // deselect handlers.
-            inventoryContainer.Setup(tooltip, OnSelectedIngredient, OnDeselectedIngredient, allowDeselect);
+            inventoryContainer.Setup(tooltip, OnSelectedRecipe, OnDeselectedRecipe, allowDeselect);
             Player player = Game.GetComponent<Player>();
             string[] availableRecipeIds = player.unlockedRecipes.ToArray();
 
