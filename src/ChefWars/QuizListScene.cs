@@ -164,7 +164,7 @@ namespace ChefWars
             
             {
                 // Check if player has enough Fame for the quiz
-                if ((long) player.currentFameCount < quizSet.pointsUnlock)
+                if (player.currentFameCount < quizSet.pointsUnlock)
                 {
                     continue;
                 }
@@ -209,7 +209,7 @@ namespace ChefWars
                     continue;
                 }
 
-                if ((long) player.currentFameCount < quizSet.pointsUnlock)
+                if (player.currentFameCount < quizSet.pointsUnlock)
                 {
                     return;
                 }
@@ -281,8 +281,6 @@ namespace ChefWars
             {
                 return;
             }
-
-            Player player = Game.GetComponent<Player>();
 
             SceneSwitcher.SwitchToBaseScene();
         }

@@ -91,10 +91,7 @@ namespace ChefWars {
 
 			//We only want to localize these hints across all quizzes
 			string[] tQuizFieldsToLocalize = {"hint1","hint2", "hint3", "quizNumber", "ingrAnswer", "dishAnswer", "triviaQuestion", "triviaAnswer", "triviaChoice2", "triviaChoice3", "triviaChoice4"};
-			var tLocalizationManager = Game.GetComponent<LocalizationManager>();
-			var tPromise = LocalizationManager.LocalizeDataObjects(tQuizQuestions, tQuizFieldsToLocalize, assetManager, languageToUse);
-
-			return tPromise;
+			return LocalizationManager.LocalizeDataObjects(tQuizQuestions, tQuizFieldsToLocalize, assetManager, languageToUse);
 		}
 
 		///<summary>
@@ -194,11 +191,11 @@ namespace ChefWars {
 			// loaded from a save keeps its copied progress fields.
 			foreach(string id in quizQuestionIds) {
 				//Try to fecth the quiz question from the records, if not then try from the database
-				QuizQuestion tTemp = tGetQuizQuestionFromRecords(id);
-				if(tTemp == null) {
-					tTemp = tGetQuizQuestionFromDatabase(id);
+				QuizQuestion tQuizQuestion = tGetQuizQuestionFromRecords(id);
+				if(tQuizQuestion == null) {
+					tQuizQuestion = tGetQuizQuestionFromDatabase(id);
 				}
-				tQuizzesToReturn.Add(tTemp);
+				tQuizzesToReturn.Add(tQuizQuestion);
 			}
 
 			return tQuizzesToReturn.ToArray();
@@ -240,7 +237,7 @@ namespace ChefWars {
 			string[] tFieldsToCopy = { "id", "fameRewardDeductions", "hintsPurchased", "answerHistory" };
 			// This name comes from the class name ("quizzes"), while SaveQuizzes uses the enum
 			// name; the two must stay the same for saves to load back.
-			string tRecordType =  GetType().Name.ToString().ToLower();
+			string tRecordType =  GetType().Name.ToLower();
 			var tFileSave = SaveManager.LoadFromFile<List<QuizQuestionSave>>(tRecordType);
 			var tResolvedSaveFile = SaveManager.ResolveBetweenFileOrCloud(tRecordType, tFileSave, cloudSave);
 			
