@@ -23,8 +23,8 @@ namespace ChefWars
             this.chefId = chefId;
             this.postcardId = postcard.id;
 
-            float minTimeToSendPostcard = 3;
-            float minTimeToDeliver = 2;
+            float minTravelTime = 3;
+            float minTimeToSendPostcard = 2;
 
             float averageDeliveryTime = 0;
 
@@ -64,14 +64,14 @@ namespace ChefWars
             }
 
 
-            if(travelTime < minTimeToSendPostcard)
+            if(travelTime < minTravelTime)
             {
-                travelTime = minTimeToSendPostcard;
+                travelTime = minTravelTime;
             }
 
-            if(timeToSendPostcardRand < minTimeToDeliver)
+            if(timeToSendPostcardRand < minTimeToSendPostcard)
             {
-                timeToSendPostcardRand = minTimeToDeliver;
+                timeToSendPostcardRand = minTimeToSendPostcard;
             }
             // The postcard time is capped at the trip length, so the postcard is never sent after
             // the chef arrives.
@@ -105,15 +105,13 @@ namespace ChefWars
         /// </summary>
         public int GetPostcardRemainingTime()
         {
-            DateTime startTime = DateTime.Now;
-            TimeSpan span = timeToSendPostcard - startTime;
+            TimeSpan span = timeToSendPostcard - DateTime.Now;
             return ((span.Hours*60) + span.Minutes);
         }
 
         public int GetArrivalRemainingTime()
         {
-            DateTime startTime = DateTime.Now;
-            TimeSpan span = timeToEndTravel - startTime;
+            TimeSpan span = timeToEndTravel - DateTime.Now;
             return ((span.Hours*60)+span.Minutes);
         }
 
@@ -122,8 +120,7 @@ namespace ChefWars
         /// </summary>
         public string GetArrivalRemainingTimeFormatted()
         {
-            DateTime startTime = DateTime.Now;
-            TimeSpan span = timeToEndTravel - startTime;
+            TimeSpan span = timeToEndTravel - DateTime.Now;
             return span.Hours.ToString("D2") + ":" + span.Minutes.ToString("D2");
         }
 
