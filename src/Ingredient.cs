@@ -24,14 +24,14 @@ public class Ingredient  {
                 _ingredientTypes = new List<string>();
                 string[] splitData = ingredientType.Split(',');
 
-                string ttt = string.Empty;
+                string trimmedTypes = string.Empty;
                 foreach (string typeName in splitData)
                 {
                     _ingredientTypes.Add(typeName.Trim());
-                    ttt += typeName.Trim() + "; ";
+                    trimmedTypes += typeName.Trim() + "; ";
                 }
 
-                Debug.Log("Split trim for: " + id + ": " + ttt);
+                Debug.Log("Split trim for: " + id + ": " + trimmedTypes);
 
             }
             return _ingredientTypes;

@@ -50,8 +50,8 @@ namespace ChefWars
             if (topmostSceneName == "BaseScene") {
                 // Built as "base_" + theme + "_bundle", e.g. theme "forest" gives
                 // "base_forest_bundle"; must match the name used by SwitchToBaseScene.
-                var currentActiveTheme = "base_" + player.currentActiveTheme + "_bundle";
-                bundlesToUnload = new string[] {currentActiveTheme, BundleType.CHEF_POSES_BUNDLE, BundleType.BASE_SCENE_BUNDLE};
+                var baseBundleThemeString = "base_" + player.currentActiveTheme + "_bundle";
+                bundlesToUnload = new string[] {baseBundleThemeString, BundleType.CHEF_POSES_BUNDLE, BundleType.BASE_SCENE_BUNDLE};
             }
 
             // The player is saved before the LOAD replaces the current scene.

@@ -18,10 +18,10 @@ namespace ChefWars
         public TMP_Text fameLevelLabel;
         public Image fameLevelIcon;
 
-        public void UpdateFameLevel(uint amount)
+        public void UpdateFameLevel(uint fameLevel)
         {
             JsonRecord<FameLevel> fameLevelRecords = Game.instance.fameLevelRecords;
-            FameLevel currentFameLevel = FameLevel.GetFameLevel(fameLevelRecords, amount);
+            FameLevel currentFameLevel = FameLevel.GetFameLevel(fameLevelRecords, fameLevel);
 
             fameLevelLabel.text = currentFameLevel.id;
 

@@ -92,9 +92,9 @@ namespace ChefWars
 					recipesDict.Add(recipeRecord.id, recipeRecord);
 				}
 
-				foreach (var receipeId in recipeIds)
+				foreach (var recipeId in recipeIds)
 				{
-					str = str + receipeId + ",";
+					str = str + recipeId + ",";
 				}
 			}
 
@@ -260,13 +260,13 @@ namespace ChefWars
 				return 0;
 			});
 
-			var str2 = string.Empty;
+			var sortedPostcardIds = string.Empty;
 			if (generatedPostcards != null && generatedPostcards.Count > 0) {
 				foreach (var postcard in generatedPostcards) {
-					str2 = str2 + postcard.postcard.id + ">";
+					sortedPostcardIds = sortedPostcardIds + postcard.postcard.id + ">";
 				}
 			}
-			DebugOverlay.Log("Sorted: " + str2);
+			DebugOverlay.Log("Sorted: " + sortedPostcardIds);
             
 			return generatedPostcards.ToArray();
 		#endregion

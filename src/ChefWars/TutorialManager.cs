@@ -50,8 +50,8 @@ namespace ChefWars
             if (HasFinishedTutorial(tutorialId))
                 return;
 
-            Player _player = Game.GetComponent<Player>();
-            _player.finishedTutorials.Add(tutorialId);
+            Player player = Game.GetComponent<Player>();
+            player.finishedTutorials.Add(tutorialId);
         }
 
         /// <summary>
