@@ -15,52 +15,52 @@ namespace ChefWars
         public void TestDiceCoefficient()
         {
             // answer simillar
-            string str1 = "cheswick";
-            string str2 = "cheswick";
-            Assert.That(QuizQuestion.GetAnswerMatchColor(str1, str2) == AnswerMatchColors.GREEN);
+            string givenAnswer = "cheswick";
+            string correctAnswer = "cheswick";
+            Assert.That(QuizQuestion.GetAnswerMatchColor(givenAnswer, correctAnswer) == AnswerMatchColors.GREEN);
 
             // answer simillar, but not 100%
-            str1 = "cheswik";
-            str2 = "cheswick";
+            givenAnswer = "cheswik";
+            correctAnswer = "cheswick";
             // One missing letter still grades green.
-            Assert.That(QuizQuestion.GetAnswerMatchColor(str1, str2) == AnswerMatchColors.GREEN);
+            Assert.That(QuizQuestion.GetAnswerMatchColor(givenAnswer, correctAnswer) == AnswerMatchColors.GREEN);
 
-            str1 = "heswik";
-            str2 = "cheswick";
+            givenAnswer = "heswik";
+            correctAnswer = "cheswick";
             // Missing both the first letter and a later one drops the grade to yellow.
-            Assert.That(QuizQuestion.GetAnswerMatchColor(str1, str2) == AnswerMatchColors.YELLOW);
+            Assert.That(QuizQuestion.GetAnswerMatchColor(givenAnswer, correctAnswer) == AnswerMatchColors.YELLOW);
 
             // different
-            str1 = "chester";
-            str2 = "cheswick";
-            Assert.That(QuizQuestion.GetAnswerMatchColor(str1, str2) == AnswerMatchColors.YELLOW);
+            givenAnswer = "chester";
+            correctAnswer = "cheswick";
+            Assert.That(QuizQuestion.GetAnswerMatchColor(givenAnswer, correctAnswer) == AnswerMatchColors.YELLOW);
 
-            str1 = "chango";
-            str2 = "cheswick";
-            Assert.That(QuizQuestion.GetAnswerMatchColor(str1, str2) == AnswerMatchColors.RED);
+            givenAnswer = "chango";
+            correctAnswer = "cheswick";
+            Assert.That(QuizQuestion.GetAnswerMatchColor(givenAnswer, correctAnswer) == AnswerMatchColors.RED);
 
-            str1 = "carlo";
-            str2 = "cheswick";
-            Assert.That(QuizQuestion.GetAnswerMatchColor(str1, str2) == AnswerMatchColors.RED);
+            givenAnswer = "carlo";
+            correctAnswer = "cheswick";
+            Assert.That(QuizQuestion.GetAnswerMatchColor(givenAnswer, correctAnswer) == AnswerMatchColors.RED);
 
             // multiple
-            str1 = "cheswik";
+            givenAnswer = "cheswik";
             // A comma-separated expected answer is matched against each option; a close match to
             // any one gives green.
-            str2 = "cheswick, cheswick the hamster";
-            Assert.That(QuizQuestion.GetAnswerMatchColor(str1, str2) == AnswerMatchColors.GREEN);
+            correctAnswer = "cheswick, cheswick the hamster";
+            Assert.That(QuizQuestion.GetAnswerMatchColor(givenAnswer, correctAnswer) == AnswerMatchColors.GREEN);
 
-            str1 = "cheswick hamster";
-            str2 = "cheswick, cheswick the hamster";
+            givenAnswer = "cheswick hamster";
+            correctAnswer = "cheswick, cheswick the hamster";
             // Missing words ("the") still give green when the rest matches.
-            Assert.That(QuizQuestion.GetAnswerMatchColor(str1, str2) == AnswerMatchColors.GREEN);
+            Assert.That(QuizQuestion.GetAnswerMatchColor(givenAnswer, correctAnswer) == AnswerMatchColors.GREEN);
 
             // character with diacritic
-            str1 = "soupe a loignon";
-            str2 = "onion soup, soupe à l'oignon";
+            givenAnswer = "soupe a loignon";
+            correctAnswer = "onion soup, soupe à l'oignon";
             // Accents and apostrophes in the expected answer do not stop an unaccented typed
             // answer from matching green.
-            Assert.That(QuizQuestion.GetAnswerMatchColor(str1, str2) == AnswerMatchColors.GREEN);
+            Assert.That(QuizQuestion.GetAnswerMatchColor(givenAnswer, correctAnswer) == AnswerMatchColors.GREEN);
         }
     }
 }
